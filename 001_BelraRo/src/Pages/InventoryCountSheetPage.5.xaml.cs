@@ -1,0 +1,26 @@
+using System.Diagnostics.CodeAnalysis;
+using BelraRo.Base;
+using BelraRo.Services;
+using BelraRo.ViewModels;
+using BelraRo.Views;
+using BelraRo.ViewStacks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BelraRo.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class InventoryCountSheetPage : BasePage
+    {
+        private DataTemplate CreateSpacerTemplate()
+        {
+            // The lambda builds a new BoxView each time the template is used, so no view instance
+            // is shared.
+            return new DataTemplate(() => new BoxView
+            {
+                BackgroundColor = Color.Transparent,
+                HeightRequest = 15d
+            });
+        }
+    }
+}

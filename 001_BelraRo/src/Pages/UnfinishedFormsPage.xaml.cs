@@ -1,0 +1,21 @@
+using BelraRo.Base;
+using BelraRo.Helpers;
+using BelraRo.Models.Bindings;
+using BelraRo.ViewModels.UnfinishedForms;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using FFImageLoading.Forms;
+using BelraRo.Models.States;
+
+namespace BelraRo.Pages
+{
+	public partial class UnfinishedFormsPage : BasePage
+    {
+        public UnfinishedFormsPage()
+        {
+            // Builds the XAML list, whose option taps use this page's
+            // BindingContext.ShowOptionCommand.
+            InitializeComponent();
+        }
+    }
+}

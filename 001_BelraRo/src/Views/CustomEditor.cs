@@ -1,0 +1,2 @@
+using System;using Xamarin.Forms;
+namespace BelraRo.Views { public class CustomEditor: Editor { public CustomEditor() {} } }

@@ -1,0 +1,60 @@
+using System;
+
+namespace BelraRo.Core.Helpers
+{
+    public static class SqliteQueryExtension
+    {
+        /// <summary>
+        /// Moves the first "top n" to a trailing "limit n". "select top 5 a from t" becomes "select
+        /// a from t limit 5". In "(select top 3 id from t)" only the text up to the first ")" is
+        /// rewritten, giving "(select  id from t limit 3)".
+        /// </summary>
+        public static string UpdateQueryWithTopKeywordSupport(this String value)
+        {
+            string sql = value;
+            try
+            {
+                if (sql.ToLower().Contains("( select top") || sql.ToLower().Contains("(select top"))
+                {
+                    var top_ = sql.ToLower().IndexOf("select top");
+                    if (top_ != -1)
+                    {
+                        var select_ = sql.Substring(top_);
+                        var end_ = select_.ToLower().IndexOf(")");
+                        var selectTopToTheEnd = sql.Substring(top_, end_);
+                        var selectTopToTheEndOld = selectTopToTheEnd;
+                        DebugLog.WriteLine(selectTopToTheEnd);
+
+                        var index_ =  sql.ToLower().IndexOf("top", StringComparison.CurrentCulture)+4;
+                        var length_ = 0;
+                        while (index_ + length_ < sql.Length && char.IsDigit(sql[index_ + length_])) length_++;
+                        // When no digits follow "top ", the single character at that spot is used
+                        // as the count.
+                        var attribute_ = length_ > 0 ? sql.Substring(index_, length_) : sql[index_].ToString();
+                        selectTopToTheEnd = selectTopToTheEnd.ToLower().Replace("top " + attribute_, "");
+                        selectTopToTheEnd = selectTopToTheEnd + " limit " + attribute_;
+                        DebugLog.WriteLine(selectTopToTheEnd);
+
+                        sql = sql.Replace(selectTopToTheEndOld, selectTopToTheEnd);
+                        DebugLog.WriteLine(sql);
+                    }
+                }
+                else
+                {
+                    var index_ =  sql.ToLower().IndexOf("top", StringComparison.CurrentCulture)+4;
+                    var length_ = 0;
+                    while (index_ + length_ < sql.Length && char.IsDigit(sql[index_ + length_])) length_++;
+                    var attribute_ = length_ > 0 ? sql.Substring(index_, length_) : sql[index_].ToString();
+                    sql = sql.ToLower().Replace("top " + attribute_, "");
+                    sql = sql + " limit " + attribute_;
+                }
+            }
+            catch (Exception e)
+            {
+                // Failures are logged, and sql is returned as far as it was rewritten.
+                DebugLog.WriteLine(e.Message);
+            }
+            return sql;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using BelraRo.Core.Models;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace BelraRo.Core.Interfaces.Api
+{
+    /// <summary>
+    /// Question list table endpoints that take part in row-version syncing.
+    /// </summary>
+    public interface IQuestionListTableApi
+    {
+        Task<byte[]> GetLowestRowVersion();
+        /// <summary>
+        /// A rowVersion of 0 is the default when no earlier version is known.
+        /// </summary>
+        Task<ICollection<QuestionListTable>> GetQuestionListTableData(long rowVersion = 0);
+    }
+
+}

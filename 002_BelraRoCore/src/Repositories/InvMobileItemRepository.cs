@@ -1,0 +1,16 @@
+using BelraRo.Core.Interfaces;
+using BelraRo.Core.Interfaces.Repository;
+using BelraRo.Core.Models;
+
+namespace BelraRo.Core.Repositories
+{
+    /// <summary>
+    /// Repository for items, with only the base operations.
+    /// </summary>
+    public class InvMobileItemRepository : BaseRepository<InvMobile_Item>, IInvMobileItemRepository
+    {
+        public InvMobileItemRepository(IAppDatabase context) : base(context)
+        {
+        }
+    }
+}
