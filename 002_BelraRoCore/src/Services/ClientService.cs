@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using BelraRo.Core.Constants;
 using BelraRo.Core.Enums;
 using BelraRo.Core.Models;
 using System.Collections.Generic;

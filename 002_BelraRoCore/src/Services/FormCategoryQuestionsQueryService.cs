@@ -4,18 +4,14 @@ namespace BelraRo.Core.Services
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
-    using BelraRo.Core.API.RESTServices;
     using BelraRo.Core.Interfaces;
     using BelraRo.Core.Interfaces.Api;
     using BelraRo.Core.Interfaces.Helpers;
     using BelraRo.Core.Interfaces.Repository;
     using BelraRo.Core.Interfaces.Services;
     using BelraRo.Core.Models;
-    using BelraRo.Core.Utils;
     using BelraRo.Interfaces;
-    using BelraRo.Utils;
     using Newtonsoft.Json;
-    using Xamarin.CommunityToolkit.Commands;
 
     public class FormCategoryQuestionsQueryService : ServiceBase, IFormCategoryQuestionsQueryService
     {

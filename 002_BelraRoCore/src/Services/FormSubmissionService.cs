@@ -14,7 +14,6 @@ using BelraRo.Core.Models;
 using BelraRo.Core.Utilities;
 using System.Net.Http;
 using BelraRo.Core.Helpers;
-using BelraRo.Core.Exceptions;
 using System.Net;
 using BelraRo.Core.Enums;
 using System.Globalization;
@@ -22,7 +21,6 @@ using BelraRo.Core.Factories;
 using BelraRo.Interfaces;
 using Xamarin.Forms;
 using BelraRo.Core.Extensions;
-using BelraRo.Core.CustomValidators;
 using Newtonsoft.Json;
 
 namespace BelraRo.Core.Services

@@ -55,7 +55,7 @@ namespace BelraRo.Core.Services
             // from an empty one.
             try
             {
-                DebugLog.WriteLine();
+                DebugLog.WriteLine("");
                 string userName = settingService.GetPreferences(AppPreferences.Username);
                 // The user name match ignores case on both sides; if no local user row matches,
                 // nothing is fetched or written.

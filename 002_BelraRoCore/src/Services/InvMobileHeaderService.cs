@@ -54,7 +54,7 @@ namespace BelraRo.Core.Services
             // written to the debug log and never rethrown.
             try
             {
-                DebugLog.WriteLine();
+                DebugLog.WriteLine("");
                 string userName = settingService.GetPreferences(AppPreferences.Username);
                 // The user name match ignores case on both sides; if no local user row matches,
                 // nothing is fetched or written.

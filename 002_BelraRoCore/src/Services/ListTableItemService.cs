@@ -8,8 +8,6 @@ using BelraRo.Core.Models;
 using SQLite;
 using System.Linq;
 using System.Collections.Generic;
-using BelraRo.Core.Data.Repository;
-using BelraRo.Core.Data;
 
 namespace BelraRo.Core.Services
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using BelraRo.Core.Constants;
 using BelraRo.Core.Enums;
 using BelraRo.Core.Helpers;
 using BelraRo.Core.Interfaces;

@@ -1,4 +1,3 @@
-using BelraRo.Core.Constants;
 using BelraRo.Core.Helpers;
 using BelraRo.Core.Interfaces;
 using BelraRo.Core.Interfaces.Api;
