@@ -33,5 +33,7 @@ namespace BelraRo.Core.Enums
         BarcodeAuto = 24,
         Grid = 25,
         Hours = 26,
+        RoutedSignature = 27,
+        Checklist = 28,
     }
 }

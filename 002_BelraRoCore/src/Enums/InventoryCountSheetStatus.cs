@@ -6,6 +6,11 @@ namespace BelraRo.Core.Enums
     public enum InventoryCountSheetStatus
     {
         New=0,
-        Submitted=1
+        Submitted=1,
+        SubmittedSuccessFully = 2,
+        // Header status ids of a count sheet: a failed submit leaves it New, a sent one is MobileSubmitted.
+        SubmittedFailed = (int)CountSheetTypeStatus.New,
+        SubmittedPending = (int)CountSheetTypeStatus.MobileSubmitted,
+        SubmitSucceed = (int)CountSheetTypeStatus.MobileSubmitted
     }
 }

@@ -14,6 +14,13 @@ namespace BelraRo.Core.Enums
         Submitted = 26,
         MobileSubmitted = 27,
         Picked = 28,
-        ToRecall = 29
+        ToRecall = 29,
+        PendingApproval = 30,
+        PartialPicked = 31,
+        PartialPick = 32,
+        ApprovedPicked = 33,
+        ApprovedPickSubmitted = 34,
+        SubmitSucceed = 35,
+        Complete = 36
     }
 }

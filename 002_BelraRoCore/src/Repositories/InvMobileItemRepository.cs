@@ -1,3 +1,5 @@
+using System;
+using System.Linq.Expressions;
 using BelraRo.Core.Interfaces;
 using BelraRo.Core.Interfaces.Repository;
 using BelraRo.Core.Models;
@@ -11,6 +13,11 @@ namespace BelraRo.Core.Repositories
     {
         public InvMobileItemRepository(IAppDatabase context) : base(context)
         {
+        }
+
+        public InvMobile_Item Find(Expression<Func<InvMobile_Item, bool>> predicate)
+        {
+            return FirstOrDefaultAsync(predicate).Result;
         }
     }
 }

@@ -1,0 +1,9 @@
+namespace BelraRo.Core.Helpers
+{
+    public enum TableName
+    {
+        InvMobile_ItemType,
+        InvMobile_ItemUom,
+        InvMobile_LocationArea
+    }
+}

@@ -1,0 +1,8 @@
+using BelraRo.Core.Models;
+
+namespace BelraRo.Core.Interfaces.Repository
+{
+    public interface IFormSubmissionRepository : IBaseRepository<FormSubmission>
+    {
+    }
+}

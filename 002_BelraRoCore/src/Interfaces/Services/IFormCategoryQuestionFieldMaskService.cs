@@ -1,0 +1,6 @@
+namespace BelraRo.Core.Interfaces.Services
+{
+    public interface IFormCategoryQuestionFieldMaskService
+    {
+    }
+}

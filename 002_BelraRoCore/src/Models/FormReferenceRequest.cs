@@ -1,0 +1,7 @@
+namespace BelraRo.Core.Models
+{
+    public class FormReferenceRequest
+    {
+        public string query { get; set; }
+    }
+}
