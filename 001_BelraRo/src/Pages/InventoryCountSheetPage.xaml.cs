@@ -1,6 +1,7 @@
 using BelraRo.Base;
 using BelraRo.Core.Models;
 using Syncfusion.ListView.XForms;
+using SwipeStartedEventArgs = Syncfusion.ListView.XForms.SwipeStartedEventArgs;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

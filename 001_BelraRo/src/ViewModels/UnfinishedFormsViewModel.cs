@@ -14,6 +14,7 @@ using BelraRo.Models;
 using BelraRo.Resources;
 using Microsoft.AppCenter.Analytics;
 using Syncfusion.ListView.XForms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 using Xamarin.Forms;
 
 namespace BelraRo.ViewModels

@@ -2,6 +2,7 @@ using BelraRo.Core;
 using BelraRo.Core.Models;
 using BelraRo.ViewModels;
 using Syncfusion.SfPicker.XForms;
+using SelectionChangedEventArgs = Syncfusion.SfPicker.XForms.SelectionChangedEventArgs;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
