@@ -460,7 +460,7 @@ namespace BelraRo
                 if (Preferences.Get(AppPreferences.IsLoggedIn.ToString(), false))
                 {
                     await Task.Delay(100);
-                    string userName = Container.Resolve<ISettingService>().GetPreferences(AppPreferences.UserName);
+                    string userName = Container.Resolve<ISettingService>().GetPreferences(AppPreferences.Username);
 
                     if (!string.IsNullOrEmpty(userName))
                     {
@@ -615,12 +615,12 @@ namespace BelraRo
                 if (string.IsNullOrEmpty(settingService.GetPreferences(AppPreferences.JobSortFilter)))
                 {
                     // The job sort defaults to CreatedOn only when no choice is stored.
-                    settingService.SavePreferences(AppPreferences.JobSortFilter.ToString(), SortBy.CreatedOn.ToString());
+                    settingService.SavePreferences(AppPreferences.JobSortFilter.ToString(), SortByOption.CreatedOn.ToString());
                 }
                 DebugLog.WriteLine("Client Name: " + settingService.GetPreferences(AppPreferences.ClientName));
-                DebugLog.WriteLine("Client Url : " + settingService.GetPreferences(AppPreferences.LocalAuthUrl));
-                DebugLog.WriteLine("Client AppVersion : " + settingService.GetPreferences(AppPreferences.AppVersion));
-                DebugLog.WriteLine("Client DB name : " + settingService.GetPreferences(AppPreferences.SQLitefileName));
+                DebugLog.WriteLine("Client Url : " + settingService.GetPreferences(AppPreferences.ClientURL));
+                DebugLog.WriteLine("Client AppVersion : " + settingService.GetPreferences(AppPreferences.ClientAppVersion));
+                DebugLog.WriteLine("Client DB name : " + settingService.GetPreferences(AppPreferences.ClientDBName));
                 SetCurrentUser();
 
 
@@ -629,7 +629,7 @@ namespace BelraRo
                 bool isFingerPrintAvailable = await CrossFingerprint.Current.IsAvailableAsync(false);
                 string fingerprintRecord = DependencyService.Get<IBiometricAuthenticateService>().fingerprintEnabled();
 
-                string isEnableBiometricValue = settingService.GetPreferences(AppPreferences.ISENABLEBIOMETRIC);
+                string isEnableBiometricValue = settingService.GetPreferences(AppPreferences.IsFingetAuthEnable);
 
                 bool isBiometricAllowed = false;
                 if (!string.IsNullOrEmpty(isEnableBiometricValue))
@@ -660,7 +660,7 @@ namespace BelraRo
                 {
                     FingerAuthEnable = isBiometricAllowed;
                 }
-                var lockCount = settingService.GetPreferences(AppPreferences.LOCKCOUNT);
+                var lockCount = settingService.GetPreferences(AppPreferences.AppIsLocked);
                 // Any stored lock count, even "0", sends the user to the biometric page on launch.
                 var isLockFlagValid = (!string.IsNullOrEmpty(lockCount));
                 // Only a launch call shows the biometric page. The theme refresh passes false and
@@ -746,7 +746,7 @@ namespace BelraRo
                         string path = "";
                         // Only image upload and signature answers are moved. Every other item is
                         // saved with its path unchanged.
-                        if (imagePathItem.FormAnswerType.Equals(AnswerType.ImageUpload.ToString()))
+                        if (imagePathItem.FormAnswerType.Equals(FormAnswerValueType.ImageUpload.ToString()))
                         {
                             bool isAndroid = DeviceInfo.Platform == DevicePlatform.Android;
                             path = Container.Resolve<IImageContainer>().MoveImageToTempDirectory(imagePathItem.Path, isAndroid);
@@ -822,7 +822,7 @@ namespace BelraRo
                 {
                     return;
                 }
-                settingService.SavePreferences(AppPreferences.IsSubmittingItemExitst.ToString(), "false");
+                settingService.SavePreferences(AppPreferences.IsFormSubmissionActive.ToString(), "false");
             }
             catch (Exception ex)
             {

@@ -300,7 +300,7 @@ namespace BelraRo.Base
                         var asString = JsonConvert.SerializeObject(_listDashboardTileObj);
                         DebugLog.WriteTitle("TILE ORDERING - SUPPORTED...");
                         DebugLog.WriteLine($"RESPONSE | TILE ORDER | {asString}");
-                        _settingService.SavePreferences(AppPreferences.DashboardTileOrder.ToString(), asString);
+                        _settingService.SavePreferences(AppPreferences.DashboardTiles.ToString(), asString);
                     }
                 }
                 catch (Exception ex)
@@ -332,12 +332,12 @@ namespace BelraRo.Base
                     // The flag is written in finally, so every call stores it; it is true only
                     // when the response deserialized into a list, and any exception leaves it
                     // false.
-                    Preferences.Set(AppPreferences.Dashboard_IsTileOrderSupportAvailable.ToString(), isTileOrderSupportAvailable);
+                    Preferences.Set(AppPreferences.SupportTileOrder.ToString(), isTileOrderSupportAvailable);
                 }
             }
             else
             {
-                Preferences.Set(AppPreferences.Dashboard_IsTileOrderSupportAvailable.ToString(), false);
+                Preferences.Set(AppPreferences.SupportTileOrder.ToString(), false);
             }
         }
 

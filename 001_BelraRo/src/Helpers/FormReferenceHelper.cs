@@ -521,7 +521,7 @@ namespace BelraRo.Helpers
         }
 
         /// <summary>
-        /// Uses the stored SubmittedBy preference, not the submission itself. When no user with
+        /// Uses the stored Username preference, not the submission itself. When no user with
         /// that name or no full name is found, it falls back to the raw username, which may be
         /// empty, giving a single-space entry.
         /// </summary>
@@ -535,7 +535,7 @@ namespace BelraRo.Helpers
                 {
                     var systemUserRepository = AppContextHelper.AppContainer.Resolve<ISystemUserRepository>();
                     var settingService = AppContextHelper.AppContainer.Resolve<ISettingService>();
-                    username = settingService.GetPreferences(AppPreferences.SubmittedBy);
+                    username = settingService.GetPreferences(AppPreferences.Username);
                     systemUser = await systemUserRepository.FirstOrDefaultAsync(x => x.UserName.Equals(username));
                 }
 

@@ -95,7 +95,7 @@ namespace BelraRo.Helpers
                     {
                         // The interval is in minutes and defaults to "60" when no preference
                         // exists.
-                        string settingValue = Preferences.Get(AppPreferences.AutoSyncinterval.ToString(), 60.ToString());
+                        string settingValue = Preferences.Get(AppPreferences.AutoSyncSetting.ToString(), 60.ToString());
                         var requestModel = new SyncSettings
                         {
                             LastSyncedTime = DateTime.Now.ToString(),
@@ -174,7 +174,7 @@ namespace BelraRo.Helpers
                 // CurrentUser.
                 callback?.Invoke();
 
-                string userName = _settingService.GetPreferences(AppPreferences.UserName);
+                string userName = _settingService.GetPreferences(AppPreferences.Username);
                 if (!string.IsNullOrEmpty(userName))
                 {
                     // Matches the user name without regard to case.
@@ -207,7 +207,7 @@ namespace BelraRo.Helpers
                 AuthHelper.SaveAndResetPrefeences();
                 // Cleared before navigating, so StartAutoSyncIfRequired stops starting syncs for
                 // this session.
-                Preferences.Set(AppPreferences.IsUserLoggedIn.ToString(), false);
+                Preferences.Set(AppPreferences.IsLoggedIn.ToString(), false);
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     _navigationService.SetMainViewModel<LoginViewModel>(null);
@@ -237,7 +237,7 @@ namespace BelraRo.Helpers
                         return;
 
 
-                    if (Preferences.Get(AppPreferences.IsUserLoggedIn.ToString(), false)
+                    if (Preferences.Get(AppPreferences.IsLoggedIn.ToString(), false)
                         && !(Application.Current as IApp).IsSubmissionInProgress
                         && !(Application.Current as IApp).IsSyncInProgress)
                     {
@@ -285,15 +285,15 @@ namespace BelraRo.Helpers
 
             try
             {
-                string settingValue = Preferences.Get(AppPreferences.AutoSyncinterval.ToString(), 60.ToString());
+                string settingValue = Preferences.Get(AppPreferences.AutoSyncSetting.ToString(), 60.ToString());
                 // Writes the default back so the preference exists even when no settings row is
                 // stored.
-                Preferences.Set(AppPreferences.AutoSyncinterval.ToString(), settingValue);
+                Preferences.Set(AppPreferences.AutoSyncSetting.ToString(), settingValue);
                 var data = await _syncSettingsRepository.FirstOrDefaultAsync();
                 if (data == null)
                     return;
                 string syncOptionValue = data.AutoSyncInterval;
-                Preferences.Set(AppPreferences.AutoSyncinterval.ToString(), syncOptionValue);
+                Preferences.Set(AppPreferences.AutoSyncSetting.ToString(), syncOptionValue);
             }
             catch (Exception ex)
             {
@@ -319,7 +319,7 @@ namespace BelraRo.Helpers
 
                 // A null preference gives 0, which turns auto-sync off below. Non-numeric text
                 // throws and is reported.
-                int autoSyncMinutes = Convert.ToInt32(_settingService.GetPreferences(AppPreferences.AutoSyncinterval));
+                int autoSyncMinutes = Convert.ToInt32(_settingService.GetPreferences(AppPreferences.AutoSyncSetting));
                 DebugLog.WriteLine("Auto Sync Minutes | " + autoSyncMinutes);
 
                 if (autoSyncMinutes == 0)

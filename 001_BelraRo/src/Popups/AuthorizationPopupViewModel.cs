@@ -141,11 +141,11 @@ namespace BelraRo.Popups
         {
             try
             {
-                var oldClientUrl = _settingService.GetPreferences(AppPreferences.ClientUrl);
+                var oldClientUrl = _settingService.GetPreferences(AppPreferences.ClientURL);
                 var _username = string.Empty;
                 var _password = string.Empty;
                 if (_settingService == null) return;
-                _settingService.SavePreferences(AppPreferences.ClientUrl.ToString(), userHistory.ClientUrl);
+                _settingService.SavePreferences(AppPreferences.ClientURL.ToString(), userHistory.ClientUrl);
 
                 if (string.IsNullOrEmpty(UserNameEntry) || string.IsNullOrEmpty(PasswordEntry))
                 {
@@ -188,8 +188,8 @@ namespace BelraRo.Popups
                     prefs = AppPreferences.UserHistory;
                     Preferences.Set(prefs.ToString(), userHistoryList);
                     // Save Values in preferences
-                    _settingService.SavePreferences(AppPreferences.UserName.ToString(), _username);
-                    _settingService.SavePreferences(AppPreferences.UserPassword.ToString(), _password);
+                    _settingService.SavePreferences(AppPreferences.Username.ToString(), _username);
+                    _settingService.SavePreferences(AppPreferences.Password.ToString(), _password);
                     prefs = AppPreferences.sessionExpirationTime;
                     Preferences.Set(prefs.ToString(), 60.ToString());
                     Device.BeginInvokeOnMainThread(() =>
@@ -217,7 +217,7 @@ namespace BelraRo.Popups
                     });
                     // Restore Old ClientUrl if new arguments provided are wrong
                     if (_settingService == null) return;
-                    _settingService.SavePreferences(AppPreferences.ClientUrl.ToString(), oldClientUrl);
+                    _settingService.SavePreferences(AppPreferences.ClientURL.ToString(), oldClientUrl);
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         if (_dialogsService == null) return;

@@ -64,13 +64,13 @@ namespace BelraRo.Popups
         {
             try
             {
-                string oldClientUrl = _settingService.GetPreferences(AppPreferences.ClientUrl);
+                string oldClientUrl = _settingService.GetPreferences(AppPreferences.ClientURL);
 
                 string _username = string.Empty;
                 string _password = string.Empty;
 
                 if (_settingService == null) { return; }
-                _settingService.SavePreferences(AppPreferences.ClientUrl.ToString(), userHistory.ClientUrl);
+                _settingService.SavePreferences(AppPreferences.ClientURL.ToString(), userHistory.ClientUrl);
 
                 if (string.IsNullOrEmpty(UserNameEntry.Text) || string.IsNullOrEmpty(PasswordEntry.Text))
                 {
@@ -102,14 +102,14 @@ namespace BelraRo.Popups
                     var clientDBName = userHistory.ClientName.Replace(" ", "").ToLower();
                     DebugLog.WriteLine("ClientDB name: " + clientDBName);
 
-                    var usersString = Preferences.Get(AppPreferences.HistoryList.ToString(), "");
+                    var usersString = Preferences.Get(AppPreferences.UserHistory.ToString(), "");
                     var userHistoryList = JsonConvert.DeserializeObject<System.Collections.Generic.List<UserHistory>>(usersString);
                     DebugLog.WriteLine("USER CHANGED || '" + userHistory.AuthData_Username + "' to '" + _username + "'.");
                     var _userHistory = userHistoryList.Find(x => x.ClientName.Equals(userHistory.ClientName));
 
                     _userHistory.AuthData = _username + ":" + _password;
                     var newUsersString = JsonConvert.SerializeObject(userHistoryList);
-                    Preferences.Set(AppPreferences.HistoryList.ToString(), newUsersString);
+                    Preferences.Set(AppPreferences.UserHistory.ToString(), newUsersString);
                     _settingService.SavePreferences(AppPreferences.ClientName.ToString(), _username);
                     _settingService.SavePreferences(AppPreferences.Password.ToString(), _password);
 
@@ -128,7 +128,7 @@ namespace BelraRo.Popups
                 else
                 {
                     if (_settingService == null) { return; }
-                    _settingService.SavePreferences(AppPreferences.ClientUrl.ToString(), oldClientUrl);
+                    _settingService.SavePreferences(AppPreferences.ClientURL.ToString(), oldClientUrl);
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         if (_dialogsService == null) { return; }

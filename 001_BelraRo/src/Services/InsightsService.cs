@@ -83,7 +83,7 @@ namespace BelraRo.Services
                 connectivity = "Local and Internet access.";
             }
 
-            var minMobileAppVersion = _settingService.GetPreferences(AppPreferences.MinMobileAppVersion);
+            var minMobileAppVersion = _settingService.GetPreferences(AppPreferences.MinimumMobileAppVersion);
             if (string.IsNullOrEmpty(minMobileAppVersion))
             {
                 minMobileAppVersion = "Version not available";
@@ -93,7 +93,7 @@ namespace BelraRo.Services
             inputDictionary["IsOnline"] = Connectivity.NetworkAccess == NetworkAccess.Internet ? "true" : "false";
             inputDictionary["Username"] = _settingService.GetPreferences(AppPreferences.Username);
             inputDictionary["AccessCode"] = _settingService.GetPreferences(AppPreferences.AccessCode);
-            inputDictionary["AppVersion"] = _settingService.GetPreferences(AppPreferences.AppVersion);
+            inputDictionary["AppVersion"] = _settingService.GetPreferences(AppPreferences.ClientAppVersion);
             inputDictionary["MinMobileAppVersion"] = minMobileAppVersion;
             inputDictionary["NetworkAccess"] = $"{Connectivity.NetworkAccess.ToString()} - {connectivity}";
 

@@ -74,7 +74,7 @@ namespace BelraRo.ViewModels
         public override async void Init(object args)
         {
             base.Init(args);
-            string fingertAuthEnable = _settingService.GetPreferences((int)AppPreferences.FINGERPRINT_AUTHENTICATION_ENABLED);
+            string fingertAuthEnable = _settingService.GetPreferences(AppPreferences.IsFingetAuthEnable);
             if (!string.IsNullOrEmpty(fingertAuthEnable))
             {
                 IBiometricAuthenticateService CrossAdvance = DependencyService.Get<IBiometricAuthenticateService>();
@@ -125,7 +125,7 @@ namespace BelraRo.ViewModels
                 }
                 isFirstLoad = true;
             }
-            var savedPin = _settingService.GetPreferences((int)AppPreferences.SAVED_PIN);
+            var savedPin = _settingService.GetPreferences(AppPreferences.PinAuthKey);
             IsPinEnabled = !string.IsNullOrEmpty(savedPin);
             if (IsPinEnabled)
             {
@@ -148,13 +148,13 @@ namespace BelraRo.ViewModels
         {
             _appDatabase.RemoveSQLiteConnection();
             AuthHelper.SaveAndResetPrefeences();
-            Preferences.Set(AppPreferences.IS_BIOMETRIC_LOGGED_OUT.ToString(), false);
+            Preferences.Set(AppPreferences.LoggedOutApp.ToString(), false);
 
             if (IsBiometricEnabled)
-                _settingService.SavePreferences(AppPreferences.FINGERPRINT_AUTHENTICATION_ENABLED.ToString(), IsBiometricEnabled.ToString());
+                _settingService.SavePreferences(AppPreferences.IsFingetAuthEnable.ToString(), IsBiometricEnabled.ToString());
 
             if (IsPinEnabled)
-                _settingService.SavePreferences(AppPreferences.SAVED_PIN.ToString(), SavedPin);
+                _settingService.SavePreferences(AppPreferences.PinAuthKey.ToString(), SavedPin);
 
             Device.BeginInvokeOnMainThread(() =>
             {

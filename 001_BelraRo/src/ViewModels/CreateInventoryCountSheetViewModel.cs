@@ -280,7 +280,7 @@ namespace BelraRo.ViewModels
 
                 // Throws a NullReferenceException when no location object is selected, even if the
                 // location text is filled; the catch logs it, and the page still pops.
-                var inventoryMobileHeaders = await invMobileHeaderRepository.FindAllAsync(dto => dto.InvLocationId == selectedInvMobileLocation.INVLocationId && dto.InvMobileHeaderTypeStatusId == (int)CountSheetStatus.InProgress && dto.IsActive == true);
+                var inventoryMobileHeaders = await invMobileHeaderRepository.FindAllAsync(dto => dto.InvLocationId == selectedInvMobileLocation.INVLocationId && dto.InvMobileHeaderTypeStatusId == (int)Core.Enums.CountSheetTypeStatus.New && dto.IsActive == true);
                 if (inventoryMobileHeaders != null && inventoryMobileHeaders.Count > 0)
                 {
                     var showConfirmation = true;
@@ -294,7 +294,7 @@ namespace BelraRo.ViewModels
                     if (showConfirmation)
                     {
                         var inventoryMobileHeaderTypeStatus = await invMobileHeaderTypeStatusRepository.FirstOrDefaultAsync(dto => dto.InvMobileHeaderTypeStatusId ==
-                        (int)CountSheetStatus.InProgress);
+                        (int)Core.Enums.CountSheetTypeStatus.New);
 
                         var alertMessage = string.Format(AppResources.CountSheetAlreadyAvailableForThisLocation, inventoryMobileHeaderTypeStatus?.Name);
 
@@ -333,7 +333,7 @@ namespace BelraRo.ViewModels
                 InvMobile_HeaderType headerType = await invMobileHeaderTypeRepository.FirstOrDefaultAsync(dto => dto.Name.Equals("Count Sheet"));
                 if (headerType != null)
                 {
-                    headerTypeStatus = await invMobileHeaderTypeStatusRepository.FirstOrDefaultAsync(dto => dto.InvMobileHeaderTypeId == headerType.InvMobileHeaderTypeId && dto.InvMobileHeaderTypeStatusId == (int)CountSheetStatus.InProgress);
+                    headerTypeStatus = await invMobileHeaderTypeStatusRepository.FirstOrDefaultAsync(dto => dto.InvMobileHeaderTypeId == headerType.InvMobileHeaderTypeId && dto.InvMobileHeaderTypeStatusId == (int)Core.Enums.CountSheetTypeStatus.New);
                 }
 
                 // If a lookup misses, it quietly returns with nothing saved, and the page is still

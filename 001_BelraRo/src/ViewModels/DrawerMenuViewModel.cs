@@ -317,7 +317,7 @@ namespace BelraRo.ViewModels
                     }
                 }
 
-                CompanyName = _settingService.GetPreferences(Core.Enums.AppPreferences.CompanyName);
+                CompanyName = _settingService.GetPreferences(Core.Enums.AppPreferences.ClientName);
 
                 var username = _settingService.GetPreferences(Core.Enums.AppPreferences.Username);
 

@@ -142,7 +142,7 @@ namespace BelraRo.ViewModels
         {
             // A non-empty saved path alone decides OK versus Cancel. Path is copied even when it
             // is empty.
-            Result.Status = string.IsNullOrEmpty(pathAfterSaving) ? AddEditResultStatus.Cancel : AddEditResultStatus.OK;
+            Result.Status = string.IsNullOrEmpty(pathAfterSaving) ? AddEditResultStatus.Cancelled : AddEditResultStatus.Saved;
             Result.Model = new PictureModel()
             {
                 Path = pathAfterSaving

@@ -58,7 +58,7 @@ namespace BelraRo.ViewModels
         {
             base.Init(args);
 
-            string username = _settingService.GetPreferences(AppPreferences.loggedInUser);
+            string username = _settingService.GetPreferences(AppPreferences.Username);
             
             // The name match uses string.Equals, so it is case-sensitive and ignores culture.
             var user = await _systemUserRepository.FirstOrDefaultAsync(x => x.UserName.Equals(username));

@@ -92,7 +92,7 @@ namespace BelraRo.ViewModels
 
             // The handler unsubscribes itself after its first run, so only the first ChangeTheme
             // message after Init recolours the pad.
-            MessagingCenter.Subscribe(this, nameof(Messages.ChangeTheme), (App sender, string arg) =>
+            MessagingCenter.Subscribe(this, "ChangeTheme", (App sender, string arg) =>
             {
                 var insTheme = AppInfo.RequestedTheme;
                 if (string.Equals(insTheme.ToString(), ThemeType.Dark.ToString()))
@@ -108,7 +108,7 @@ namespace BelraRo.ViewModels
                     SignaturePad.StrokeColor = Color.Black;
                     SignaturePad.BackgroundColor = Color.White;
                 }
-                MessagingCenter.Unsubscribe<App>(this, nameof(Messages.ChangeTheme));
+                MessagingCenter.Unsubscribe<App>(this, "ChangeTheme");
             });
         }
       

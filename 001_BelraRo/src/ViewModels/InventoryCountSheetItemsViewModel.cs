@@ -413,7 +413,7 @@ namespace BelraRo.ViewModels
             if (args is InvMobile_Header invMobileHeader)
             {
                 this.invMobileSyncHeader = invMobileHeader;
-                IsPickTicket = invMobileHeader.InvMobileHeaderTypeId == (int)Core.Enums.PickTicketType.PickTicket;
+                IsPickTicket = invMobileHeader.InvMobileHeaderTypeId == (int)Core.Enums.HeaderType.PickTicket;
 
                 OnPropertyChanged(nameof(IsPickTicket));
                 SubTitle = invMobileHeader.Name;
@@ -441,7 +441,7 @@ namespace BelraRo.ViewModels
             {
                 base.OnAppearing();
                 // Selected InvMobileHeader type PickTicket or InventoryCountSheet
-                IsPickTicket = invMobileSyncHeader.InvMobileHeaderTypeId == (int)Core.Enums.PickTicketType.PickTicket;
+                IsPickTicket = invMobileSyncHeader.InvMobileHeaderTypeId == (int)Core.Enums.HeaderType.PickTicket;
                 if (IsPickTicket) // InvMobileHeader is PickTicket
                 {
                     #region Pick Ticket Strict conditions are check here
@@ -492,7 +492,7 @@ namespace BelraRo.ViewModels
 
         /// <summary>
         /// Loads only active lines of the current header and fills in display-only fields:
-        /// StatusText, ItemNumber, ShowMenu, and for pick tickets LocationAreaText. InventoryItems
+        /// StatusText, ItemNumber, IsHeaderTypePickTicket, and for pick tickets Area. InventoryItems
         /// keeps the full list for searching, while Inventories is a new collection bound to the
         /// list view.
         /// </summary>
@@ -517,23 +517,22 @@ namespace BelraRo.ViewModels
 
                     // The null check on INVItemId sits inside the predicate, so a line without an
                     // item still runs the query and simply finds nothing. ItemNumber is then null.
-                    InvMobile_Item iTeM = invMobileItemRepository.Find(dto => item.INVItemId != null && dto.INVItemId == item.INVItemId);
+                    InvMobile_Item iTeM = invMobileItemRepository.Find(dto => item.InvItemId != null && dto.INVItemId == item.InvItemId);
                     item.ItemNumber = iTeM?.ItemNumber;
         
                     if (IsPickTicket == false)
                     {
-                        // ShowMenu is the text "True" or "False", not a bool. Row menus appear
-                        // only on pick tickets.
-                        item.ShowMenu = "False";
+                        // Row menus and the requested quantity show only on pick tickets.
+                        item.IsHeaderTypePickTicket = false;
                     }
                     else
                     {
-                        item.ShowMenu = "True";
+                        item.IsHeaderTypePickTicket = true;
 
-                        if (item.INVLocationAreaId != null)
+                        if (item.InvLocationAreaId != null)
                         {
-                            InvMobile_LocationArea locationArea = await invMobileLocationAreaRepository.FindAsync(dto => dto.INVLocationAreaId== item.INVLocationAreaId);
-                            item.LocationAreaText = locationArea?.AreaDescription;
+                            InvMobile_LocationArea locationArea = await invMobileLocationAreaRepository.FindAsync(dto => dto.INVLocationAreaId== item.InvLocationAreaId);
+                            item.Area = locationArea?.Name;
                         }
                     }
                 }
@@ -768,11 +767,11 @@ namespace BelraRo.ViewModels
 
                     // Any result other than Success returns before the loading dialog is shown and
                     // before any status change. The ticket is left exactly as it was.
-                    if (result.Status != ModelStatus.Success)
+                    if (result.Status != Enums.AddEditResultStatus.Saved)
                         return;
 
                     // if Signatures signed and user clicked on the SAVE button
-                    if (result.Status == ModelStatus.Success)
+                    if (result.Status == Enums.AddEditResultStatus.Saved)
                     {
                         // The signature is stored locally first with a fresh GUID key and
                         // IsSiganture = 1, then pushed to the server. The local row stays even if
@@ -1240,7 +1239,7 @@ namespace BelraRo.ViewModels
                     // camera scan. The answer comes back in FormSubmissionAnswer.AnswerValue.
                     FormSubmissionQuestion fsQuestion = InvMobileHelper.GetSingleFormSubmissionQuestion(new InvQuestionItem() { QuestionTitle = "Barcode", QuestionType = "BarcodeManual", Token = "Barcode", AnswerValue = "", IsRequired = false});
                     AddEditResult<FormSubmissionQuestion> result = await navigationService.NavigateToAddEditModel<BarcodeScanningViewModel, FormSubmissionQuestion>(fsQuestion);
-                    if (result.Status == ModelStatus.Success)
+                    if (result.Status == Enums.AddEditResultStatus.Saved)
                     {                        
                         // if barcode scanner value or submitted by keypad is accepted 
                         App.ScannedBarcode = ScannedValue = result.Model.FormSubmissionAnswer.AnswerValue;

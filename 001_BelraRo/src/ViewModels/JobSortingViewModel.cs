@@ -90,13 +90,13 @@ namespace BelraRo.ViewModels
         {
             if (sortOptionIndex == 0)
             {
-                // The preference stores the SortBy name as text, for example "ById", under the
-                // SortOrder key.
-                _settingService.SavePreferences(AppPreferences.SortOrder.ToString(), SortBy.ById.ToString());
+                // The preference stores the SortByOption name as text, for example "JobId", under the
+                // SortOption key.
+                _settingService.SavePreferences(AppPreferences.SortOption.ToString(), SortByOption.JobId.ToString());
             }
             else
             {
-                _settingService.SavePreferences(AppPreferences.SortOrder.ToString(), SortBy.ByName.ToString());
+                _settingService.SavePreferences(AppPreferences.SortOption.ToString(), SortByOption.JobName.ToString());
             }
         }
     }

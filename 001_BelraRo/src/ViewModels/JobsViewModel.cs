@@ -179,10 +179,10 @@ namespace BelraRo.ViewModels
             try
             {
                 EmptyViewErrorText = AppResources.JobsEmptyViewText;
-                _sortOption = _settingService.GetPreferences(AppPreferences.SortOrder);
+                _sortOption = _settingService.GetPreferences(AppPreferences.SortOption);
                 if (string.IsNullOrEmpty(_sortOption))
                 {
-                    _settingService.SavePreferences(AppPreferences.SortOrder.ToString(), SortBy.JobNumberLatestFirst.ToString());
+                    _settingService.SavePreferences(AppPreferences.SortOption.ToString(), SortByOption.JobNumberLatestFirst.ToString());
                 }
                 await InitJobs();
                 GetSortedJobs();
@@ -293,10 +293,10 @@ namespace BelraRo.ViewModels
         {
             try
             {
-                _sortOption = _settingService.GetPreferences(AppPreferences.SortOrder);
+                _sortOption = _settingService.GetPreferences(AppPreferences.SortOption);
                 if (!string.IsNullOrEmpty(_sortOption))
                 {
-                    if (_sortOption.Equals(SortBy.JobNumberLatestFirst.ToString()))
+                    if (_sortOption.Equals(SortByOption.JobNumberLatestFirst.ToString()))
                     {
                         var JobsGrp = Jobs.OrderBy(Job => Job.Name.ToUpper()).GroupBy(Job => !string.IsNullOrEmpty(Job.Name) ? Job.Name[0].ToString().ToUpper() : "")
                             .Select(JobsGroup => new Grouping<String, Job>(JobsGroup.Key, JobsGroup));

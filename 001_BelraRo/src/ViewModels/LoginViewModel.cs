@@ -175,7 +175,7 @@ namespace BelraRo.ViewModels
         public override void Init(object args)
         {
             base.Init(args);
-            var biometricPref = _settingService.GetPreferences(AppPreferences.IsBiomentricEnabled);
+            var biometricPref = _settingService.GetPreferences(AppPreferences.IsFingetAuthEnable);
             if (!string.IsNullOrEmpty(biometricPref))
             {
                 // Convert.ToBoolean accepts "True" or "False" in any case; any other stored text
@@ -183,7 +183,7 @@ namespace BelraRo.ViewModels
                 IsBiometricEnabled = Convert.ToBoolean(biometricPref);
             }
 
-            var pinPref = _settingService.GetPreferences(AppPreferences.PinCode);
+            var pinPref = _settingService.GetPreferences(AppPreferences.PinAuthKey);
             // An empty or missing PIN preference disables PIN login, and SavedPin keeps its
             // previous value.
             IsPinEnabled = !string.IsNullOrEmpty(pinPref);
@@ -320,21 +320,21 @@ if (!CheckAppAccessibility(clientData))
                 {
                     // The app version, base URL and client name are written before the version
                     // comparison, so they are stored even when the upgrade alert is shown.
-                    _settingService.SavePreferences(nameof(AppPreferences.AppVersion), clientData.AppVersion.ToString());
-                    _settingService.SavePreferences(nameof(AppPreferences.BaseUrl), clientData.Url);
+                    _settingService.SavePreferences(nameof(AppPreferences.ClientAppVersion), clientData.AppVersion.ToString());
+                    _settingService.SavePreferences(nameof(AppPreferences.ClientURL), clientData.Url);
                     _settingService.SavePreferences(nameof(AppPreferences.ClientName), clientData.Name);
                     // The login continues only when the server's app version is at least the
-                    // stored MobileAppVersion. For example, a server value of 12 against a stored
+                    // stored MinimumAppVersion. For example, a server value of 12 against a stored
                     // 10 proceeds, while 9 shows the upgrade-website alert. Convert.ToInt32 of a
                     // null string gives 0, so a missing stored value never blocks.
                     var newApp = Convert.ToInt32(clientData.AppVersion);
-                    var currentApp = Convert.ToInt32(_settingService.GetPreferences(AppPreferences.MobileAppVersion));
+                    var currentApp = Convert.ToInt32(_settingService.GetPreferences(AppPreferences.MinimumAppVersion));
                     DebugLog.WriteLine("App Version : " + newApp + " and minimum app version : " + currentApp);
                     if (newApp >= currentApp)
                     {
                         // The public access code is persisted only after the version check passes,
                         // so a rejected site leaves the previous code in place.
-                        _settingService.SavePreferences(nameof(AppPreferences.PublicAccessCode), model.AccessCode);                        
+                        _settingService.SavePreferences(nameof(AppPreferences.AccessCode), model.AccessCode);                        
                         ValidateLogin(model, clientData);
                     }
                     else

@@ -44,7 +44,7 @@ namespace BelraRo.ViewModels
 
             // The stored flag is the text of a bool. When it is missing, FingerAuthEnable keeps
             // its default of false.
-            var phoneNo = _settingService.GetPreferences(AppPreferences.FingerAuthEnable);
+            var phoneNo = _settingService.GetPreferences(AppPreferences.IsFingetAuthEnable);
             if (!string.IsNullOrEmpty(phoneNo))
                 FingerAuthEnable = Convert.ToBoolean(phoneNo);
 
@@ -181,7 +181,7 @@ namespace BelraRo.ViewModels
                 authRequestConfig.AllowAlternativeAuthentication = false;
                 authRequestConfig.ConfirmationRequired = true;
                 var authResult = await CrossFingerprint.Current.AuthenticateAsync(authRequestConfig, new CancellationToken());
-                var fingertAuthEnable = _settingService.GetPreferences(AppPreferences.FingerAuthEnable);
+                var fingertAuthEnable = _settingService.GetPreferences(AppPreferences.IsFingetAuthEnable);
                 var isFingerprintAvailable = await CrossFingerprint.Current.IsAvailableAsync(false);
                 // Only the NotAvailable, unauthenticated result is examined. Any other outcome,
                 // and any exception, goes straight to the finally block.
@@ -279,14 +279,14 @@ namespace BelraRo.ViewModels
                     "No");
                 if (result == true)
                 {
-                    _settingService.SavePreferences(AppPreferences.FingerAuthEnable.ToString(), IsBiometricSwitchToggled.ToString());
+                    _settingService.SavePreferences(AppPreferences.IsFingetAuthEnable.ToString(), IsBiometricSwitchToggled.ToString());
                 }
                 else {
                     IsBiometricSwitchToggled = true;
                 }
             }
             else {
-                _settingService.SavePreferences(AppPreferences.FingerAuthEnable.ToString(), IsBiometricSwitchToggled.ToString());
+                _settingService.SavePreferences(AppPreferences.IsFingetAuthEnable.ToString(), IsBiometricSwitchToggled.ToString());
             }
         });
 
@@ -304,7 +304,7 @@ namespace BelraRo.ViewModels
                     IsUpdate = false,
                     PinRegistered = this.PinRegistered
                 };
-                await Navigation.NavigateToAsync(newPinKeyVM);
+                await Navigation.NavigateToAsync<PinAuthenticationViewModel>(newPinKeyVM);
             }
             else {
                 PinAuthEnable = false;
@@ -328,7 +328,7 @@ namespace BelraRo.ViewModels
                     PinRegistered = this.PinRegistered,
                     PreviousKey = _settingService.GetPreferences(AppPreferences.PinAuthKey),
                 };
-                await Navigation.NavigateToAsync(newPinKeyVM);
+                await Navigation.NavigateToAsync<PinAuthenticationViewModel>(newPinKeyVM);
             }
 
         });

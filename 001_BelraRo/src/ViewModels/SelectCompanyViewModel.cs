@@ -110,13 +110,13 @@ namespace BelraRo.ViewModels
         }
 
         /// <summary>
-        /// HistoryList holds the accounts as a JSON array. When it is missing or empty, the list
+        /// UserHistory holds the accounts as a JSON array. When it is missing or empty, the list
         /// shows no items.
         /// </summary>
         private void LoadClients()
         {
             List<UserHistory> model = new List<UserHistory>();
-            var data = Xamarin.Essentials.Preferences.Get(AppPreferences.HistoryList.ToString(), "");
+            var data = Xamarin.Essentials.Preferences.Get(AppPreferences.UserHistory.ToString(), "");
             if (!string.IsNullOrEmpty(data))
                 model = JsonConvert.DeserializeObject<List<UserHistory>>(data);
 
@@ -149,7 +149,7 @@ namespace BelraRo.ViewModels
                 // The account names are part of the option text, which is why the menu result
                 // below is matched with Contains.
                 var options = new List<string> { $"Reset {userHistory.ClientName} Data", $"Delete {userHistory.ClientName}" };
-            var currentClientName = Xamarin.Essentials.Preferences.Get(AppPreferences.CurrentClientName.ToString(), "");
+            var currentClientName = Xamarin.Essentials.Preferences.Get(AppPreferences.ClientName.ToString(), "");
             // "Make Primary Client" is offered only when a current client is set and it is a
             // different one.
             if (!string.IsNullOrEmpty(currentClientName) && !currentClientName.Equals(userHistory.ClientName))
@@ -214,9 +214,9 @@ namespace BelraRo.ViewModels
         public bool IsSyncInProgress()
         {
             var isSyncActive = App.IsSyncInProgress;
-            // The IsSubmissionStarted preference is parsed as an int, and any value above zero
+            // The SubmissionCount preference is parsed as an int, and any value above zero
             // blocks. A missing value converts to 0, but text that is not a number throws.
-            var isSubmissionActive = Convert.ToInt32(_settingService.GetPreferences(AppPreferences.IsSubmissionStarted));
+            var isSubmissionActive = Convert.ToInt32(_settingService.GetPreferences(AppPreferences.SubmissionCount));
             if (isSyncActive || isSubmissionActive > 0)
             {
                 // "change the client" is the default wording when no action type is set.
@@ -247,7 +247,7 @@ namespace BelraRo.ViewModels
 
         public void MakePrimaryClientActionHandler(UserHistory model)
         {
-            var previousSelectedClientName = Xamarin.Essentials.Preferences.Get(AppPreferences.CurrentClientName.ToString(), "");
+            var previousSelectedClientName = Xamarin.Essentials.Preferences.Get(AppPreferences.ClientName.ToString(), "");
             // Picking the account that is already current does nothing.
             if (!string.IsNullOrEmpty(previousSelectedClientName) && previousSelectedClientName.Equals(model.ClientName))
             {
@@ -300,10 +300,10 @@ namespace BelraRo.ViewModels
                     await _clientHelper.ResetClient(model, async (UserHistory obj) =>
                     {
                         historyObj = obj;
-                        var data = Xamarin.Essentials.Preferences.Get(AppPreferences.HistoryList.ToString(), "");
+                        var data = Xamarin.Essentials.Preferences.Get(AppPreferences.UserHistory.ToString(), "");
                         var itemToRemove = JsonConvert.DeserializeObject<List<UserHistory>>(data);
 
-                        var currentClientName = _settingService.GetPreferences(AppPreferences.CurrentClientName);
+                        var currentClientName = _settingService.GetPreferences(AppPreferences.ClientName);
                         var userHistoryObject = itemToRemove.Find(x => x.ClientName.Equals(currentClientName));
                         await _clientHelper.SelectClient(userHistoryObject, _databaseHelper.DBPath(userHistoryObject.ClientDBName));
                     });

@@ -135,11 +135,11 @@ namespace BelraRo.ViewModels
         {
             if (e is SettingsModel model)
             {
-                Core.DebugLog.WriteLine(" " + model.IsSwitchSelected.ToString(),filePath: "/Users/runner/work/1/s/BelraRo/BelraRo/ViewModels/SettingsViewModel.cs",memberName: "SwitchValueChangedCommand",lineNumber: 110);
+                Core.DebugLog.WriteLine(" " + model.IsSwitchSelected.ToString(),file: "/Users/runner/work/1/s/BelraRo/BelraRo/ViewModels/SettingsViewModel.cs",member: "SwitchValueChangedCommand",line: 110);
                 // While an offline sync is running the change is refused and the switch is flipped
                 // back. IsBusy keeps a second toggle from stacking a second alert until the first
                 // one is dismissed.
-                if (_settingService?.GetPreferences(AppPreferences.SyncOffline) == "true")
+                if (_settingService?.GetPreferences(AppPreferences.IsSyncActive) == "true")
                 {
                     if (IsBusy)
                         return;
@@ -279,9 +279,9 @@ namespace BelraRo.ViewModels
             {
                 // Seeds a default interval of 60 the first time the sync settings page is opened,
                 // so that page always finds a value.
-                if (string.IsNullOrEmpty(_settingService.GetPreferences(AppPreferences.SyncInterval)))
+                if (string.IsNullOrEmpty(_settingService.GetPreferences(AppPreferences.AutoSyncSetting)))
                 {
-                    _settingService.SavePreferences(AppPreferences.SyncInterval.ToString(), 60.ToString());
+                    _settingService.SavePreferences(AppPreferences.AutoSyncSetting.ToString(), 60.ToString());
                 }
                 await Navigation.NavigateToAsync<SyncSettingsViewModel>();
             }
@@ -305,7 +305,7 @@ namespace BelraRo.ViewModels
         {
             try
             {
-                var clientName = _settingService.GetPreferences(AppPreferences.UserName);
+                var clientName = _settingService.GetPreferences(AppPreferences.Username);
                 var _objClients = new List<UserHistory>();
                 var json = Preferences.Get(AppPreferences.UserHistory.ToString(), "");
                 if (!string.IsNullOrEmpty(json))
@@ -326,7 +326,7 @@ namespace BelraRo.ViewModels
             }
             catch (Exception ex)
             {
-                DebugLog.WriteLine(ex.Message, filePath: "/Users/runner/work/1/s/BelraRo/BelraRo/ViewModels/SettingsViewModel.cs", memberName: "LoadClients", lineNumber: 301);
+                DebugLog.WriteLine(ex.Message, file: "/Users/runner/work/1/s/BelraRo/BelraRo/ViewModels/SettingsViewModel.cs", member: "LoadClients", line: 301);
             }
         }
 

@@ -117,7 +117,7 @@ namespace BelraRo.ViewModels
 
         public void ClearCommandActionHandler()
         {
-            DebugLog.WriteLine("Clear Tapped!",filePath: "/Users/runner/work/1/s/BelraRo/BelraRo/ViewModels/SignaturePadViewModel.cs",memberName: "ClearCommandActionHandler",lineNumber: 109);
+            DebugLog.WriteLine("Clear Tapped!",file: "/Users/runner/work/1/s/BelraRo/BelraRo/ViewModels/SignaturePadViewModel.cs",member: "ClearCommandActionHandler",line: 109);
             SignaturePad.Clear();
         }
 
@@ -137,7 +137,7 @@ namespace BelraRo.ViewModels
                 // other.
                 long milisecond = Math.Abs(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
                 var signatureName = $"IMG_{milisecond}_O.png";
-                DebugLog.WriteLine("Signature FileName |=> " + signatureName,filePath: "/Users/runner/work/1/s/BelraRo/BelraRo/ViewModels/SignaturePadViewModel.cs",memberName: "SaveCommandActionHandler",lineNumber: 133);
+                DebugLog.WriteLine("Signature FileName |=> " + signatureName,file: "/Users/runner/work/1/s/BelraRo/BelraRo/ViewModels/SignaturePadViewModel.cs",member: "SaveCommandActionHandler",line: 133);
                 // Assumes the temp folder under MyDocuments already exists; File.Create does not
                 // create missing directories.
                 string path = System.IO.Path.Combine(
@@ -162,7 +162,7 @@ namespace BelraRo.ViewModels
 
                 // Same timestamp as the first file, with the suffix changed from _O to _B.
                 signatureName = signatureName.Replace("_O", "_B");
-                DebugLog.WriteLine("Signature FileName |=> " + signatureName,filePath: "/Users/runner/work/1/s/BelraRo/BelraRo/ViewModels/SignaturePadViewModel.cs",memberName: "SaveCommandActionHandler",lineNumber: 160);
+                DebugLog.WriteLine("Signature FileName |=> " + signatureName,file: "/Users/runner/work/1/s/BelraRo/BelraRo/ViewModels/SignaturePadViewModel.cs",member: "SaveCommandActionHandler",line: 160);
                 string pathblack = System.IO.Path.Combine(
                                    Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "temp", signatureName);
                 using (FileStream fileStream = File.Create(pathblack))
@@ -186,8 +186,8 @@ namespace BelraRo.ViewModels
             }
             catch (Exception ex)
             {
-                DebugLog.WriteLine(ex.Message,filePath: "/Users/runner/work/1/s/BelraRo/BelraRo/ViewModels/SignaturePadViewModel.cs",memberName: "SaveCommandActionHandler",lineNumber: 188);
-                Insights.ReportException(ex, DebugLog.ReturnData(ex.Message,filePath: "/Users/runner/work/1/s/BelraRo/BelraRo/ViewModels/SignaturePadViewModel.cs",memberName: "SaveCommandActionHandler",lineNumber: 189));
+                DebugLog.WriteLine(ex.Message,file: "/Users/runner/work/1/s/BelraRo/BelraRo/ViewModels/SignaturePadViewModel.cs",member: "SaveCommandActionHandler",line: 188);
+                Insights.ReportException(ex, DebugLog.ReturnData(ex.Message,file: "/Users/runner/work/1/s/BelraRo/BelraRo/ViewModels/SignaturePadViewModel.cs",member: "SaveCommandActionHandler",line: 189));
             }
             finally
             {

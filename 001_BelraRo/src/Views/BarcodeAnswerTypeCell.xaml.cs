@@ -149,7 +149,7 @@ namespace BelraRo.Views
                         await _navigationService.NavigateToAddEditModel<BarcodeScanningViewModel, FormSubmissionQuestion>(Question);
 
                     // Only a saved scan is applied; any other status leaves the answer untouched.
-                    if (addResult.Status == AddEditStatus.Saved)
+                    if (addResult.Status == Enums.AddEditResultStatus.Saved)
                     {
                         UpdateValues(addResult.Model);
                     }

@@ -197,7 +197,7 @@ namespace BelraRo.Views
                     await Task.Delay(100);
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        this.enhancedListView?.ForceNativeTableUpdate(is_force_update: true);
+                        this.enhancedListView?.ForceNativeTableUpdate(true);
                     });
                 }
             }
@@ -447,7 +447,7 @@ namespace BelraRo.Views
 
                             Device.BeginInvokeOnMainThread(() =>
                             {
-                                this.enhancedListView?.ForceNativeTableUpdate(is_force_update: true);
+                                this.enhancedListView?.ForceNativeTableUpdate(true);
                             });
                         }
                     }
@@ -534,7 +534,7 @@ namespace BelraRo.Views
                 editPageParams.BeginEdit = true;
                 AddEditResult<PictureModel> result = await (((BelraRo.Base.BaseNavigationPage)((FlyoutPage)Xamarin.Forms.Application.Current.MainPage).Detail).CurrentPage.BindingContext as BelraRo.Base.BaseViewModel).Navigation.NavigateToAddEditModel<EditorViewModel,PictureModel>(editPageParams);
 
-                if (result.Status == Status.Updated)
+                if (result.Status == Enums.AddEditResultStatus.Saved)
                 {
                     // The stored record is found by file name substring across all images, so the
                     // first record whose path contains the name is updated.
@@ -578,7 +578,7 @@ namespace BelraRo.Views
             {
                 AddEditResult<FormSubmissionQuestion> result = await ((App)App.Current).Container.Resolve<INavigationService>().NavigateToAddEditModel<PhotoGalleryViewModel, FormSubmissionQuestion>(Question);
 
-                if (result.Status == Status.Updated)
+                if (result.Status == Enums.AddEditResultStatus.Saved)
                 {
                     try
                     {
@@ -625,7 +625,7 @@ namespace BelraRo.Views
 
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            this.enhancedListView?.ForceNativeTableUpdate(is_force_update: true);
+                            this.enhancedListView?.ForceNativeTableUpdate(true);
                         });
                     }
                 }

@@ -233,7 +233,7 @@ namespace BelraRo.Views
                         result = await navigationService.NavigateToAddEditModel<InvTableListSelectionViewModel, FormSubmissionQuestion>(invTableListSelectionData);
                     }
 
-                    if (result != null && result.Status == AddEditResultStatus.Yes)
+                    if (result != null && result.Status == AddEditResultStatus.Saved)
                     {
                         // Question is bound to the UI, so it is replaced on the main thread. The
                         // reload calls below may run before this replacement.
@@ -293,7 +293,7 @@ namespace BelraRo.Views
                     AddEditResult<FormSubmissionQuestion> result = null;
                     result = await navigationService.NavigateToAddEditModel<TableListSelectionViewModel, FormSubmissionQuestion>(Question);
 
-                    if (result != null && result.Status == AddEditResultStatus.Yes)
+                    if (result != null && result.Status == AddEditResultStatus.Saved)
                     {
                         if (parentContext != null)
                         {

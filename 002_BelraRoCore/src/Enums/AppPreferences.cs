@@ -38,6 +38,15 @@ namespace BelraRo.Core.Enums
         DeviceId,
         IsInventorySyncActive,
         WebApiVersion,
-        MinimumMobileAppVersion
+        MinimumMobileAppVersion,
+        IsAutoSyncRequested,
+        PinAuthKey,
+        AnyLinkedServerSelected,
+        JobSortFilter,
+        LoggedOutApp,
+        ShowTutorial,
+        IsDualPaymentEnable,
+        IsClientConfigured,
+        sessionExpirationTime
     }
 }

@@ -6,6 +6,8 @@ namespace BelraRo.Core.Enums
     public enum SortByOption
     {
         JobName = 0,
-        JobId = 1
+        JobId = 1,
+        CreatedOn = 2,
+        JobNumberLatestFirst = 3
     }
 }

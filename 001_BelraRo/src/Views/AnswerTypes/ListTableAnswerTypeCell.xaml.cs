@@ -90,7 +90,7 @@ namespace BelraRo.Views.AnswerTypes
 
                 var result = await navigationService.NavigateToAddEditModel<ListTableSelectionViewModel, FormSubmissionQuestion>(Question);
 
-                if (result.Status == Models.TaskResult.OK)
+                if (result.Status == Enums.AddEditResultStatus.Saved)
                 {
                     // The returned model is assigned on the main thread because Question may drive
                     // bound UI.

@@ -166,7 +166,7 @@ namespace BelraRo.Views.AnswerTypes
                         if (!(BindingContext is FormSubmissionQuestion question)) return;
                         var addresult = await navigationService?.NavigateToAddEditModel<SignaturePadViewModel, FormSubmissionQuestion>(question);
                         // A cancelled or failed pad leaves the current answer and image unchanged.
-                        if (addresult.Status != AddEditStatus.Success) return;
+                        if (addresult.Status != Enums.AddEditResultStatus.Saved) return;
 
                         Device.BeginInvokeOnMainThread(() =>
                         {
@@ -228,7 +228,7 @@ namespace BelraRo.Views.AnswerTypes
         {
             try
             {
-                DebugLog.WriteLine();
+                DebugLog.WriteLine("");
                 base.OnBindingContextChanged();
                 if (BindingContext is FormSubmissionQuestion question)
                 {
