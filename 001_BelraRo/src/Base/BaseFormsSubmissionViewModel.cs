@@ -6,18 +6,19 @@ using System.Threading.Tasks;
 using BelraRo;
 using BelraRo.Base;
 using BelraRo.Core;
-using BelraRo.Core.Database.Repositories;
+using Autofac;
 using BelraRo.Core.Enums;
 using BelraRo.Core.Helpers;
 using BelraRo.Core.Interfaces;
 using BelraRo.Core.Interfaces.Repository;
 using BelraRo.Core.Models;
 using BelraRo.Enum;
+using BelraRo.Interfaces;
 using BelraRo.Resources;
 using BelraRo.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static BelraRo.Helper.DbHelper;
+using BelraRo.Helpers;
 
 namespace BelraRo.Base
 {
@@ -113,7 +114,7 @@ namespace BelraRo.Base
             else if (form.EntityType.Equals(FormTypes.UserForm.ToString()))
             {
                 UserForm userForm =
-                    await ((App.Current as IApp)?.Container.Resolve<IUserFormRepository>())
+                    await ((BelraRo.App.Current as IApp)?.Container.Resolve<IUserFormRepository>())
                     .FirstOrDefaultAsync(a => a.ServerId == form.EntityId);
                 if (userForm != null)
                 {
@@ -127,7 +128,7 @@ namespace BelraRo.Base
             }
             else if (form.EntityType.Equals(FormTypes.JobForm.ToString()))
             {
-                JobForm jobForm = await ((App.Current as IApp)?.Container.Resolve<IJobFormRepository>())
+                JobForm jobForm = await ((BelraRo.App.Current as IApp)?.Container.Resolve<IJobFormRepository>())
                     .FirstOrDefaultAsync(a => a.ServerId == form.EntityId);
                 if (jobForm != null)
                 {

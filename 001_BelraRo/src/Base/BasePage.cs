@@ -5,6 +5,7 @@ using System.Linq.Expressions;
 using BelraRo.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
 
 namespace BelraRo.Base
 {
@@ -72,6 +73,18 @@ namespace BelraRo.Base
             BindingMode mode = BindingMode.Default, IValueConverter converter = null, string stringFormat = null)
         {
             BindableObjectExtensions.SetBinding<TSource>(this, targetProperty, sourceProperty, mode, converter, stringFormat);
+        }
+
+        /// <summary>
+        /// Makes the view model the BindingContext and forwards the page's appearing,
+        /// disappearing and closing to it.
+        /// </summary>
+        public void BindViewModel(IBaseViewModel viewModel)
+        {
+            BindingContext = viewModel;
+            Appearing += (sender, e) => viewModel.OnAppearing();
+            Disappearing += (sender, e) => viewModel.OnDisappearing();
+            PageClosing += (sender, e) => viewModel.OnClosing();
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
+using ListView = Xamarin.Forms.ListView;
 
 namespace BelraRo.Controls
 {

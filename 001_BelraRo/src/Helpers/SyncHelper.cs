@@ -19,9 +19,7 @@ using System.Threading.Tasks;
 using Syncfusion.XForms.PopupLayout;
 using Xamarin.Forms;
 using static Xamarin.Essentials.Permissions;
-using BelraRo.Core.Interfaces.ServiceMethods;
-using BelraRo.Core.ServiceMethods.GetMethods;
-using BelraRo.Core.ServiceMethods.PostMethods;
+using BelraRo.Base;
 using System.Net.Mail;
 using Xamarin.Essentials;
 

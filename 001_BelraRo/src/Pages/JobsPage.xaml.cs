@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static BelraRo.Computed.Enums;
 
 namespace BelraRo.Pages
 {

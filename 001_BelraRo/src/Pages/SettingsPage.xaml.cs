@@ -1,7 +1,6 @@
 using BelraRo.Base;
 
 using Xamarin.Forms;
-using BelraRo.Resources.Strings;
 using Xamarin.Essentials;
 using BelraRo.Models;
 

@@ -1,6 +1,5 @@
 using BelraRo.Base;
 using BelraRo.Helpers;
-using BelraRo.MarkupExtensions;
 using BelraRo.ViewModels;
 using Xamarin.Forms;
 

@@ -1,11 +1,8 @@
 using BelraRo.Base;
 using BelraRo.Helpers;
-using BelraRo.Models.Bindings;
-using BelraRo.ViewModels.UnfinishedForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FFImageLoading.Forms;
-using BelraRo.Models.States;
 
 namespace BelraRo.Pages
 {

@@ -1,7 +1,6 @@
 using Autofac;
 using Autofac.Core;
 using BelraRo.Core;
-using BelraRo.Core.Constants;
 using BelraRo.Core.Enums;
 using BelraRo.Core.Interfaces;
 using BelraRo.Core.Interfaces.Helpers;

@@ -1,8 +1,6 @@
-using BelraRo.Core.Constants;
 using BelraRo.Core.Interfaces.Repository;
 using BelraRo.Core.Interfaces.Services;
 using BelraRo.Core.Models;
-using BelraRo.Core.ViewModels;
 using BelraRo.Interfaces;
 using BelraRo.Resources;
 using Rg.Plugins.Popup.Services;
@@ -12,7 +10,6 @@ using System.Threading.Tasks;
 using Autofac;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static BelraRo.Core.Constants.Constants;
 using DebugLog = BelraRo.Core.DebugLog;
 
 namespace BelraRo.ViewModels
@@ -67,7 +64,7 @@ namespace BelraRo.ViewModels
             try
             {
                 if (Parent?.BindingContext != null && Parent?.BindingContext is NewFormViewModel &&
-                    BindingContext is FormSubmissionQuestion question && SelectedTab?.TabNumber == 1 &&
+                    BindingContext is FormSubmissionQuestion question && ((NewFormViewModel)Parent.BindingContext).SelectedTab?.TabNumber == 1 &&
                     Parent?.BindingContext is NewFormViewModel parentVM && 
                     string.IsNullOrEmpty(question.FormSubmissionAnswer.AnswerValue) &&
                     string.IsNullOrEmpty(AutoIncrementEntry.Text) &&

@@ -27,7 +27,7 @@ namespace BelraRo.ViewModels
         private readonly Core.Interfaces.Repository.ISystemUserRepository _systemUserRepository;
         private readonly Core.Interfaces.Repository.ISettingsRepository _settingsRepository;
 
-        public DrawerMenuViewModel(BelraRo.Interfaces.IApp app, Interfaces.IDialogsService dialogsService, Interfaces.INavigationService navigationService,
+        public DrawerMenuViewModel(BelraRo.IApp app, Interfaces.IDialogsService dialogsService, Interfaces.INavigationService navigationService,
             Core.Interfaces.ISettingService settingService, Interfaces.IInsightsService insightsService,
             Core.Interfaces.ISystemFeatureService systemFeatureService, Core.Interfaces.Repository.ISettingsRepository settingsRepository,
             Core.Interfaces.Repository.ISystemUserRepository systemUserRepository) : base(app, dialogsService, navigationService, insightsService)

@@ -3,10 +3,8 @@ using BelraRo.Core;
 using BelraRo.Core.Enums;
 using BelraRo.Core.Interfaces;
 using BelraRo.Core.Models;
-using BelraRo.Core.Settings;
 using BelraRo.Enums;
 using BelraRo.Helpers;
-using BelraRo.Infrastructure;
 using BelraRo.Interfaces;
 using BelraRo.Resources;
 using BelraRo.Views;
@@ -21,7 +19,6 @@ using Xamarin.Forms;
 using ListViewItemSwipeDirection = Syncfusion.ListView.XForms.ListViewItemSwipeDirection;
 using BelraRo.Core.Utilities;
 using Acr.UserDialogs;
-using BelraRo.Core.APIServices.Implementations;
 
 namespace BelraRo.ViewModels
 {

@@ -8,7 +8,6 @@ using BelraRo.Interfaces;
 using BelraRo.Views;
 using BelraRo.Resources;
 using BelraRo.Core.Utilities;
-using BelraRo.Infrastructure;
 using BelraRo.ViewModels;
 
 namespace BelraRo.ViewModels

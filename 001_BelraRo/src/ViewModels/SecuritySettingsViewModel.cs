@@ -304,7 +304,7 @@ namespace BelraRo.ViewModels
                     IsUpdate = false,
                     PinRegistered = this.PinRegistered
                 };
-                await Navigation.NavigateToAsync(newPinKeyVM);
+                await Navigation.NavigateToAsync<PinAuthenticationViewModel>(newPinKeyVM);
             }
             else {
                 PinAuthEnable = false;
@@ -328,7 +328,7 @@ namespace BelraRo.ViewModels
                     PinRegistered = this.PinRegistered,
                     PreviousKey = _settingService.GetPreferences(AppPreferences.PinAuthKey),
                 };
-                await Navigation.NavigateToAsync(newPinKeyVM);
+                await Navigation.NavigateToAsync<PinAuthenticationViewModel>(newPinKeyVM);
             }
 
         });

@@ -16,7 +16,7 @@ using BelraRo.Models;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using IApp = BelraRo.Core.IApp;
+using IApp = BelraRo.IApp;
 using IDialogsService = BelraRo.Interfaces.IDialogsService;
 using IInsightsService = BelraRo.Interfaces.IInsightsService;
 using INavigationService = BelraRo.Interfaces.INavigationService;

@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using IApp = BelraRo.Core.IApp;
+using IApp = BelraRo.IApp;
 using IDialogsService = BelraRo.Interfaces.IDialogsService;
 using IInsightsService = BelraRo.Interfaces.IInsightsService;
 using INavigationService = BelraRo.Interfaces.INavigationService;
@@ -228,7 +228,7 @@ namespace BelraRo.ViewModels
                         IsNew = true,
                         FormAnswerType = Question.FormSubmissionAnswer.AnswerValueType
                     };
-                    await (Application.Current as Core.IApp).Container.Resolve<IFormAnswerImageService>().Save(answerSign);
+                    await (Application.Current as IApp).Container.Resolve<IFormAnswerImageService>().Save(answerSign);
                     // The id is read after Save returns, so Save is expected to have assigned it
                     // by then.
                     Question.FormSubmissionAnswer.AnswerValue = answerSign.Id.ToString();

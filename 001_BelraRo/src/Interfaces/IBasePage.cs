@@ -1,0 +1,8 @@
+namespace BelraRo.Interfaces
+{
+    public interface IBasePage
+    {
+        void BindViewModel(IBaseViewModel viewModel);
+        void OnPageClosing();
+    }
+}
