@@ -492,7 +492,7 @@ namespace BelraRo
             // This applies only on iOS when logged in. It is skipped when the main page's base
             // type is named BaseFormsSubmissionViewModel.
             if (IsLoggedIn && DeviceInfo.Platform == DevicePlatform.iOS
-                && !string.IsNullOrEmpty(baseViewModel) && !baseViewModel.Equals(nameof(BaseFormsSubmissionViewModel)))
+                && !string.IsNullOrEmpty(baseViewModel) && !baseViewModel.Equals(nameof(Base.BaseFormsSubmissionViewModel)))
             {
                 if (Current.MainPage is FlyoutPage mainPage)
                 {
@@ -615,7 +615,7 @@ namespace BelraRo
                 if (string.IsNullOrEmpty(settingService.GetPreferences(AppPreferences.JobSortFilter)))
                 {
                     // The job sort defaults to CreatedOn only when no choice is stored.
-                    settingService.SavePreferences(AppPreferences.JobSortFilter.ToString(), SortByOption.CreatedOn.ToString());
+                    settingService.SavePreferences(AppPreferences.JobSortFilter.ToString(), SortBy.CreatedOn.ToString());
                 }
                 DebugLog.WriteLine("Client Name: " + settingService.GetPreferences(AppPreferences.ClientName));
                 DebugLog.WriteLine("Client Url : " + settingService.GetPreferences(AppPreferences.ClientURL));

@@ -531,7 +531,7 @@ namespace BelraRo.ViewModels
 
                         if (item.InvLocationAreaId != null)
                         {
-                            InvMobile_LocationArea locationArea = await invMobileLocationAreaRepository.FindAsync(dto => dto.INVLocationAreaId== item.InvLocationAreaId);
+                            InvMobile_LocationArea locationArea = await invMobileLocationAreaRepository.FirstOrDefaultAsync(dto => dto.INVLocationAreaId== item.InvLocationAreaId);
                             item.Area = locationArea?.Name;
                         }
                     }

@@ -90,13 +90,13 @@ namespace BelraRo.ViewModels
         {
             if (sortOptionIndex == 0)
             {
-                // The preference stores the SortByOption name as text, for example "JobId", under the
+                // The preference stores the SortBy name as text, for example "ById", under the
                 // SortOption key.
-                _settingService.SavePreferences(AppPreferences.SortOption.ToString(), SortByOption.JobId.ToString());
+                _settingService.SavePreferences(AppPreferences.SortOption.ToString(), SortBy.ById.ToString());
             }
             else
             {
-                _settingService.SavePreferences(AppPreferences.SortOption.ToString(), SortByOption.JobName.ToString());
+                _settingService.SavePreferences(AppPreferences.SortOption.ToString(), SortBy.ByName.ToString());
             }
         }
     }

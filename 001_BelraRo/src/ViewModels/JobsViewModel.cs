@@ -179,7 +179,7 @@ namespace BelraRo.ViewModels
                 _sortOption = _settingService.GetPreferences(AppPreferences.SortOption);
                 if (string.IsNullOrEmpty(_sortOption))
                 {
-                    _settingService.SavePreferences(AppPreferences.SortOption.ToString(), SortByOption.JobNumberLatestFirst.ToString());
+                    _settingService.SavePreferences(AppPreferences.SortOption.ToString(), SortBy.JobNumberLatestFirst.ToString());
                 }
                 await InitJobs();
                 GetSortedJobs();
@@ -293,7 +293,7 @@ namespace BelraRo.ViewModels
                 _sortOption = _settingService.GetPreferences(AppPreferences.SortOption);
                 if (!string.IsNullOrEmpty(_sortOption))
                 {
-                    if (_sortOption.Equals(SortByOption.JobNumberLatestFirst.ToString()))
+                    if (_sortOption.Equals(SortBy.JobNumberLatestFirst.ToString()))
                     {
                         var JobsGrp = Jobs.OrderBy(Job => Job.Name.ToUpper()).GroupBy(Job => !string.IsNullOrEmpty(Job.Name) ? Job.Name[0].ToString().ToUpper() : "")
                             .Select(JobsGroup => new Grouping<String, Job>(JobsGroup.Key, JobsGroup));

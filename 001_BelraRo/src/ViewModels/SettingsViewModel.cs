@@ -20,7 +20,6 @@ using IApp = BelraRo.IApp;
 using IDialogsService = BelraRo.Interfaces.IDialogsService;
 using IInsightsService = BelraRo.Interfaces.IInsightsService;
 using INavigationService = BelraRo.Interfaces.INavigationService;
-using IResourceProvider = BelraRo.Core.IResourceProvider;
 
 namespace BelraRo.ViewModels
 {

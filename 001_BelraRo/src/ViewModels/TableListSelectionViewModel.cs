@@ -12,7 +12,6 @@ using BelraRo.Core.Models;
 using BelraRo.Enum;
 using BelraRo.Interfaces;
 using Xamarin.Forms;
-using QuestionSourceEnum = BelraRo.Core.Enums.QuestionSourceEnum;
 namespace BelraRo.ViewModels
 {
   public class TableListSelectionViewModel : BaseFormsSubmissionViewModel

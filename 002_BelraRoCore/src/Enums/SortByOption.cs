@@ -6,8 +6,6 @@ namespace BelraRo.Core.Enums
     public enum SortByOption
     {
         JobName = 0,
-        JobId = 1,
-        CreatedOn = 2,
-        JobNumberLatestFirst = 3
+        JobId = 1
     }
 }

@@ -529,6 +529,16 @@ namespace BelraRo.Core.Models
             return ((Xamarin.Forms.Color)Xamarin.Forms.Application.Current.Resources["BrandColor"]).ToHex();
         }
 
+        /// <summary>
+        /// Sets the header type status id, and the status description to the name of that pick
+        /// ticket or count sheet status.
+        /// </summary>
+        public void UpdateHeaderTypeStatus(int statusId, bool isPickTicket = true)
+        {
+            InvMobileHeaderTypeStatusId = statusId;
+            Status = isPickTicket ? ((Enums.PickTicketTypeStatus)statusId).ToString() : ((Enums.CountSheetTypeStatus)statusId).ToString();
+        }
+
         private bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
         {
             // object.Equals compares nullable values by content and arrays by reference. DateTime

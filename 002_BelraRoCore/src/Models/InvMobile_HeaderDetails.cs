@@ -183,6 +183,13 @@ namespace BelraRo.Core.Models
         public string Status { get; set; }
 
         /// <summary>
+        /// Status Text.
+        /// </summary>
+        [SQLite.Ignore]
+        [Newtonsoft.Json.JsonIgnore]
+        public string StatusText { get; set; }
+
+        /// <summary>
         /// Is Header type pick ticket.
         /// </summary>
         [SQLite.Ignore]
