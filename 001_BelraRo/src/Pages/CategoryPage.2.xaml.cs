@@ -241,12 +241,7 @@ namespace BelraRo.Pages
             categoryList.SetBinding(ListView.SelectedItemProperty, new Binding("SelectedCategory", BindingMode.TwoWay));
             categoryList.SetDynamicResource(VisualElement.BackgroundColorProperty, "CategoryListBackgroundColor");
 
-            var categoryTemplate = new DataTemplate();
-            var templateLoader = new sl();
-            templateLoader.parentValues = new object[] { categoryTemplate, categoryList, listGrid, contentStack, this };
-            templateLoader.root = this;
-            ((Xamarin.Forms.Internals.IDataTemplate)categoryTemplate).LoadTemplate = templateLoader.LoadDataTemplate;
-            categoryList.ItemTemplate = categoryTemplate;
+            categoryList.ItemTemplate = new DataTemplate(LoadCategoryTemplate);
             listGrid.Children.Add(categoryList);
 
             listGrid.Children.Add(new BoxView
@@ -283,6 +278,25 @@ namespace BelraRo.Pages
 
             contentStack.Children.Add(listGrid);
             Content = contentStack;
+        }
+
+        /// <summary>
+        /// One category row: its name, a disclosure arrow and a separator line.
+        /// </summary>
+        private object LoadCategoryTemplate()
+        {
+            var name = new Label
+            {
+                Margin = new Thickness(15, 15, 40, 15),
+                FontFamily = (string)FindStaticResource("Regular"),
+                FontSize = (double)FindStaticResource("Font16"),
+                VerticalTextAlignment = TextAlignment.Center
+            };
+            name.SetBinding(Label.TextProperty, "Name");
+            name.SetDynamicResource(Label.TextColorProperty, "TextDarkPrimary");
+            var arrow = new Image { Margin = new Thickness(0, 0, 15, 0), HorizontalOptions = LayoutOptions.End, Source = "Discloser.png" };
+            var separator = new BoxView { HeightRequest = 0.5, Color = (Color)FindStaticResource("SeperatorColor") };
+            return new ViewCell { View = new StackLayout { Spacing = 0, Children = { new Grid { Children = { name, arrow } }, separator } } };
         }
 
         /// <summary>

@@ -7,6 +7,8 @@ namespace BelraRo.Pages
 	{
 		private sealed partial class sv
 		{
+			internal object[] parentValues;
+
 			/// <summary>
 			/// Builds one list row in code: a two-column grid with item details on the left and a
 			/// round quantity badge on the right, followed by a thin separator line. Every binding

@@ -9,6 +9,8 @@ namespace BelraRo.Pages
         public InventoryCountSheetItemsPage()
         {
             InitializeComponent();
+            inventoryListView.ItemTemplate = new Xamarin.Forms.DataTemplate(new sv { parentValues = new object[] { this } }.LoadDataTemplate);
+            inventoryListView.RightSwipeTemplate = CreateItemActionsTemplate();
         }
 
         /// <summary>

@@ -3,13 +3,11 @@ using BelraRo.Base;
 using BelraRo.Services;
 using BelraRo.ViewModels;
 using BelraRo.Views;
-using BelraRo.ViewStacks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BelraRo.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InventoryCountSheetPage : BasePage
     {
         private DataTemplate CreateSpacerTemplate()

@@ -1,6 +1,5 @@
 using BelraRo.Base;
 using BelraRo.Controls;
-using BelraRo.DataModels;
 using BelraRo.Helpers;
 using BelraRo.Models;
 using BelraRo.Resources;
@@ -12,6 +11,11 @@ namespace BelraRo.Pages
 {
     public partial class NewFormPage : BasePage
     {
+        private BasePage This;
+        private StackLayout HeaderTitleGrid;
+        private Label lblJobName, lblCategoryName, LblSubmitIcon;
+        private EnhancedListView FormListView;
+
         private void InitializeComponent()
         {
             This = this;
@@ -160,13 +164,7 @@ namespace BelraRo.Pages
             tabs.SetBinding(IsVisibleProperty, new Binding("Tabs", converter: GetResource<IValueConverter>("countToVisibilityConverter")));
             tabs.SetBinding(SegmentedControl.ItemSelectedProperty, "SelectedTab");
             tabs.SetBinding(SegmentedControl.ItemsSourceProperty, "Tabs");
-            var tabTemplate = new DataTemplate();
-            ((IDataTemplate)tabTemplate).LoadTemplate = new tk
-            {
-                parentValues = new object[] { tabTemplate, tabs, mainGrid, this },
-                root = this
-            }.LoadDataTemplate;
-            tabs.SetValue(SegmentedControl.ItemTemplateProperty, tabTemplate);
+            tabs.SetValue(SegmentedControl.ItemTemplateProperty, CreateTabItemTemplate());
             mainGrid.Children.Add(tabs);
 
             FormListView = new EnhancedListView(ListViewCachingStrategy.RetainElement)
@@ -184,21 +182,8 @@ namespace BelraRo.Pages
                 converterParameter: this));
             FormListView.ItemTemplate = new FormItemTemplateSelector();
 
-            var headerTemplate = new DataTemplate();
-            ((IDataTemplate)headerTemplate).LoadTemplate = new tl
-            {
-                parentValues = new object[] { headerTemplate, FormListView, mainGrid, this },
-                root = this
-            }.LoadDataTemplate;
-            FormListView.HeaderTemplate = headerTemplate;
-
-            var footerTemplate = new DataTemplate();
-            ((IDataTemplate)footerTemplate).LoadTemplate = new tm
-            {
-                parentValues = new object[] { footerTemplate, FormListView, mainGrid, this },
-                root = this
-            }.LoadDataTemplate;
-            FormListView.FooterTemplate = footerTemplate;
+            FormListView.HeaderTemplate = CreateListHeaderSpacerTemplate();
+            FormListView.FooterTemplate = CreateListFooterSpacerTemplate();
 
             mainGrid.Children.Add(FormListView);
 

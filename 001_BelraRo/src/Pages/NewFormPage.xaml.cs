@@ -2,17 +2,14 @@ using System;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static BelraRo.Helpers.Enums;
 using Xamarin.Essentials;
 using Syncfusion.SfPdfViewer.XForms;
-using BelraRo.Services.iOS;
 using BelraRo.Controls;
 using BelraRo.Core.Models;
 using BelraRo.ViewModels;
 using BelraRo.Base;
 using Xamarin.CommunityToolkit.Extensions;
 using FFImageLoading.Forms;
-using BelraRo.ViewModels.QuestionCell;
 
 namespace BelraRo.Pages
 {

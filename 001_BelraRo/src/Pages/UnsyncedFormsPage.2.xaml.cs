@@ -1,6 +1,4 @@
 using BelraRo.Base;
-using BelraRo.Data;
-using BelraRo.Data.Model;
 using BelraRo.Helpers;
 using BelraRo.Resources;
 using BelraRo.ViewModels;
@@ -11,6 +9,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BelraRo.Pages {
     public partial class UnsyncedFormsPage : BasePage {
+        private UnsyncedFormsPage This;
 
         private void InitializeComponent() {
             var nameScope = NameScope.GetNameScope(this) ?? new NameScope();
@@ -104,13 +103,7 @@ namespace BelraRo.Pages {
                 new Binding("UnsyncedForms.Count", converter: GetResource<IValueConverter>("countToVisibilityConverter")));
             formsList.SetBinding(ItemsView<Cell>.ItemsSourceProperty, "UnsyncedForms");
 
-            var itemTemplate = new DataTemplate();
-            var itemTemplateLoader = new ItemTemplateLoader {
-                parentValues = new object[] { itemTemplate, formsList, contentGrid, this },
-                root = this
-            };
-            ((IDataTemplate)itemTemplate).LoadTemplate = itemTemplateLoader.LoadDataTemplate;
-            formsList.ItemTemplate = itemTemplate;
+            formsList.ItemTemplate = new DataTemplate(LoadDataTemplate);
             contentGrid.Children.Add(formsList);
 
             var emptyState = new EmptyStateView {

@@ -9,7 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using BelraRo.Core.Models;
-using BelraRo.Core.Enumerations;
 using BelraRo.Core.Interfaces.Repository;
 using FFImageLoading;
 using Xamarin.Essentials;
@@ -17,11 +16,9 @@ using Xamarin.Forms;
 using System.Windows.Input;
 using Syncfusion.SfPdfViewer.XForms;
 using Syncfusion.SfImageEditor.XForms;
-using static BelraRo.Helpers.OpenPDFFileViewModel;
 using Syncfusion.Pdf.Graphics;
 using BelraRo.Controls;
 using Autofac;
-using BelraRo.BaseModels;
 
 namespace BelraRo.Views
 {

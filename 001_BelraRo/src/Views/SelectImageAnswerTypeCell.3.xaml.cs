@@ -1,10 +1,5 @@
 using BelraRo.DataTemplateSelectors;
 using BelraRo.Interfaces;
-using BelraRo.Logs;
-using BelraRo.Models.AnswerTypes;
-using BelraRo.Models.Xaml;
-using BelraRo.PageModels;
-using BelraRo.Resx;
 using BelraRo.Views;
 using FFImageLoading.Svg.Forms;
 using Xamarin.Forms;
@@ -18,20 +13,10 @@ namespace BelraRo.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SelectImageAnswerTypeCell : CustomViewCell
     {
-        /// <summary>
-        /// Initializes a new instance of the <see cref="SelectImageAnswerTypeCell"/> class.
-        /// </summary>
-        public SelectImageAnswerTypeCell()
-        {
-            // Loads the user's languages before the view tree is built, so setup that runs
-            // afterwards can use them.
-            GetUserLanguages();
-            InitializeComponent();
-        }
+        private SelectImageAnswerTypeCell This;
 
         /// <summary>
-        /// Builds the view in code. Each template loader gets the same chain of parent objects,
-        /// from its own template up to this cell.
+        /// Builds the view in code; the thumbnail templates come from the other parts of this class.
         /// </summary>
         private void InitializeComponent()
         {
@@ -108,20 +93,9 @@ namespace BelraRo.Views
 
             var itemTemplateSelector = new SelectImageItemTemplateSelector();
 
-            var simpleImageLoader = new SimpleImageTemplateLoader { root = this };
-            var simpleImageTemplate = new DataTemplate(simpleImageLoader.LoadDataTemplate);
-            simpleImageLoader.parentValues = new object[] { simpleImageTemplate, itemTemplateSelector, imagesView, contentGrid, frame, mainGrid, contentView, this };
-            itemTemplateSelector.SimpleImageTemplate = simpleImageTemplate;
-
-            var moreImagesLoader = new MoreImagesTemplateLoader { root = this };
-            var moreImagesTemplate = new DataTemplate(moreImagesLoader.LoadDataTemplate);
-            moreImagesLoader.parentValues = new object[] { moreImagesTemplate, itemTemplateSelector, imagesView, contentGrid, frame, mainGrid, contentView, this };
-            itemTemplateSelector.MoreImagesTemplate = moreImagesTemplate;
-
-            var emptyDataLoader = new EmptyDataTemplateLoader { root = this };
-            var emptyDataTemplate = new DataTemplate(emptyDataLoader.LoadDataTemplate);
-            emptyDataLoader.parentValues = new object[] { emptyDataTemplate, itemTemplateSelector, imagesView, contentGrid, frame, mainGrid, contentView, this };
-            itemTemplateSelector.EmptyDataTemplate = emptyDataTemplate;
+            itemTemplateSelector.SimpleImageTemplate = CreateSelectedImageTemplate();
+            itemTemplateSelector.MoreImagesTemplate = new DataTemplate(new ImageTemplate(this).LoadDataTemplate);
+            itemTemplateSelector.EmptyDataTemplate = EmptyItemTemplate;
 
             imagesView.ItemTemplate = itemTemplateSelector;
 

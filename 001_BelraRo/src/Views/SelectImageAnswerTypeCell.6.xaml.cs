@@ -114,7 +114,7 @@ namespace BelraRo.Views
 
                 // Each generated grid gets its own name scope, so the name "LabelMore" is unique
                 // within each item and does not clash between items.
-                Xamarin.Forms.Internals.NameScope nameScope = new Xamarin.Forms.Internals.NameScope();
+                Xamarin.Forms.Internals.INameScope nameScope = new Xamarin.Forms.Internals.NameScope();
                 Xamarin.Forms.Internals.NameScope.SetNameScope(grid, nameScope);
                 nameScope.RegisterName("LabelMore", labelMore);
 

@@ -10,7 +10,6 @@ using Xamarin.Essentials;
 
 namespace BelraRo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SelectImageAnswerTypeCell : CustomViewCell
     {
         /// <summary>
