@@ -5,7 +5,6 @@ using Syncfusion.ListView.XForms;
 using SwipeStartedEventArgs = Syncfusion.ListView.XForms.SwipeStartedEventArgs;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using SwipeStartedEventArgs = Syncfusion.ListView.XForms.SwipeStartedEventArgs;
 
 namespace BelraRo.Pages
 {
