@@ -309,7 +309,7 @@ if (!CheckAppAccessibility(clientData))
 
     Device.BeginInvokeOnMainThread(() =>
                       {
-                          Navigation.NavigateToModalAsync<UpdateAppViewModel>();
+                          Navigation.NavigateToModalAsync<ForceUpdateAppViewModel>();
                       });
     return;
 }

@@ -1,0 +1,14 @@
+using BelraRo.Base;
+using Xamarin.Forms.Xaml;
+
+namespace BelraRo.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AddInventoryCountSheetItemPage : BasePage
+    {
+        public AddInventoryCountSheetItemPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
