@@ -114,7 +114,7 @@ namespace BelraRo.ViewModels
         {
             try
             {
-                var tiles = JsonConvert.DeserializeObject<List<DashboardTile>>(_settingService.GetPreferences(AppPreferences.DashboardTileOrder) ?? string.Empty);
+                var tiles = JsonConvert.DeserializeObject<List<DashboardTile>>(_settingService.GetPreferences(AppPreferences.DashboardTiles) ?? string.Empty);
                 if (tiles == null || tiles.Count == 0)
                 {
                     tiles = new List<DashboardTile>

@@ -48,7 +48,7 @@ namespace BelraRo.ViewModels
                 if (!(e?.Item is SyncSettingsModel model))
                     return;
                 var minutes = model.SyncTimeValue.ToString();
-                _settingService.SavePreferences(AppPreferences.SyncInterval.ToString(), minutes);
+                _settingService.SavePreferences(AppPreferences.AutoSyncSetting.ToString(), minutes);
                 var settings = await _syncSettingsRepository.FirstOrDefaultAsync();
                 if (settings == null)
                 {
