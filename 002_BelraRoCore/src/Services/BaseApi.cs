@@ -255,7 +255,7 @@ namespace BelraRo.Core.Services
             try
             {
                 var client = new HttpClient();
-                string url = "https://access.example/api/V3/Client/GetWithVersion?accessCode=" + code;
+                string url = (Environment.GetEnvironmentVariable("BELRARO_ACCESS_URL") ?? "https://access.example") + "/api/V3/Client/GetWithVersion?accessCode=" + code;
                 var response = await client.GetAsync(url);
                 var myClient = new Client();
                 if (response != null && response.IsSuccessStatusCode)
