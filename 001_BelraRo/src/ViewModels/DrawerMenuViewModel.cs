@@ -27,7 +27,7 @@ namespace BelraRo.ViewModels
         private readonly Core.Interfaces.Repository.ISystemUserRepository _systemUserRepository;
         private readonly Core.Interfaces.Repository.ISettingsRepository _settingsRepository;
 
-        public DrawerMenuViewModel(BelraRo.Interfaces.IApp app, Interfaces.IDialogsService dialogsService, Interfaces.INavigationService navigationService,
+        public DrawerMenuViewModel(BelraRo.IApp app, Interfaces.IDialogsService dialogsService, Interfaces.INavigationService navigationService,
             Core.Interfaces.ISettingService settingService, Interfaces.IInsightsService insightsService,
             Core.Interfaces.ISystemFeatureService systemFeatureService, Core.Interfaces.Repository.ISettingsRepository settingsRepository,
             Core.Interfaces.Repository.ISystemUserRepository systemUserRepository) : base(app, dialogsService, navigationService, insightsService)
@@ -317,7 +317,7 @@ namespace BelraRo.ViewModels
                     }
                 }
 
-                CompanyName = _settingService.GetPreferences(Core.Enums.AppPreferences.CompanyName);
+                CompanyName = _settingService.GetPreferences(Core.Enums.AppPreferences.ClientName);
 
                 var username = _settingService.GetPreferences(Core.Enums.AppPreferences.Username);
 

@@ -91,12 +91,12 @@ namespace BelraRo.ViewModels
             if (sortOptionIndex == 0)
             {
                 // The preference stores the SortBy name as text, for example "ById", under the
-                // SortOrder key.
-                _settingService.SavePreferences(AppPreferences.SortOrder.ToString(), SortBy.ById.ToString());
+                // SortOption key.
+                _settingService.SavePreferences(AppPreferences.SortOption.ToString(), SortBy.ById.ToString());
             }
             else
             {
-                _settingService.SavePreferences(AppPreferences.SortOrder.ToString(), SortBy.ByName.ToString());
+                _settingService.SavePreferences(AppPreferences.SortOption.ToString(), SortBy.ByName.ToString());
             }
         }
     }

@@ -3,10 +3,8 @@ using BelraRo.Core;
 using BelraRo.Core.Enums;
 using BelraRo.Core.Interfaces;
 using BelraRo.Core.Models;
-using BelraRo.Core.Settings;
 using BelraRo.Enums;
 using BelraRo.Helpers;
-using BelraRo.Infrastructure;
 using BelraRo.Interfaces;
 using BelraRo.Resources;
 using BelraRo.Views;
@@ -21,7 +19,6 @@ using Xamarin.Forms;
 using ListViewItemSwipeDirection = Syncfusion.ListView.XForms.ListViewItemSwipeDirection;
 using BelraRo.Core.Utilities;
 using Acr.UserDialogs;
-using BelraRo.Core.APIServices.Implementations;
 
 namespace BelraRo.ViewModels
 {
@@ -179,10 +176,10 @@ namespace BelraRo.ViewModels
             try
             {
                 EmptyViewErrorText = AppResources.JobsEmptyViewText;
-                _sortOption = _settingService.GetPreferences(AppPreferences.SortOrder);
+                _sortOption = _settingService.GetPreferences(AppPreferences.SortOption);
                 if (string.IsNullOrEmpty(_sortOption))
                 {
-                    _settingService.SavePreferences(AppPreferences.SortOrder.ToString(), SortBy.JobNumberLatestFirst.ToString());
+                    _settingService.SavePreferences(AppPreferences.SortOption.ToString(), SortBy.JobNumberLatestFirst.ToString());
                 }
                 await InitJobs();
                 GetSortedJobs();
@@ -293,7 +290,7 @@ namespace BelraRo.ViewModels
         {
             try
             {
-                _sortOption = _settingService.GetPreferences(AppPreferences.SortOrder);
+                _sortOption = _settingService.GetPreferences(AppPreferences.SortOption);
                 if (!string.IsNullOrEmpty(_sortOption))
                 {
                     if (_sortOption.Equals(SortBy.JobNumberLatestFirst.ToString()))
