@@ -25,6 +25,8 @@ namespace Xamarin.Forms.Platform.Console
             Device.Info = new ScreenInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+            // DependencyService looks for implementations once, in the loaded assemblies; XAML's resource loader lives in Xamarin.Forms.Xaml.
+            _ = typeof(Xaml.Extensions).Assembly;
         }
 
         class PlatformServices : IPlatformServices
