@@ -17,7 +17,7 @@ namespace BelraRo.Extension
         public static void RegisterMvvmComponents(this ContainerBuilder builder, Assembly assembly)
         {
             builder.RegisterAssemblyTypes(assembly)
-                .Where(t => typeof(IBasePage).IsAssignableFrom(t) || typeof(IBaseViewModel).IsAssignableFrom(t))
+                .Where(t => (typeof(IBasePage).IsAssignableFrom(t) || typeof(IBaseViewModel).IsAssignableFrom(t)) && t.GetConstructors().Length > 0)
                 .AsSelf();
 
             builder.RegisterType<AutofacPageLocator>()
