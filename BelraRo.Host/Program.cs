@@ -21,6 +21,7 @@ namespace BelraRo.Host
             DependencyService.Register<IFileHelperService, FileHelperService>();
             var app = new App();
             Application.Current = app;
+            ConsolePlatform.Attach(app);
             app.SendStart();
             return app;
         }

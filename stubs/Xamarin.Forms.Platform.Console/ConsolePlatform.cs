@@ -20,6 +20,8 @@ namespace Xamarin.Forms.Platform.Console
         public static void Init()
         {
             Loop = new MainLoop();
+            // A phone always has its documents folder; the app keeps its databases and files there.
+            Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
             Essentials.MainThread.Context = Loop;
             Device.PlatformServices = new PlatformServices();
             Device.Info = new ScreenInfo();
@@ -28,6 +30,9 @@ namespace Xamarin.Forms.Platform.Console
             // DependencyService looks for implementations once, in the loaded assemblies; XAML's resource loader lives in Xamarin.Forms.Xaml.
             _ = typeof(Xaml.Extensions).Assembly;
         }
+
+        // Call once the app is created: the platform keeps its modal pages, as the Android head's does.
+        public static void Attach(Application app) => ModalNavigation.Attach(app);
 
         class PlatformServices : IPlatformServices
         {
