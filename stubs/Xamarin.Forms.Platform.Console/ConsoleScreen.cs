@@ -173,17 +173,7 @@ namespace Xamarin.Forms.Platform.Console
         // and let the next input line in once the last command's work is done.
         void Refresh()
         {
-            var now = Shown(true);
-            foreach (var page in shown.Except(now).Reverse())
-            {
-                page.SendDisappearing();
-            }
-            foreach (var page in now.Except(shown))
-            {
-                page.IsPlatformEnabled = true;
-                page.SendAppearing();
-            }
-            shown = now;
+            KeepAppearance();
             var chain = Shown(false);
             if (!chain.SequenceEqual(printedChain) || acted)
             {
@@ -220,6 +210,23 @@ namespace Xamarin.Forms.Platform.Console
                 done = false;
                 ready.Set();
             }
+        }
+
+        // As a renderer does: pages that come on screen are attached and appear, pages that leave it disappear.
+        // Tests call it at each idle moment of the main loop, without the printing and the input.
+        public void KeepAppearance()
+        {
+            var now = Shown(true);
+            foreach (var page in shown.Except(now).Reverse())
+            {
+                page.SendDisappearing();
+            }
+            foreach (var page in now.Except(shown))
+            {
+                page.IsPlatformEnabled = true;
+                page.SendAppearing();
+            }
+            shown = now;
         }
 
         // The pages on screen, outermost first: the top modal page (or the main page), then what each container shows.

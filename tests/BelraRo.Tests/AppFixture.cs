@@ -55,6 +55,7 @@ namespace BelraRo.Tests
             main = new Thread(() =>
             {
                 App = BelraRo.Host.Program.Start();
+                ConsolePlatform.Loop.Idle += new ConsoleScreen(App, TextReader.Null, TextWriter.Null).KeepAppearance;
                 MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) =>
                 {
                     var answer = Answer($"{a.Title}: {a.Message}");
@@ -136,6 +137,36 @@ namespace BelraRo.Tests
                 await Task.Delay(100);
             }
             throw new TimeoutException($"{typeof(T).Name} was not shown; the page is {Shown?.GetType().Name}; dialogs: {string.Join(" | ", Dialogs)}");
+        }
+
+        // The login page, after logging out the way the app does when one is logged in.
+        public async Task<BelraRo.ViewModels.LoginViewModel> ToLoginPage()
+        {
+            if (Shown?.BindingContext is BelraRo.ViewModels.LoginViewModel shown)
+            {
+                return shown;
+            }
+            await OnMain(() =>
+            {
+                BelraRo.Core.Helpers.AuthHelper.SaveAndResetPrefeences();
+                Resolve<BelraRo.Interfaces.INavigationService>().SetMainViewModel<BelraRo.ViewModels.LoginViewModel>();
+                return true;
+            });
+            return await WaitForViewModel<BelraRo.ViewModels.LoginViewModel>();
+        }
+
+        // Logs in from the login page as a user would, and waits for the dashboard.
+        public async Task<BelraRo.ViewModels.DashboardViewModel> Login(string login = "DEMO/jane", string password = "jane1234")
+        {
+            var viewModel = await ToLoginPage();
+            await OnMain(() =>
+            {
+                viewModel.UserName = login;
+                viewModel.Password = password;
+                viewModel.LoginCommand.Execute(null);
+                return true;
+            });
+            return await WaitForViewModel<BelraRo.ViewModels.DashboardViewModel>();
         }
 
         public async Task WaitFor(Func<bool> condition, int seconds = 30)
