@@ -23,6 +23,7 @@ namespace Xamarin.Forms.Platform.Console
         readonly AutoResetEvent ready = new AutoResetEvent(false);
         readonly Queue<(string Text, Action<string> Answer)> dialogs = new Queue<(string, Action<string>)>();
         readonly ConditionalWeakTable<ItemsView, List<(object Item, View View)>> realized = new ConditionalWeakTable<ItemsView, List<(object Item, View View)>>();
+        readonly ConditionalWeakTable<Cell, object> appeared = new ConditionalWeakTable<Cell, object>();
         List<Row> rows = new List<Row>();
         List<Page> shown = new List<Page>();
         List<Page> printedChain = new List<Page>();
@@ -196,6 +197,7 @@ namespace Xamarin.Forms.Platform.Console
                 }
                 if (leaf != null)
                 {
+                    WalkPart(NavigationPage.GetTitleView(leaf), 0, lines);
                     Walk(leaf, 0, lines, false);
                 }
                 var text = string.Join("\n", lines);
@@ -375,6 +377,7 @@ namespace Xamarin.Forms.Platform.Console
                 {
                     int group = g, index = i;
                     var cell = cells[i];
+                    appeared.GetValue(cell, c => { c.SendAppearing(); return new object(); });
                     WalkCell(cell, depth, lines, () => controller.NotifyRowTapped(group, index, cell));
                 }
             }
