@@ -1,5 +1,6 @@
 using System;
 using System.Linq.Expressions;
+using System.Threading.Tasks;
 using BelraRo.Core.Interfaces;
 using BelraRo.Core.Interfaces.Repository;
 using BelraRo.Core.Models;
@@ -17,7 +18,8 @@ namespace BelraRo.Core.Repositories
 
         public InvMobile_Item Find(Expression<Func<InvMobile_Item, bool>> predicate)
         {
-            return FirstOrDefaultAsync(predicate).Result;
+            // Off the main thread, whose loop the query's continuation would otherwise wait for while it blocks here.
+            return Task.Run(() => FirstOrDefaultAsync(predicate)).Result;
         }
     }
 }
