@@ -519,6 +519,8 @@ namespace BelraRo.ViewModels
                     // item still runs the query and simply finds nothing. ItemNumber is then null.
                     InvMobile_Item iTeM = invMobileItemRepository.Find(dto => item.InvItemId != null && dto.INVItemId == item.InvItemId);
                     item.ItemNumber = iTeM?.ItemNumber;
+                    // Lines of an open sheet or ticket can be edited and deleted (tap and swipe actions).
+                    item.IsEditable = item.IsDeletable = AddIconVisibility;
         
                     if (IsPickTicket == false)
                     {
