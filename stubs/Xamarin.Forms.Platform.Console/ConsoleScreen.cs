@@ -15,6 +15,7 @@ namespace Xamarin.Forms.Platform.Console
         {
             public Action Tap;
             public Action<string> Type;
+            public Action Swipe;
         }
 
         readonly Application app;
@@ -28,6 +29,7 @@ namespace Xamarin.Forms.Platform.Console
         List<Page> shown = new List<Page>();
         List<Page> printedChain = new List<Page>();
         string printed;
+        View swiped;
         bool acted;
         bool done = true;
 
@@ -99,7 +101,7 @@ namespace Xamarin.Forms.Platform.Console
             var words = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             var command = words.FirstOrDefault() ?? "";
             Row row = null;
-            if ((command == "tap" || command == "type") && (words.Length < 2 || !int.TryParse(words[1], out int n) || (row = rows.ElementAtOrDefault(n - 1)) == null))
+            if ((command == "tap" || command == "type" || command == "swipe") && (words.Length < 2 || !int.TryParse(words[1], out int n) || (row = rows.ElementAtOrDefault(n - 1)) == null))
             {
                 output.WriteLine($"no element {words.ElementAtOrDefault(1)}; `show` lists them");
                 return;
@@ -116,8 +118,12 @@ namespace Xamarin.Forms.Platform.Console
                 case "type" when row.Type != null:
                     row.Type(words.ElementAtOrDefault(2) ?? "");
                     break;
+                case "swipe" when row.Swipe != null:
+                    row.Swipe();
+                    break;
                 case "tap":
                 case "type":
+                case "swipe":
                     output.WriteLine($"{words[1]} takes no {command}");
                     break;
                 case "back":
@@ -127,7 +133,7 @@ namespace Xamarin.Forms.Platform.Console
                     ConsolePlatform.Loop.Quit();
                     break;
                 default:
-                    output.WriteLine("commands: show, tap N, type N text, back, quit");
+                    output.WriteLine("commands: show, tap N, type N text, swipe N, back, quit");
                     break;
             }
         }
@@ -438,7 +444,14 @@ namespace Xamarin.Forms.Platform.Console
                     : selectable.SelectionMode == SelectionMode.Single ? () => selectable.SelectedItem = item
                     : () => selectable.SelectedItems = selectable.SelectedItems.Contains(item) ? selectable.SelectedItems.Where(x => x != item).ToList() : selectable.SelectedItems.Concat(new[] { item }).ToList();
                 Add(lines, depth, $"({Summary(views[i].View)})", tap);
+                // A list that offers swiping (the SfListView stand-in's SwipeItem) shows an item's swipe actions after `swipe N`.
+                var swipe = items.GetType().GetMethod("SwipeItem");
+                rows[rows.Count - 1].Swipe = swipe == null ? (Action)null : () => swiped = (View)swipe.Invoke(items, new[] { item });
                 WalkPart(views[i].View, depth + 1, lines, true);
+                if (swiped != null && swiped.BindingContext == item)
+                {
+                    WalkPart(swiped, depth + 1, lines);
+                }
             }
             if (source.Count == 0)
             {
