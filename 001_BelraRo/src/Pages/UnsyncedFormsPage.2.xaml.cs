@@ -119,13 +119,14 @@ namespace BelraRo.Pages {
 
         /// <summary>
         /// Looks up the page's own resources first, then the application's; a key missing from both
-        /// throws, and a wrong type throws on the cast.
+        /// throws, and a wrong type throws on the cast; an OnPlatform value gives this platform's value.
         /// </summary>
         private T GetResource<T>(string key) {
             if (Resources != null && Resources.TryGetValue(key, out var value)) {
                 return (T)value;
             }
-            return (T)Application.Current.Resources[key];
+            var resource = Application.Current.Resources[key];
+            return resource is OnPlatform<T> onPlatform ? onPlatform : (T)resource;
         }
     }
 }
