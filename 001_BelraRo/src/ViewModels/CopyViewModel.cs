@@ -105,7 +105,7 @@ namespace BelraRo.ViewModels
 		{
 			try
 			{
-				var status = FormSubmissionStatus.completed.ToString();
+				var status = FormSubmissionStatus.Submitted.ToString();
 				// Lists only completed submissions for the same entity, newest DateSubmitted
 				// first. Throws if Init received no FormSubmission, and the catch then leaves the
 				// list unfilled.
