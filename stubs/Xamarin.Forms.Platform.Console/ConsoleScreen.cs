@@ -375,7 +375,7 @@ namespace Xamarin.Forms.Platform.Console
                 {
                     int group = g, index = i;
                     var cell = cells[i];
-                    WalkCell(cell, depth, lines, () => controller.NotifyRowTapped(group, index, cell));
+                    WalkCell(cell, depth, lines, () => controller.NotifyRowTapped(group, index, null));
                 }
             }
             WalkPart(controller.FooterElement, depth, lines);
