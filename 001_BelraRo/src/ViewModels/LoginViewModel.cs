@@ -1,4 +1,5 @@
 using Acr.UserDialogs;
+using Autofac;
 using BelraRo.Base;
 using BelraRo.Core;
 using BelraRo.Core.Enums;
@@ -409,6 +410,7 @@ if (!CheckAppAccessibility(clientData))
                     await _appDatabase.InitializeSQLiteAsync(_databaseHelper.DBPath(clientName));
                     DebugLog.WriteLine($"Client name: {clientName}");
                     Preferences.Set(nameof(AppPreferences.IsClientConfigured), true);
+                    await App.Container.Resolve<IBaseApi>().GetCurrentVersion();
                     // System features are stored before navigating, so the greeting screen can
                     // read them from preferences.
                     await SaveSystemFeaturesInPreferences();
