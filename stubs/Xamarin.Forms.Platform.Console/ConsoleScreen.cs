@@ -231,12 +231,30 @@ namespace Xamarin.Forms.Platform.Console
 
         // The pages on screen, outermost first: the top modal page (or the main page), then what each container shows.
         // With all, a flyout page counts its menu and its detail, both attached on Android; else the one in front.
+        // With all, a popup page (Rg.Plugins.Popup, SfPopupLayout) is an overlay: the page under it stays on screen, as on Android.
         List<Page> Shown(bool all)
         {
             var list = new List<Page>();
             var modals = app.MainPage?.Navigation.ModalStack;
-            AddShown(list, modals?.Count > 0 ? modals[modals.Count - 1] : app.MainPage, all);
+            var top = (modals?.Count ?? 0) - 1;
+            for (; all && top >= 0 && IsPopup(modals[top]); top--)
+            {
+                AddShown(list, modals[top], all);
+            }
+            AddShown(list, top >= 0 ? modals[top] : app.MainPage, all);
             return list;
+        }
+
+        static bool IsPopup(Page page)
+        {
+            for (var type = page.GetType(); type != null; type = type.BaseType)
+            {
+                if (type.Name == "PopupPage")
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         static void AddShown(List<Page> list, Page page, bool all)
