@@ -304,7 +304,7 @@ namespace BelraRo.ViewModels
         {
             try
             {
-                var clientName = _settingService.GetPreferences(AppPreferences.Username);
+                var clientName = _settingService.GetPreferences(AppPreferences.ClientName);
                 var _objClients = new List<UserHistory>();
                 var json = Preferences.Get(AppPreferences.UserHistory.ToString(), "");
                 if (!string.IsNullOrEmpty(json))
