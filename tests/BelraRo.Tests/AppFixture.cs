@@ -30,6 +30,8 @@ namespace BelraRo.Tests
         public List<string> Dialogs { get; } = new List<string>();
         // Answers for the next dialogs, in order: a button's text, or a prompt's text; without one an alert and an action sheet are cancelled.
         public ConcurrentQueue<string> Answers { get; } = new ConcurrentQueue<string>();
+        // The stub server's log lines (one "Request starting ..." line per request).
+        public ConcurrentQueue<string> ServerLog { get; } = new ConcurrentQueue<string>();
 
         public AppFixture()
         {
@@ -47,7 +49,7 @@ namespace BelraRo.Tests
                 RedirectStandardOutput = true,
                 UseShellExecute = false
             });
-            server.OutputDataReceived += (s, e) => { };
+            server.OutputDataReceived += (s, e) => ServerLog.Enqueue(e.Data ?? "");
             server.BeginOutputReadLine();
             WaitForServer();
 
