@@ -79,7 +79,7 @@ namespace BelraRo.Tests
             try
             {
                 fixture.Dialogs.Clear();
-                fixture.Resolve<ISyncHelper>().StartAutoSyncIfRequired(nameof(BaseViewModel));
+                await OpenFromDrawer(AppResources.Settings);
                 if (confirm)
                 {
                     Button popup = null;
@@ -231,11 +231,16 @@ namespace BelraRo.Tests
         }
 
         // Opens a drawer item as a tap on its row does.
-        async Task<T> FromDrawer<T>(string title)
+        async Task OpenFromDrawer(string title)
         {
             var drawer = await fixture.OnMain(() => (DrawerMenuViewModel)((FlyoutPage)fixture.App.MainPage).Flyout.BindingContext);
             await fixture.WaitFor(() => drawer.DrawerMenuList?.Any(m => m.Title.EndsWith(title.ToUpper())) == true);
             await fixture.OnMain(() => drawer.SelectedMenuItem = drawer.DrawerMenuList.First(m => m.Title.EndsWith(title.ToUpper())));
+        }
+
+        async Task<T> FromDrawer<T>(string title)
+        {
+            await OpenFromDrawer(title);
             return await fixture.WaitForViewModel<T>();
         }
 
