@@ -22,7 +22,6 @@ namespace BelraRo.Core
 
         public static void WriteLine(string text, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0)
         {
-            if (System.Environment.GetEnvironmentVariable("BELRARO_LOG") != null) System.Console.Error.WriteLine($"LOG {System.IO.Path.GetFileName(file)}:{line} {member}: {text}");
         }
 
         /// <summary>
