@@ -1113,6 +1113,17 @@ namespace BelraRo.Core.Services
                     else
                     {
                         var answers = blobQuestion.FormSubmissionAnswer.AnswerValue.Split(',').ToList();
+                        // FileUpload answers hold the files' paths (PDFAnswerTypeCell): each file gets an image record once, so it is sent as an image is.
+                        for (var i = 0; blobQuestion.FormSubmissionAnswer.AnswerValueType.Equals("FileUpload") && i < answers.Count; i++)
+                        {
+                            var path = answers[i];
+                            var file = await _formAnswerImageRepository.FirstOrDefaultAsync(x => x.Path == path);
+                            if (file == null && System.IO.File.Exists(path))
+                            {
+                                await _formAnswerImageRepository.InsertAsync(file = new FormAnswerImage { Path = path, FormAnswerType = "FileUpload" });
+                            }
+                            answers[i] = file?.Id.ToString() ?? path;
+                        }
 
                         var listOfBlobs = (await _formAnswerImageRepository.AllAsync()).Where(x => !x.IsPublished && answers.ToList().Contains(x.Id.ToString())).ToList();
                         DebugLog.WriteLine($"Answers | {blobQuestion.FormSubmissionAnswer.AnswerValue}");
@@ -1141,7 +1152,7 @@ namespace BelraRo.Core.Services
                             DebugLog.WriteLine($"Actual Original ImagePath : {imagePath}");
 
                             int lastIndex = item.Path.LastIndexOf("/");
-                            if (lastIndex != -1)
+                            if (lastIndex != -1 && !System.IO.File.Exists(imagePath))
                             {
                                 var imageName = item.Path.Substring(lastIndex + 1, (item.Path.Length) - lastIndex - 1);
                                 DebugLog.WriteLine($"Image name : {imageName}");
