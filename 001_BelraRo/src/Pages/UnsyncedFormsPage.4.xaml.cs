@@ -39,28 +39,28 @@ namespace BelraRo.Pages
             grid.SetBinding(LongPressedEffect.CommandProperty, new Binding { Source = this, Path = "BindingContext.ShowOptionCommand" });
             grid.SetBinding(LongPressedEffect.CommandParameterProperty, new Binding { Path = "." });
 
-            var title = new Label { FontFamily = (string)Application.Current.Resources["SemiBold"], FontSize = (double)Application.Current.Resources["Font16"], HorizontalOptions = LayoutOptions.Start, HorizontalTextAlignment = TextAlignment.Start };
+            var title = new Label { FontFamily = GetResource<string>("SemiBold"), FontSize = (double)Application.Current.Resources["Font16"], HorizontalOptions = LayoutOptions.Start, HorizontalTextAlignment = TextAlignment.Start };
             title.SetBinding(Label.TextProperty, "Title");
             title.SetDynamicResource(Label.TextColorProperty, "TextDarkPrimary");
             title.VerticalOptions = LayoutOptions.Start;
             title.VerticalTextAlignment = TextAlignment.Center;
             grid.Children.Add(title, 0, 0);
 
-            var date = new Label { FontFamily = (string)Application.Current.Resources["Regular"], FontSize = (double)Application.Current.Resources["Small"], HorizontalOptions = LayoutOptions.Start, HorizontalTextAlignment = TextAlignment.Start };
+            var date = new Label { FontFamily = GetResource<string>("Regular"), FontSize = (double)Application.Current.Resources["Small"], HorizontalOptions = LayoutOptions.Start, HorizontalTextAlignment = TextAlignment.Start };
             date.SetBinding(Label.TextProperty, "LastUpdated");
             date.SetDynamicResource(Label.TextColorProperty, "TextDarkSecondary");
             date.VerticalOptions = LayoutOptions.Start;
             date.VerticalTextAlignment = TextAlignment.Start;
             grid.Children.Add(date, 0, 1);
 
-            var detail = new Label { FontFamily = (string)Application.Current.Resources["Regular"], FontSize = (double)Application.Current.Resources["Small"], HorizontalOptions = LayoutOptions.Start, HorizontalTextAlignment = TextAlignment.Start };
+            var detail = new Label { FontFamily = GetResource<string>("Regular"), FontSize = (double)Application.Current.Resources["Small"], HorizontalOptions = LayoutOptions.Start, HorizontalTextAlignment = TextAlignment.Start };
             detail.SetBinding(Label.TextProperty, "Detail");
             detail.SetDynamicResource(Label.TextColorProperty, "TextDarkSecondary");
             detail.VerticalOptions = LayoutOptions.Start;
             detail.VerticalTextAlignment = TextAlignment.Start;
             grid.Children.Add(detail, 0, 2);
 
-            var referenceNumber = new Label { FontFamily = (string)Application.Current.Resources["Regular"], FontSize = (double)Application.Current.Resources["Small"], HorizontalOptions = LayoutOptions.Start, HorizontalTextAlignment = TextAlignment.Start };
+            var referenceNumber = new Label { FontFamily = GetResource<string>("Regular"), FontSize = (double)Application.Current.Resources["Small"], HorizontalOptions = LayoutOptions.Start, HorizontalTextAlignment = TextAlignment.Start };
             referenceNumber.SetBinding(Label.TextProperty, "FormReference");
             referenceNumber.SetDynamicResource(Label.TextColorProperty, "TextDarkSecondary");
             referenceNumber.VerticalOptions = LayoutOptions.Start;
@@ -83,7 +83,7 @@ namespace BelraRo.Pages
 
             // The badge text colour is read once from the resources, unlike the other labels,
             // which use dynamic resources, so a theme change does not update it.
-            var formType = new Label() { BackgroundColor = Color.Transparent, FontFamily = (string)Application.Current.Resources["Regular"], FontSize = (double)Application.Current.Resources["Small"], HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center };
+            var formType = new Label() { BackgroundColor = Color.Transparent, FontFamily = GetResource<string>("Regular"), FontSize = (double)Application.Current.Resources["Small"], HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center };
             formType.SetBinding(Label.TextProperty, "FormType");
             formType.TextColor = (Color)Application.Current.Resources["TextLightPrimary"];
             formType.VerticalOptions = LayoutOptions.Center;
