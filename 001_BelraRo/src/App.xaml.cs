@@ -660,8 +660,8 @@ namespace BelraRo
                 {
                     FingerAuthEnable = isBiometricAllowed;
                 }
-                var lockCount = settingService.GetPreferences(AppPreferences.AppIsLocked);
-                // Any stored lock count, even "0", sends the user to the biometric page on launch.
+                var lockCount = settingService.GetPreferences(AppPreferences.PinAuthKey);
+                // Any stored passcode sends the user to the biometric page on launch.
                 var isLockFlagValid = (!string.IsNullOrEmpty(lockCount));
                 // Only a launch call shows the biometric page. The theme refresh passes false and
                 // goes straight to the dashboard.

@@ -319,7 +319,10 @@ namespace Xamarin.Forms.Platform.Console
                     });
                     return;
                 case Switch toggle:
-                    Add(lines, depth, $"switch {(toggle.IsToggled ? "on" : "off")}", () => toggle.IsToggled = !toggle.IsToggled);
+                    Add(lines, depth, $"switch {(toggle.IsToggled ? "on" : "off")}{Disabled(toggle)}", () => Click(toggle, () => toggle.IsToggled = !toggle.IsToggled));
+                    return;
+                case WebView web:
+                    Add(lines, depth, $"web page: {(web.Source as UrlWebViewSource)?.Url}");
                     return;
                 case CheckBox check:
                     Add(lines, depth, $"checkbox {(check.IsChecked ? "[x]" : "[ ]")}", () => check.IsChecked = !check.IsChecked);

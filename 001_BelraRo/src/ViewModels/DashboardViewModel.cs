@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows.Input;
 using BelraRo.Base;
 using BelraRo.Core;
 using BelraRo.Core.Enums;
@@ -62,8 +61,6 @@ namespace BelraRo.ViewModels
             }
         }
 
-        public ICommand SelectCompanyCommand { get; }
-
         public DashboardViewModel(IApp app, IDialogsService dialogsService, INavigationService navigationService, IInsightsService insightsService,
             ISettingService settingService, IUserFormService userFormService, IJobService jobService,
             IFormSubmissionService formSubmissionService) : base(app, dialogsService, navigationService, insightsService)
@@ -73,7 +70,6 @@ namespace BelraRo.ViewModels
             _userFormService = userFormService;
             _jobService = jobService;
             _formSubmissionService = formSubmissionService;
-            SelectCompanyCommand = new Command(async () => await Navigation.NavigateToAsync<SelectCompanyViewModel>());
         }
 
         public override void Init(object args)

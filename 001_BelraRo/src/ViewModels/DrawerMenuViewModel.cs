@@ -153,6 +153,11 @@ namespace BelraRo.ViewModels
         public ICommand GoToUnfinished { get; }
         public ICommand GoToSettings { get; }
         public ICommand GoToSync { get; }
+        public ICommand GoToSelectCompany => new Command(async () =>
+        {
+            Navigation.CloseDrawerMenu();
+            await Navigation.NavigateToAsync<SelectCompanyViewModel>();
+        });
 
         #endregion
 

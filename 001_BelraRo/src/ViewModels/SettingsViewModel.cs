@@ -232,6 +232,12 @@ namespace BelraRo.ViewModels
                 },
                 new SettingsModel
                 {
+                    Title = Resources.AppResources.NotificationSettings,
+                    Sections = Resources.AppResources.ApplicationSettings,
+                    DisclosureVisibile = true
+                },
+                new SettingsModel
+                {
                     Title = Resources.AppResources.BiometricAndPasscode,
                     Sections = Resources.AppResources.SecuritySettings,
                     DisclosureVisibile = false
@@ -293,6 +299,10 @@ namespace BelraRo.ViewModels
             else if(settings.Title.ToLower().Equals(Resources.AppResources.BiometricAndPasscode.ToLower()))
             {
                 await Navigation.NavigateToAsync<SecuritySettingsViewModel>();
+            }
+            else if (settings.Title.ToLower().Equals(Resources.AppResources.NotificationSettings.ToLower()))
+            {
+                await Navigation.NavigateToAsync<NotificationSettingsViewModel>();
             }
         }
 
