@@ -311,13 +311,13 @@ namespace BelraRo.Pages
 
         /// <summary>
         /// Looks in the page's own resources first, then falls back to the application's; the
-        /// application indexer throws if neither holds the key.
+        /// application indexer throws if neither holds the key. A per-platform value is taken for this platform, as XAML does.
         /// </summary>
         private object FindStaticResource(string key)
         {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
+            if (Resources == null || !Resources.TryGetValue(key, out var value))
+                value = Application.Current.Resources[key];
+            return value is OnPlatform<string> platform ? (string)platform : value;
         }
     }
 }

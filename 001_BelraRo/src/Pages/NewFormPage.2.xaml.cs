@@ -373,13 +373,13 @@ namespace BelraRo.Pages
         /// <summary>
         /// Looks in the page's own resources first, then falls back to the application's resources;
         /// the fallback indexer throws if the key is missing there, and a wrong type fails the
-        /// cast.
+        /// cast. A per-platform value is taken for this platform, as XAML does.
         /// </summary>
         private T GetResource<T>(string key)
         {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return (T)value;
-            return (T)Application.Current.Resources[key];
+            if (Resources == null || !Resources.TryGetValue(key, out var value))
+                value = Application.Current.Resources[key];
+            return value is OnPlatform<T> platform ? (T)platform : (T)value;
         }
     }
 }

@@ -9,7 +9,17 @@ namespace BelraRo.Views
     /// </summary>
     public class CustomViewCell : ViewCell
     {
-        public FormSubmissionQuestion Question { get; set; }
+        FormSubmissionQuestion question;
+
+        public FormSubmissionQuestion Question
+        {
+            get => question;
+            set
+            {
+                question = value;
+                OnPropertyChanged();
+            }
+        }
 
         protected override void OnBindingContextChanged()
         {
