@@ -282,7 +282,7 @@ namespace BelraRo.ViewModels
         }
 
         /// <summary>
-        /// With JobNumberLatestFirst stored, groups by the upper-cased first letter of the name.
+        /// With JobNumberLatestFirst or ByName stored, groups by the upper-cased first letter of the name.
         /// Any other value, or none, groups by the first character of the job number, with keys in
         /// ascending order. Jobs with an empty key fall into a group keyed "".
         /// </summary>
@@ -293,7 +293,7 @@ namespace BelraRo.ViewModels
                 _sortOption = _settingService.GetPreferences(AppPreferences.SortOption);
                 if (!string.IsNullOrEmpty(_sortOption))
                 {
-                    if (_sortOption.Equals(SortBy.JobNumberLatestFirst.ToString()))
+                    if (_sortOption.Equals(SortBy.JobNumberLatestFirst.ToString()) || _sortOption.Equals(SortBy.ByName.ToString()))
                     {
                         var JobsGrp = Jobs.OrderBy(Job => Job.Name.ToUpper()).GroupBy(Job => !string.IsNullOrEmpty(Job.Name) ? Job.Name[0].ToString().ToUpper() : "")
                             .Select(JobsGroup => new Grouping<String, Job>(JobsGroup.Key, JobsGroup));
