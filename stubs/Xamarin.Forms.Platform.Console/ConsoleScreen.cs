@@ -193,6 +193,7 @@ namespace Xamarin.Forms.Platform.Console
                     {
                         Add(lines, 0, $"(toolbar) {item.Text}", ((IMenuItemController)item).Activate);
                     }
+                    WalkPart(NavigationPage.GetTitleView(page), 0, lines);
                 }
                 if (leaf != null)
                 {
@@ -375,7 +376,7 @@ namespace Xamarin.Forms.Platform.Console
                 {
                     int group = g, index = i;
                     var cell = cells[i];
-                    WalkCell(cell, depth, lines, () => controller.NotifyRowTapped(group, index, cell));
+                    WalkCell(cell, depth, lines, () => controller.NotifyRowTapped(group, index, null));
                 }
             }
             WalkPart(controller.FooterElement, depth, lines);
