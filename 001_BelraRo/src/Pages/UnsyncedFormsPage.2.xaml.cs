@@ -119,13 +119,13 @@ namespace BelraRo.Pages {
 
         /// <summary>
         /// Looks up the page's own resources first, then the application's; a key missing from both
-        /// throws, and a wrong type throws on the cast.
+        /// throws, and a wrong type throws on the cast. A per-platform value is taken for this platform, as XAML does.
         /// </summary>
         private T GetResource<T>(string key) {
-            if (Resources != null && Resources.TryGetValue(key, out var value)) {
-                return (T)value;
+            if (Resources == null || !Resources.TryGetValue(key, out var value)) {
+                value = Application.Current.Resources[key];
             }
-            return (T)Application.Current.Resources[key];
+            return value is OnPlatform<T> platform ? (T)platform : (T)value;
         }
     }
 }
