@@ -193,6 +193,7 @@ namespace Xamarin.Forms.Platform.Console
                     {
                         Add(lines, 0, $"(toolbar) {item.Text}", ((IMenuItemController)item).Activate);
                     }
+                    WalkPart(NavigationPage.GetTitleView(page), 0, lines);
                 }
                 if (leaf != null)
                 {
