@@ -119,14 +119,13 @@ namespace BelraRo.Pages {
 
         /// <summary>
         /// Looks up the page's own resources first, then the application's; a key missing from both
-        /// throws, and a wrong type throws on the cast; an OnPlatform value gives this platform's value.
+        /// throws, and a wrong type throws on the cast. A per-platform value is taken for this platform, as XAML does.
         /// </summary>
         private T GetResource<T>(string key) {
-            if (Resources != null && Resources.TryGetValue(key, out var value)) {
-                return (T)value;
+            if (Resources == null || !Resources.TryGetValue(key, out var value)) {
+                value = Application.Current.Resources[key];
             }
-            var resource = Application.Current.Resources[key];
-            return resource is OnPlatform<T> onPlatform ? onPlatform : (T)resource;
+            return value is OnPlatform<T> platform ? (T)platform : (T)value;
         }
     }
 }
