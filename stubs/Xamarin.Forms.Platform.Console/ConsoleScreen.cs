@@ -197,10 +197,6 @@ namespace Xamarin.Forms.Platform.Console
                 }
                 if (leaf != null)
                 {
-                    if (NavigationPage.GetTitleView(leaf) is View title)
-                    {
-                        Walk(title, 0, lines, false);
-                    }
                     Walk(leaf, 0, lines, false);
                 }
                 var text = string.Join("\n", lines);
