@@ -113,6 +113,11 @@ namespace BelraRo.Pages
                 TextColor = brandColor
             });
             middleStack.Children.Add(copyStack);
+            var summaryStack = new StackLayout { Spacing = 1, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
+            summaryStack.GestureRecognizers.Add(CreateTap("SummaryCommand"));
+            summaryStack.Children.Add(new Label { FontFamily = (string)FindStaticResource("FontAwesomeRegular"), FontSize = 22, Text = "\uF15C", TextColor = brandColor, HorizontalOptions = LayoutOptions.Center });
+            summaryStack.Children.Add(new Label { FontSize = microSize, Text = "Summary", TextColor = brandColor });
+            middleStack.Children.Add(summaryStack);
             titleGrid.Children.Add(middleStack);
 
             var saveStack = new StackLayout
