@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using BelraRo.Base;
 using BelraRo.Core.Enum;
 using BelraRo.Core.Enums;
 using BelraRo.Core.Interfaces;
