@@ -144,6 +144,8 @@ namespace BelraRo.Tests
         // The login page, after logging out the way the app does when one is logged in.
         public async Task<BelraRo.ViewModels.LoginViewModel> ToLoginPage()
         {
+            // The app's logout closes the company's database, so the next login opens its own.
+            await OnMain(() => { Resolve<BelraRo.Core.Interfaces.IAppDatabase>().RemoveSQLiteConnection(); return true; });
             if (Shown?.BindingContext is BelraRo.ViewModels.LoginViewModel shown)
             {
                 return shown;
