@@ -74,6 +74,8 @@ namespace BelraRo.Tests
             var files = server.Query<ServerFile>("SELECT AnswerValueType, Finalize, length(Data) AS Size FROM SubmissionFile WHERE FormId = ? ORDER BY rowid", sent.FormSubmissionId)
                 .Select(f => $"{f.AnswerValueType} {f.Finalize} {f.Size > 0}");
             Assert.Equal(new[] { "ImageUpload False True", "ImageUpload True False", "FileUpload False True", "Signature False True" }, files);
+            var last = await fixture.Resolve<ISubmittedFormsRepository>().FirstOrDefaultAsync(s => s.FormTypes == sent.EntityType && s.UserName == "jane");
+            Assert.Equal(DateTime.Now.ToString("MM'/'dd'/'yyyy"), last?.LastSubmittedDate);
         }
 
         [Theory]

@@ -318,13 +318,13 @@ namespace BelraRo.ViewModels
                 foreach (var form in JobFormsData)
                 {
                     // A submission counts only if its FormId equals the form's ServerId, it is a
-                    // UserForm type, and it was made by the current user; only the first such
+                    // JobForm type, and it was made by the current user; only the first such
                     // record is used.
                     var foundForm = allForms.FirstOrDefault((a) =>
                     {
                         if (a.FormId == form.JobForm.ServerId)
                         {
-                            if (a.FormTypes.Equals(FormTypes.UserForm.ToString()))
+                            if (a.FormTypes.Equals(FormTypes.JobForm.ToString()))
                             {
                                 // The username preference is read again for every candidate
                                 // record.

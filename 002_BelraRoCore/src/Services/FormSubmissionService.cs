@@ -44,6 +44,7 @@ namespace BelraRo.Core.Services
         private readonly IUserFormRepository _userFormRepository;
         private readonly IUserFormCategoryRepository _userFormCategoryRepository;
         private readonly IFormSubmissionQuestionFieldMaskRepository _formSubmissionQuestionFieldMaskRepository;
+        private readonly ISubmittedFormsRepository _submittedFormsRepository;
         private readonly IInsightsService _insightsService;
         private readonly IFormSubmissionApi _formSubmissionApi;
         private readonly ISettingService _settingService;
@@ -82,6 +83,7 @@ namespace BelraRo.Core.Services
                                      IFormAnswerImageRepository formAnswerImageRepository,
                                      IJobRepository jobRepository,
                                      IFormSubmissionQuestionFieldMaskRepository formSubmissionQuestionFieldMaskRepository,
+                                     ISubmittedFormsRepository submittedFormsRepository,
                                      IFormSubmissionApi formSubmissionApi,
                                      ISettingService settingService,
                                      IAccountService accountService,
@@ -123,6 +125,7 @@ namespace BelraRo.Core.Services
             _formAnswerImageRepository = formAnswerImageRepository;
             _jobRepository = jobRepository;
             _formSubmissionQuestionFieldMaskRepository = formSubmissionQuestionFieldMaskRepository;
+            _submittedFormsRepository = submittedFormsRepository;
             _settingService = settingService;
             _accountService = accountService;
             _formCategoryService = formCategoryService;
@@ -1299,12 +1302,14 @@ namespace BelraRo.Core.Services
             if (bool.TryParse(token, out var resultUpdateFormSubmission) && resultUpdateFormSubmission && updateFormSubmissionModel != null)
             {
                 var _tokenList = new List<string>();
+                var entityServerId = 0;
 
                 if (updateFormSubmissionModel.EntityType.Equals("UserForm"))
                 {
                     UserForm userForm = await _userFormRepository.FirstOrDefaultAsync(a => a.Id == updateFormSubmissionModel.EntityId);
                     if (userForm != null)
                     {
+                        entityServerId = userForm.ServerId;
                         _tokenList = await GetListOfQuestionTokens(userForm.FormId);
                     }
                 }
@@ -1313,6 +1318,7 @@ namespace BelraRo.Core.Services
                     JobForm jobForm = await _jobFormRepository.FirstOrDefaultAsync(a => a.Id == updateFormSubmissionModel.EntityId);
                     if (jobForm != null)
                     {
+                        entityServerId = jobForm.ServerId;
                         _tokenList = await GetListOfQuestionTokens(jobForm.FormId);
                     }
                 }
@@ -1325,6 +1331,7 @@ namespace BelraRo.Core.Services
 
                 updateFormSubmissionModel.Status = FormSubmissionStatus.Submitted.ToString();
                 await _formSubmissionRepository.UpdateAsync(updateFormSubmissionModel);
+                await SaveLastSubmittedDate(updateFormSubmissionModel.EntityType, entityServerId);
 
                 var formSubmissionCategories = await _formSubmissionCategoryRepository.FindAsync(a => a.FormSubmissionId == updateFormSubmissionModel.Id);
 
@@ -1870,6 +1877,19 @@ namespace BelraRo.Core.Services
                 DebugLog.WriteTitle($"{error}");
                 #endif
             }
+        }
+
+        /// <summary>
+        /// Keeps the date the current user last submitted each user or job form, which My Forms and
+        /// the job's forms show.
+        /// </summary>
+        private async Task SaveLastSubmittedDate(string formType, int formId)
+        {
+            var userName = _settingService.GetPreferences(AppPreferences.Username);
+            var submitted = await _submittedFormsRepository.FirstOrDefaultAsync(x => x.FormId == formId && x.FormTypes == formType && x.UserName == userName)
+                ?? new SubmittedForms { FormId = formId, FormTypes = formType, UserName = userName };
+            submitted.LastSubmittedDate = DateTime.Now.ToString("MM'/'dd'/'yyyy");
+            await _submittedFormsRepository.InsertOrReplaceAsync(submitted);
         }
 
         public async Task<List<string>> GetListOfQuestionTokens(int formId)
