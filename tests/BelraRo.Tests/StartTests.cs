@@ -15,6 +15,14 @@ namespace BelraRo.Tests
         [Fact]
         public async Task Start_NotLoggedIn_ShowsLoginPageWithItsViewModel()
         {
+            await fixture.ToLoginPage();
+            await fixture.OnMain(() =>
+            {
+                fixture.App.MainPage = new LoadingPage();
+                fixture.App.SendStart();
+                return true;
+            });
+
             var viewModel = await fixture.WaitForViewModel<LoginViewModel>();
 
             Assert.IsType<LoginPage>(fixture.Shown);
