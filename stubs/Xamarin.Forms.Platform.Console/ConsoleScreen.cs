@@ -200,10 +200,10 @@ namespace Xamarin.Forms.Platform.Console
                     {
                         Add(lines, 0, $"(toolbar) {item.Text}", ((IMenuItemController)item).Activate);
                     }
+                    WalkPart(NavigationPage.GetTitleView(page), 0, lines);
                 }
                 if (leaf != null)
                 {
-                    WalkPart(NavigationPage.GetTitleView(leaf), 0, lines);
                     Walk(leaf, 0, lines, false);
                 }
                 var text = string.Join("\n", lines);
@@ -239,12 +239,30 @@ namespace Xamarin.Forms.Platform.Console
 
         // The pages on screen, outermost first: the top modal page (or the main page), then what each container shows.
         // With all, a flyout page counts its menu and its detail, both attached on Android; else the one in front.
+        // With all, a popup page (Rg.Plugins.Popup, SfPopupLayout) is an overlay: the page under it stays on screen, as on Android.
         List<Page> Shown(bool all)
         {
             var list = new List<Page>();
             var modals = app.MainPage?.Navigation.ModalStack;
-            AddShown(list, modals?.Count > 0 ? modals[modals.Count - 1] : app.MainPage, all);
+            var top = (modals?.Count ?? 0) - 1;
+            for (; all && top >= 0 && IsPopup(modals[top]); top--)
+            {
+                AddShown(list, modals[top], all);
+            }
+            AddShown(list, top >= 0 ? modals[top] : app.MainPage, all);
             return list;
+        }
+
+        static bool IsPopup(Page page)
+        {
+            for (var type = page.GetType(); type != null; type = type.BaseType)
+            {
+                if (type.Name == "PopupPage")
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         static void AddShown(List<Page> list, Page page, bool all)
@@ -327,7 +345,10 @@ namespace Xamarin.Forms.Platform.Console
                     });
                     return;
                 case Switch toggle:
-                    Add(lines, depth, $"switch {(toggle.IsToggled ? "on" : "off")}", () => toggle.IsToggled = !toggle.IsToggled);
+                    Add(lines, depth, $"switch {(toggle.IsToggled ? "on" : "off")}{Disabled(toggle)}", () => Click(toggle, () => toggle.IsToggled = !toggle.IsToggled));
+                    return;
+                case WebView web:
+                    Add(lines, depth, $"web page: {(web.Source as UrlWebViewSource)?.Url}");
                     return;
                 case CheckBox check:
                     Add(lines, depth, $"checkbox {(check.IsChecked ? "[x]" : "[ ]")}", () => check.IsChecked = !check.IsChecked);
@@ -384,7 +405,7 @@ namespace Xamarin.Forms.Platform.Console
                     int group = g, index = i;
                     var cell = cells[i];
                     appeared.GetValue(cell, c => { c.SendAppearing(); return new object(); });
-                    WalkCell(cell, depth, lines, () => controller.NotifyRowTapped(group, index, cell));
+                    WalkCell(cell, depth, lines, () => controller.NotifyRowTapped(group, index, null));
                 }
             }
             WalkPart(controller.FooterElement, depth, lines);

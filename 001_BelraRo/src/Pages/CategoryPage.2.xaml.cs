@@ -113,6 +113,11 @@ namespace BelraRo.Pages
                 TextColor = brandColor
             });
             middleStack.Children.Add(copyStack);
+            var summaryStack = new StackLayout { Spacing = 1, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
+            summaryStack.GestureRecognizers.Add(CreateTap("SummaryCommand"));
+            summaryStack.Children.Add(new Label { FontFamily = (string)FindStaticResource("FontAwesomeRegular"), FontSize = 22, Text = "\uF15C", TextColor = brandColor, HorizontalOptions = LayoutOptions.Center });
+            summaryStack.Children.Add(new Label { FontSize = microSize, Text = "Summary", TextColor = brandColor });
+            middleStack.Children.Add(summaryStack);
             titleGrid.Children.Add(middleStack);
 
             var saveStack = new StackLayout
@@ -311,13 +316,13 @@ namespace BelraRo.Pages
 
         /// <summary>
         /// Looks in the page's own resources first, then falls back to the application's; the
-        /// application indexer throws if neither holds the key.
+        /// application indexer throws if neither holds the key. A per-platform value is taken for this platform, as XAML does.
         /// </summary>
         private object FindStaticResource(string key)
         {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
+            if (Resources == null || !Resources.TryGetValue(key, out var value))
+                value = Application.Current.Resources[key];
+            return value is OnPlatform<string> platform ? (string)platform : value;
         }
     }
 }

@@ -232,6 +232,12 @@ namespace BelraRo.ViewModels
                 },
                 new SettingsModel
                 {
+                    Title = Resources.AppResources.NotificationSettings,
+                    Sections = Resources.AppResources.ApplicationSettings,
+                    DisclosureVisibile = true
+                },
+                new SettingsModel
+                {
                     Title = Resources.AppResources.BiometricAndPasscode,
                     Sections = Resources.AppResources.SecuritySettings,
                     DisclosureVisibile = false
@@ -294,6 +300,10 @@ namespace BelraRo.ViewModels
             {
                 await Navigation.NavigateToAsync<SecuritySettingsViewModel>();
             }
+            else if (settings.Title.ToLower().Equals(Resources.AppResources.NotificationSettings.ToLower()))
+            {
+                await Navigation.NavigateToAsync<NotificationSettingsViewModel>();
+            }
         }
 
         /// <summary>
@@ -304,7 +314,7 @@ namespace BelraRo.ViewModels
         {
             try
             {
-                var clientName = _settingService.GetPreferences(AppPreferences.Username);
+                var clientName = _settingService.GetPreferences(AppPreferences.ClientName);
                 var _objClients = new List<UserHistory>();
                 var json = Preferences.Get(AppPreferences.UserHistory.ToString(), "");
                 if (!string.IsNullOrEmpty(json))
