@@ -18,6 +18,14 @@ namespace SignaturePad.Forms
     {
         const float StrokeWidth = 2f;
 
+        // Touch stands in as text: what is typed on the pad's line becomes a stroke, one point per character.
+        public SignaturePadView()
+        {
+            var line = new Entry { Placeholder = "sign here" };
+            line.Completed += (s, e) => Strokes.Add((line.Text ?? "").Select((c, i) => new Point(i * 12 + c % 5, c % 2 == 0 ? 4 : 24)).ToList());
+            Children.Add(line);
+        }
+
         public Color StrokeColor { get; set; } = Color.Black;
 
         public Color SignatureLineColor { get; set; }
