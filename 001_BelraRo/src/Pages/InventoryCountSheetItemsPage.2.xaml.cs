@@ -83,8 +83,11 @@ namespace BelraRo.Pages
         private object FindResource(string key)
         {
             if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
+                return ForPlatform(value);
+            return ForPlatform(Application.Current.Resources[key]);
         }
+
+        // A per-platform value is taken for this platform, as XAML does.
+        private static object ForPlatform(object value) => value is OnPlatform<string> text ? (string)text : value is OnPlatform<double> size ? (double)size : value;
     }
 }

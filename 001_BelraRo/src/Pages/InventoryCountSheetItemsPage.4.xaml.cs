@@ -222,14 +222,14 @@ namespace BelraRo.Pages
 						// closer scope overrides the same key further up or in the application.
 						ResourceDictionary resources = (parent as VisualElement)?.Resources ?? (parent as Application)?.Resources;
 						if (resources != null && resources.TryGetValue(key, out var value))
-							return value;
+							return ForPlatform(value);
 					}
 				}
 
 				// Application.Current can be null before the application is set up, and this check
 				// keeps the lookup from throwing in that case.
 				if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out var applicationValue))
-					return applicationValue;
+					return ForPlatform(applicationValue);
 
 				return null;
 			}
