@@ -188,12 +188,14 @@ namespace BelraRo.Tests
         }
 
         [Fact]
-        public async Task CountItems_DeleteItem_SoftDeletesTheLine()
+        public async Task CountItems_AddRefusedUntilFilled_ThenDeleteSoftDeletesTheLine()
         {
             var items = await OpenItems(await CreateSheet("Delete item"), "Delete item");
             await Run(() => items.PlusCommand.Execute(null));
             var add = await fixture.WaitForViewModel<AddInventoryCountSheetItemViewModel>();
             await fixture.WaitFor(() => add.ListItems.Count == 7);
+            await Run(() => add.CreateCommand.Execute(null));
+            await fixture.WaitFor(() => fixture.Dialogs.Any(d => d.Contains(AppResources.RequiredFieldMissingMessage)));
             await Run(() => add.LoadDefaultValues("GLV-100"));
             await fixture.WaitFor(() => Answer(add, "#UOM") == "EA");
             await Run(() => add.ListItems.First(x => x.Token == "#QUANTITYCOUNTED").FormSubmissionAnswer.AnswerValue = "3");
