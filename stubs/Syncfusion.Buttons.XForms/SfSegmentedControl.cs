@@ -1,4 +1,4 @@
-// Stand-in for Syncfusion.Buttons.XForms: SfSegmentedControl, drawn as a row of buttons, one per item.
+// Stand-in for Syncfusion.Buttons.XForms: SfSegmentedControl, drawn as a row of buttons, one per item; a tapped segment is selected and raises SelectionChanged.
 using System;
 using System.Collections;
 using Xamarin.Forms;
@@ -22,7 +22,7 @@ namespace Syncfusion.XForms.Buttons
     public class SfSegmentedControl : ContentView
     {
         static BindableProperty Create<T>(string name, T value = default, BindingMode mode = BindingMode.OneWay) =>
-            BindableProperty.Create(name, typeof(T), typeof(SfSegmentedControl), value, mode, propertyChanged: (b, o, n) => ((SfSegmentedControl)b).Changed(name));
+            BindableProperty.Create(name, typeof(T), typeof(SfSegmentedControl), value, mode, propertyChanged: (b, o, n) => ((SfSegmentedControl)b).Changed());
 
         public static readonly BindableProperty ItemsSourceProperty = Create<IEnumerable>(nameof(ItemsSource));
         public static readonly BindableProperty SelectedIndexProperty = Create(nameof(SelectedIndex), -1, BindingMode.TwoWay);
@@ -54,7 +54,7 @@ namespace Syncfusion.XForms.Buttons
         public double SegmentPadding { get => (double)GetValue(SegmentPaddingProperty); set => SetValue(SegmentPaddingProperty, value); }
         public SelectionIndicatorSettings SelectionIndicatorSettings { get => (SelectionIndicatorSettings)GetValue(SelectionIndicatorSettingsProperty); set => SetValue(SelectionIndicatorSettingsProperty, value); }
 
-        void Changed(string name)
+        void Changed()
         {
             var row = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 0 };
             int i = 0;
@@ -64,19 +64,19 @@ namespace Syncfusion.XForms.Buttons
                 bool selected = index == SelectedIndex;
                 row.Children.Add(new Button
                 {
-                    Text = item?.ToString(),
+                    Text = selected ? $"{item} (selected)" : item?.ToString(),
                     TextColor = selected ? SelectionTextColor : FontColor,
                     BackgroundColor = selected ? SelectionIndicatorSettings?.Color ?? Color.Default : Color,
                     BorderColor = SegmentBorderColor,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
-                    Command = new Command(() => SelectedIndex = index)
+                    Command = new Command(() =>
+                    {
+                        SelectedIndex = index;
+                        SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(index));
+                    })
                 });
             }
             Content = row;
-            if (name == nameof(SelectedIndex))
-            {
-                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(SelectedIndex));
-            }
         }
     }
 }

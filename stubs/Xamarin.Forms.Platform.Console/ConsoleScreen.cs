@@ -23,6 +23,7 @@ namespace Xamarin.Forms.Platform.Console
         readonly AutoResetEvent ready = new AutoResetEvent(false);
         readonly Queue<(string Text, Action<string> Answer)> dialogs = new Queue<(string, Action<string>)>();
         readonly ConditionalWeakTable<ItemsView, List<(object Item, View View)>> realized = new ConditionalWeakTable<ItemsView, List<(object Item, View View)>>();
+        readonly ConditionalWeakTable<Element, object> hooked = new ConditionalWeakTable<Element, object>();
         List<Row> rows = new List<Row>();
         List<Page> shown = new List<Page>();
         List<Page> printedChain = new List<Page>();
@@ -193,6 +194,7 @@ namespace Xamarin.Forms.Platform.Console
                     {
                         Add(lines, 0, $"(toolbar) {item.Text}", ((IMenuItemController)item).Activate);
                     }
+                    WalkPart(NavigationPage.GetTitleView(page), 0, lines);
                 }
                 if (leaf != null)
                 {
@@ -272,6 +274,7 @@ namespace Xamarin.Forms.Platform.Console
         // Prints an element and what it holds in tree order. Inside a tappable row, labels are summed up in the row's own line.
         void Walk(Element element, int depth, List<string> lines, bool inRow)
         {
+            OpenOnFocus(element as VisualElement);
             if (element is VisualElement visual && !visual.IsVisible)
             {
                 return;
@@ -292,20 +295,25 @@ namespace Xamarin.Forms.Platform.Console
                     }
                     return;
                 case Button button:
-                    Add(lines, depth, $"[{button.Text}]{Disabled(button)}", () => Click(button, ((IButtonController)button).SendClicked));
+                    Add(lines, depth, $"[{button.Text}]{Disabled(button)}", () => Click(button, () =>
+                    {
+                        ((IButtonController)button).SendPressed();
+                        ((IButtonController)button).SendReleased();
+                        ((IButtonController)button).SendClicked();
+                    }));
                     return;
                 case ImageButton button:
                     Add(lines, depth, $"[image {(button.Source as FileImageSource)?.File}]{Disabled(button)}", () => Click(button, ((IButtonController)button).SendClicked));
                     return;
                 case Entry entry:
-                    Add(lines, depth, $"entry ({entry.Placeholder}): {(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text)}", null, text =>
+                    Add(lines, depth, $"entry ({entry.Placeholder}): {(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text)}{(entry.IsReadOnly ? " (read-only)" : "")}", null, entry.IsReadOnly ? (Action<string>)null : text =>
                     {
                         entry.Text = text;
                         ((IEntryController)entry).SendCompleted();
                     });
                     return;
                 case Editor editor:
-                    Add(lines, depth, $"editor ({editor.Placeholder}): {editor.Text}", null, text =>
+                    Add(lines, depth, $"editor ({editor.Placeholder}): {editor.Text}{(editor.IsReadOnly ? " (read-only)" : "")}", null, editor.IsReadOnly ? (Action<string>)null : text =>
                     {
                         editor.Text = text;
                         ((IEditorController)editor).SendCompleted();
@@ -325,7 +333,13 @@ namespace Xamarin.Forms.Platform.Console
                     Add(lines, depth, $"checkbox {(check.IsChecked ? "[x]" : "[ ]")}", () => check.IsChecked = !check.IsChecked);
                     return;
                 case Slider slider:
-                    Add(lines, depth, $"slider {slider.Minimum}..{slider.Maximum}: {slider.Value}", null, text => slider.Value = double.Parse(text));
+                    Add(lines, depth, $"slider {slider.Minimum}..{slider.Maximum}: {slider.Value}", null, text =>
+                    {
+                        // A finger drags the thumb through the values on the way.
+                        var value = double.Parse(text);
+                        slider.Value = (slider.Value + value) / 2;
+                        slider.Value = value;
+                    });
                     return;
                 case Picker picker:
                     var choices = picker.Items.ToList();
@@ -358,6 +372,50 @@ namespace Xamarin.Forms.Platform.Console
             }
         }
 
+        // As on Android, a picker that is asked to take focus (a hidden one too) opens its dialog; a time picker with a MinuteInterval keeps to its steps.
+        void OpenOnFocus(VisualElement element)
+        {
+            if (!(element is Picker || element is DatePicker || element is TimePicker) || hooked.TryGetValue(element, out _))
+            {
+                return;
+            }
+            hooked.Add(element, null);
+            element.FocusChangeRequested += (sender, e) =>
+            {
+                if (!e.Focus)
+                {
+                    return;
+                }
+                e.Result = true;
+                switch (element)
+                {
+                    case Picker picker:
+                        var choices = picker.Items.ToList();
+                        Ask($"[choose] {picker.Title}\n{Choices(choices)}", line => Select(picker, choices, line));
+                        break;
+                    case DatePicker date:
+                        Ask($"[date] (was {date.Date:d}; empty line: cancel)", line =>
+                        {
+                            if (DateTime.TryParse(line, out var value))
+                            {
+                                date.Date = value;
+                            }
+                        });
+                        break;
+                    case TimePicker time:
+                        var step = time.GetType().GetProperty("MinuteInterval")?.GetValue(time) as int? ?? 0;
+                        Ask($"[time] HH:mm{(step > 1 ? $", {step}-minute steps" : "")} (was {time.Time:hh\\:mm}; empty line: cancel)", line =>
+                        {
+                            if (TimeSpan.TryParse(line, out var value))
+                            {
+                                time.Time = step > 1 ? TimeSpan.FromMinutes(Math.Round(value.TotalMinutes / step) * step) : value;
+                            }
+                        });
+                        break;
+                }
+            };
+        }
+
         void WalkList(ListView list, int depth, List<string> lines)
         {
             var controller = (IListViewController)list;
@@ -383,6 +441,12 @@ namespace Xamarin.Forms.Platform.Console
 
         void WalkCell(Cell cell, int depth, List<string> lines, Action tap)
         {
+            // A cell appears when the list first shows it.
+            if (!hooked.TryGetValue(cell, out _))
+            {
+                hooked.Add(cell, null);
+                cell.SendAppearing();
+            }
             switch (cell)
             {
                 case TextCell text:

@@ -379,7 +379,8 @@ namespace BelraRo.Pages
         {
             if (Resources != null && Resources.TryGetValue(key, out var value))
                 return (T)value;
-            return (T)Application.Current.Resources[key];
+            value = Application.Current.Resources[key];
+            return value is OnPlatform<T> onPlatform ? onPlatform : (T)value;
         }
     }
 }

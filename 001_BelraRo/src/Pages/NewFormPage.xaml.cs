@@ -135,6 +135,9 @@ namespace BelraRo.Pages
 				// async void: base.OnAppearing runs first, and any failure from
 				// setAutoIncrementValue is swallowed.
 				await (BindingContext as NewFormViewModel).setAutoIncrementValue();
+				// The cells are built again, so they show the answers given meanwhile (numbers,
+				// picks made on the page that closed).
+				(BindingContext as NewFormViewModel).ReloadListData();
 			}
 			catch (Exception exception)
 			{

@@ -748,6 +748,8 @@ namespace BelraRo.ViewModels
                     {
                         Dialogs.Alert(AppResources.RequiredFieldMissingMessage, AppResources.Alert, AppResources.OK);
                     });
+                    // The cells show their errors only when they are built again.
+                    ReloadListData();
                     // The short delay lets the alert be queued before the iOS table is reloaded to
                     // show error markers.
                     await Task.Delay(100);

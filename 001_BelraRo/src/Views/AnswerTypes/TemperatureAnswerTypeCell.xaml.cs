@@ -446,6 +446,7 @@ namespace BelraRo.Views.AnswerTypes
                                 question.FormSubmissionAnswer.AnswerValue += selectedItem.ToString();
                             }
                         }
+                        pickerEntry.Text = question.FormSubmissionAnswer.AnswerValue;
                     }
                 }
             }
