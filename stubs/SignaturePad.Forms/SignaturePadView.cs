@@ -1,4 +1,4 @@
-// Stand-in for SignaturePad.Forms: the pad keeps its strokes and renders them to a PNG with SkiaSharp.
+// Stand-in for SignaturePad.Forms: the pad keeps its strokes, clears them from its Clear link and renders them to a PNG with SkiaSharp.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,6 +29,14 @@ namespace SignaturePad.Forms
         public Color CaptionTextColor { get; set; }
 
         public IList<IEnumerable<Point>> Strokes { get; } = new List<IEnumerable<Point>>();
+
+        // The pad's own Clear link under the drawing.
+        public SignaturePadView()
+        {
+            var clear = new Label { Text = "Clear" };
+            clear.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(Clear) });
+            Children.Add(clear);
+        }
 
         public void Clear() => Strokes.Clear();
 

@@ -380,6 +380,11 @@ namespace Xamarin.Forms.Platform.Console
                         Add(lines, depth, "(busy)");
                     }
                     return;
+                case View pad when pad.GetType().GetProperty("Strokes")?.GetValue(pad) is IList<IEnumerable<Point>> strokes:
+                    // A signature pad (SignaturePad.Forms): each `type` draws one stroke through the points "x1,y1 x2,y2 ...".
+                    Add(lines, depth, $"signature pad: {strokes.Count} strokes", null, text => strokes.Add(text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
+                        .Select(p => p.Split(',')).Select(p => new Point(double.Parse(p[0]), double.Parse(p[1]))).ToList()));
+                    break;
                 case ListView list:
                     WalkList(list, depth, lines);
                     return;

@@ -75,7 +75,7 @@ namespace BelraRo.Views
 
             var selectPhotoLabel = new Label
             {
-                FontFamily = (string)Application.Current.Resources["Regular"],
+                FontFamily = (OnPlatform<string>)Application.Current.Resources["Regular"],
                 FontSize = (double)Application.Current.Resources["Font15"],
                 Text = "Tap to select photos",
                 TextColor = (Color)Application.Current.Resources["LightGrayColor"],
