@@ -57,6 +57,12 @@ namespace BelraRo.Views
             BindingContext = question;
         });
 
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            OnPropertyChanged(nameof(DeleteIconIsVisible));
+        }
+
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();

@@ -681,6 +681,7 @@ namespace BelraRo.Core.Services
                     IsRequired = formCategoryQuestion.IsRequired,
                     IsRequiredOnSubmit = formCategoryQuestion.IsRequiredOnSubmit,
                     EntryType = formCategoryQuestion.EntryType,
+                    BatchNumber = 1,
                     FormSubmissionQuestionFieldMask = fieldMask == null ? null : new FormSubmissionQuestionFieldMask
                     {
                         Max = fieldMask.Max,
