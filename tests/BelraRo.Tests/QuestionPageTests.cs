@@ -41,6 +41,13 @@ namespace BelraRo.Tests
         // Logs in, syncs and opens a new Site Inspection at the named category.
         async Task<NewFormViewModel> Open(string category)
         {
+            await fixture.OnMain(async () =>
+            {
+                while (fixture.App.MainPage.Navigation.ModalStack.Count > 0)
+                {
+                    await fixture.App.MainPage.Navigation.PopModalAsync(false);
+                }
+            });
             await fixture.Login();
             fixture.Dialogs.Clear();
             await fixture.OnMain(() => fixture.Resolve<ISyncHelper>().SyncData());
@@ -282,6 +289,134 @@ namespace BelraRo.Tests
             Assert.Contains(shown["Incident"], v => (v as Button)?.Text == "Urgent (selected)");
             Assert.Contains(shown["Rating"], v => (v as Slider)?.Value == 4);
             Assert.Contains(shown["Report number"], v => (v as Entry)?.Text == number.AnswerValue);
+        }
+
+        // Sets answers as the cells do, then asks for the next category.
+        async Task<bool> Next(NewFormViewModel page, params (string Question, string Value)[] answers)
+        {
+            fixture.Dialogs.Clear();
+            await Do(() =>
+            {
+                foreach (var (question, value) in answers)
+                {
+                    page.CurrentFormSubmissionQuestions.First(q => q.Question == question).FormSubmissionAnswer.AnswerValue = value;
+                }
+                page.NextCommand.Execute(null);
+            });
+            await Task.Delay(500);
+            return page.Title == "Equipment";
+        }
+
+        [Theory]
+        [InlineData("", "4", false)]
+        [InlineData("12", "", false)]
+        [InlineData("12", "4", true)]
+        public async Task Next_RefusesWhileARequiredAnswerIsMissing_PreviousGoesBack(string crew, string rating, bool moves)
+        {
+            var page = await Open("General");
+
+            Assert.Equal(moves, await Next(page, ("Crew size", crew), ("Rating", rating)));
+
+            var general = BaseFormsSubmissionViewModel.CurrentFormSubmission.FormSubmissionCategories.First(c => c.Name == "General").FormSubmissionQuestions;
+            Assert.Equal(crew == "", general.First(q => q.Question == "Crew size").HasError);
+            Assert.Equal(rating == "", general.First(q => q.Question == "Rating").HasError);
+            if (moves)
+            {
+                await Do(() => page.PreviousCommand.Execute(null));
+                await fixture.WaitFor(() => page.Title == "General");
+            }
+            else
+            {
+                await fixture.WaitFor(() => fixture.Dialogs.Any(d => d.Contains(AppResources.RequiredFieldMissingMessage)));
+                Assert.Equal("General", page.Title);
+            }
+        }
+
+        [Theory]
+        [InlineData("Noise level", "130####No", "*Maximum 120 allowed as a value")]
+        [InlineData("Noise level", "120####No", "")]
+        [InlineData("Progress %", "-1", "*Minimum 0 allowed as a value")]
+        [InlineData("Rating", "6", "*Maximum 5 allowed as a value")]
+        [InlineData("Rating", "1", "")]
+        public async Task Next_HoldsAnswersToTheFieldMasksMinAndMax(string question, string value, string error)
+        {
+            var page = await Open("General");
+            var moved = await Next(page, ("Crew size", "12"), ("Rating", "4"), (question, value));
+
+            var answer = BaseFormsSubmissionViewModel.CurrentFormSubmission.FormSubmissionCategories.First(c => c.Name == "General").FormSubmissionQuestions.First(q => q.Question == question);
+            Assert.Equal(error, answer.ErrorMessage);
+            Assert.Equal(error == "", moved);
+        }
+
+        [Fact]
+        public async Task RequestNext_ShowsTheServersNextNumber_OnlyWhileTheAnswerIsEmpty()
+        {
+            await Open("General");
+            var number = Q(await Cell("Report number")).FormSubmissionAnswer;
+            int Posts() => fixture.ServerLog.Count(l => l.Contains("Request starting") && l.Contains("AutoIncrementRequest/Post"));
+            if (string.IsNullOrEmpty(number.AnswerValue))
+            {
+                await Tap(await Cell("Report number"), "\uf055");
+            }
+            await fixture.WaitFor(() => int.TryParse(number.AnswerValue, out _));
+            await Task.Delay(1000);
+            var first = int.Parse(number.AnswerValue);
+            var posts = Posts();
+
+            await Tap(await Cell("Report number"), "\uf055");
+            await Task.Delay(500);
+            Assert.Equal(first.ToString(), number.AnswerValue);
+            Assert.Equal(posts, Posts());
+
+            var cell = await Cell("Report number");
+            await Do(() => ((CustomViewCell)cell).ClearCommand.Execute(null));
+            await Tap(cell, "\uf055");
+            await fixture.WaitFor(() => number.AnswerValue == (first + 1).ToString());
+            Assert.Equal(posts + 1, Posts());
+            Assert.True(await fixture.OnMain(() => All(((ViewCell)cell).View).OfType<Entry>().Any(e => e.Text == number.AnswerValue)));
+        }
+
+        [Theory]
+        [InlineData("Loader", "LD-01 | Wheel Loader", "LD-02 | Skid Steer")]
+        [InlineData("Truck", "TR-01 | Dump Truck")]
+        [InlineData("Crane", "CR-01 | Tower Crane")]
+        public async Task TableList_OffersTheEntriesOfTheEarlierAnswersCascade(string category, params string[] entries)
+        {
+            var page = await Open("Equipment");
+
+            Assert.Equal(new[] { "Loader", "Truck", "Crane" }, await Pick(await Cell("Equipment category"), category));
+            Assert.Equal(entries, await Pick(await Cell("Equipment"), entries[0]));
+            Assert.Equal(entries[0], page.CurrentFormSubmissionQuestions.First(q => q.Question == "Equipment").FormSubmissionAnswer.AnswerValue);
+        }
+
+        [Fact]
+        public async Task Duplicate_AddsACopyOfTheCategoryOrQuestion_DeleteRemovesIt()
+        {
+            var page = await Open("Equipment");
+            await Do(() => page.DuplicateCommand.Execute(null));
+            await fixture.WaitFor(() => page.Tabs?.Count == 2 && page.SelectedTab?.TabNumber == 2 && page.DeleteButtonIsVisible);
+            await Settled();
+            await Pick(await Cell("Equipment category"), "Crane");
+            var id = await Save(page);
+            var saved = Answers(await fixture.Resolve<BelraRo.Core.Interfaces.IFormSubmissionService>().GetFormSubmission(id));
+            Assert.Equal(";Crane", saved["Equipment category"]);
+
+            fixture.Answers.Enqueue(AppResources.Yes);
+            await Do(() => page.DeleteCommand.Execute(null));
+            await fixture.WaitFor(() => page.Tabs?.Count == 0);
+            await Save(page);
+            saved = Answers(await fixture.Resolve<BelraRo.Core.Interfaces.IFormSubmissionService>().GetFormSubmission(id));
+            Assert.Equal("", saved["Equipment category"]);
+
+            await Settled();
+            var original = (CustomViewCell)await Cell("Equipment");
+            await Do(() => original.DuplicateCommand.Execute(original.Question));
+            await fixture.WaitFor(() => page.CurrentFormSubmissionQuestions.Count(q => q.Question == "Equipment") == 2);
+            var copy = (CustomViewCell)await Cell("Equipment", 1);
+            Assert.False(((CustomViewCell)await Cell("Equipment")).DeleteIconIsVisible);
+            Assert.True(copy.DeleteIconIsVisible);
+            await Do(() => copy.DeleteCommand.Execute(copy.Question));
+            await fixture.WaitFor(() => page.CurrentFormSubmissionQuestions.Count(q => q.Question == "Equipment") == 1);
         }
     }
 }
