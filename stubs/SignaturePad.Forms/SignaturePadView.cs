@@ -19,11 +19,15 @@ namespace SignaturePad.Forms
         const float StrokeWidth = 2f;
 
         // Touch stands in as text: what is typed on the pad's line becomes a stroke, one point per character.
+        // The pad's own Clear link is under the drawing.
         public SignaturePadView()
         {
             var line = new Entry { Placeholder = "sign here" };
             line.Completed += (s, e) => Strokes.Add((line.Text ?? "").Select((c, i) => new Point(i * 12 + c % 5, c % 2 == 0 ? 4 : 24)).ToList());
             Children.Add(line);
+            var clear = new Label { Text = "Clear" };
+            clear.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(Clear) });
+            Children.Add(clear);
         }
 
         public Color StrokeColor { get; set; } = Color.Black;
@@ -37,14 +41,6 @@ namespace SignaturePad.Forms
         public Color CaptionTextColor { get; set; }
 
         public IList<IEnumerable<Point>> Strokes { get; } = new List<IEnumerable<Point>>();
-
-        // The pad's own Clear link under the drawing.
-        public SignaturePadView()
-        {
-            var clear = new Label { Text = "Clear" };
-            clear.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(Clear) });
-            Children.Add(clear);
-        }
 
         public void Clear() => Strokes.Clear();
 
