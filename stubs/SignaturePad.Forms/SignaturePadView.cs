@@ -1,4 +1,4 @@
-// Stand-in for SignaturePad.Forms: the pad keeps its strokes and renders them to a PNG with SkiaSharp.
+// Stand-in for SignaturePad.Forms: the pad keeps its strokes, clears them from its Clear link and renders them to a PNG with SkiaSharp.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,11 +19,15 @@ namespace SignaturePad.Forms
         const float StrokeWidth = 2f;
 
         // Touch stands in as text: what is typed on the pad's line becomes a stroke, one point per character.
+        // The pad's own Clear link is under the drawing.
         public SignaturePadView()
         {
             var line = new Entry { Placeholder = "sign here" };
             line.Completed += (s, e) => Strokes.Add((line.Text ?? "").Select((c, i) => new Point(i * 12 + c % 5, c % 2 == 0 ? 4 : 24)).ToList());
             Children.Add(line);
+            var clear = new Label { Text = "Clear" };
+            clear.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(Clear) });
+            Children.Add(clear);
         }
 
         public Color StrokeColor { get; set; } = Color.Black;

@@ -24,7 +24,7 @@ namespace Xamarin.Forms.Platform.Console
         readonly AutoResetEvent ready = new AutoResetEvent(false);
         readonly Queue<(string Text, Action<string> Answer)> dialogs = new Queue<(string, Action<string>)>();
         readonly ConditionalWeakTable<ItemsView, List<(object Item, View View)>> realized = new ConditionalWeakTable<ItemsView, List<(object Item, View View)>>();
-        readonly ConditionalWeakTable<Cell, object> appeared = new ConditionalWeakTable<Cell, object>();
+        readonly ConditionalWeakTable<Element, object> hooked = new ConditionalWeakTable<Element, object>();
         List<Row> rows = new List<Row>();
         List<Page> shown = new List<Page>();
         List<Page> printedChain = new List<Page>();
@@ -298,6 +298,7 @@ namespace Xamarin.Forms.Platform.Console
         // Prints an element and what it holds in tree order. Inside a tappable row, labels are summed up in the row's own line.
         void Walk(Element element, int depth, List<string> lines, bool inRow)
         {
+            OpenOnFocus(element as VisualElement);
             if (element is VisualElement visual && !visual.IsVisible)
             {
                 return;
@@ -318,20 +319,25 @@ namespace Xamarin.Forms.Platform.Console
                     }
                     return;
                 case Button button:
-                    Add(lines, depth, $"[{button.Text}]{Disabled(button)}", () => Click(button, ((IButtonController)button).SendClicked));
+                    Add(lines, depth, $"[{button.Text}]{Disabled(button)}", () => Click(button, () =>
+                    {
+                        ((IButtonController)button).SendPressed();
+                        ((IButtonController)button).SendReleased();
+                        ((IButtonController)button).SendClicked();
+                    }));
                     return;
                 case ImageButton button:
                     Add(lines, depth, $"[image {(button.Source as FileImageSource)?.File}]{Disabled(button)}", () => Click(button, ((IButtonController)button).SendClicked));
                     return;
                 case Entry entry:
-                    Add(lines, depth, $"entry ({entry.Placeholder}): {(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text)}", null, text =>
+                    Add(lines, depth, $"entry ({entry.Placeholder}): {(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text)}{(entry.IsReadOnly ? " (read-only)" : "")}", null, entry.IsReadOnly ? (Action<string>)null : text =>
                     {
                         entry.Text = text;
                         ((IEntryController)entry).SendCompleted();
                     });
                     return;
                 case Editor editor:
-                    Add(lines, depth, $"editor ({editor.Placeholder}): {editor.Text}", null, text =>
+                    Add(lines, depth, $"editor ({editor.Placeholder}): {editor.Text}{(editor.IsReadOnly ? " (read-only)" : "")}", null, editor.IsReadOnly ? (Action<string>)null : text =>
                     {
                         editor.Text = text;
                         ((IEditorController)editor).SendCompleted();
@@ -354,7 +360,13 @@ namespace Xamarin.Forms.Platform.Console
                     Add(lines, depth, $"checkbox {(check.IsChecked ? "[x]" : "[ ]")}", () => check.IsChecked = !check.IsChecked);
                     return;
                 case Slider slider:
-                    Add(lines, depth, $"slider {slider.Minimum}..{slider.Maximum}: {slider.Value}", null, text => slider.Value = double.Parse(text));
+                    Add(lines, depth, $"slider {slider.Minimum}..{slider.Maximum}: {slider.Value}", null, text =>
+                    {
+                        // A finger drags the thumb through the values on the way.
+                        var value = double.Parse(text);
+                        slider.Value = (slider.Value + value) / 2;
+                        slider.Value = value;
+                    });
                     return;
                 case Picker picker:
                     var choices = picker.Items.ToList();
@@ -374,6 +386,11 @@ namespace Xamarin.Forms.Platform.Console
                         Add(lines, depth, "(busy)");
                     }
                     return;
+                case View pad when pad.GetType().GetProperty("Strokes")?.GetValue(pad) is IList<IEnumerable<Point>> strokes:
+                    // A signature pad (SignaturePad.Forms): each `type` draws one stroke through the points "x1,y1 x2,y2 ...".
+                    Add(lines, depth, $"signature pad: {strokes.Count} strokes", null, text => strokes.Add(text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
+                        .Select(p => p.Split(',')).Select(p => new Point(double.Parse(p[0]), double.Parse(p[1]))).ToList()));
+                    break;
                 case ListView list:
                     WalkList(list, depth, lines);
                     return;
@@ -385,6 +402,50 @@ namespace Xamarin.Forms.Platform.Console
             {
                 Walk(child, depth, lines, inRow);
             }
+        }
+
+        // As on Android, a picker that is asked to take focus (a hidden one too) opens its dialog; a time picker with a MinuteInterval keeps to its steps.
+        void OpenOnFocus(VisualElement element)
+        {
+            if (!(element is Picker || element is DatePicker || element is TimePicker) || hooked.TryGetValue(element, out _))
+            {
+                return;
+            }
+            hooked.Add(element, null);
+            element.FocusChangeRequested += (sender, e) =>
+            {
+                if (!e.Focus)
+                {
+                    return;
+                }
+                e.Result = true;
+                switch (element)
+                {
+                    case Picker picker:
+                        var choices = picker.Items.ToList();
+                        Ask($"[choose] {picker.Title}\n{Choices(choices)}", line => Select(picker, choices, line));
+                        break;
+                    case DatePicker date:
+                        Ask($"[date] (was {date.Date:d}; empty line: cancel)", line =>
+                        {
+                            if (DateTime.TryParse(line, out var value))
+                            {
+                                date.Date = value;
+                            }
+                        });
+                        break;
+                    case TimePicker time:
+                        var step = time.GetType().GetProperty("MinuteInterval")?.GetValue(time) as int? ?? 0;
+                        Ask($"[time] HH:mm{(step > 1 ? $", {step}-minute steps" : "")} (was {time.Time:hh\\:mm}; empty line: cancel)", line =>
+                        {
+                            if (TimeSpan.TryParse(line, out var value))
+                            {
+                                time.Time = step > 1 ? TimeSpan.FromMinutes(Math.Round(value.TotalMinutes / step) * step) : value;
+                            }
+                        });
+                        break;
+                }
+            };
         }
 
         void WalkList(ListView list, int depth, List<string> lines)
@@ -404,7 +465,6 @@ namespace Xamarin.Forms.Platform.Console
                 {
                     int group = g, index = i;
                     var cell = cells[i];
-                    appeared.GetValue(cell, c => { c.SendAppearing(); return new object(); });
                     WalkCell(cell, depth, lines, () => controller.NotifyRowTapped(group, index, null));
                 }
             }
@@ -413,6 +473,12 @@ namespace Xamarin.Forms.Platform.Console
 
         void WalkCell(Cell cell, int depth, List<string> lines, Action tap)
         {
+            // A cell appears when the list first shows it.
+            if (!hooked.TryGetValue(cell, out _))
+            {
+                hooked.Add(cell, null);
+                cell.SendAppearing();
+            }
             switch (cell)
             {
                 case TextCell text:
