@@ -89,15 +89,7 @@ namespace BelraRo.Core.Services
                 await _jobFormCategoryRepository.DeleteAllAsync();
                 IList<JobFormCategory> jobFormCategories = await _jobFormCategoryApi.GetJobFormCategories_V2();
                 DebugLog.WriteLine("Count | JobForm Category count : " + jobFormCategories?.Count);
-                // The insert is posted to the main thread from inside the transaction, so it runs
-                // after the transaction callback returns and is not covered by it.
-                await _appDatabase.GetOrCreateConnection().RunInTransactionAsync(obj =>
-                {
-                    Device.BeginInvokeOnMainThread(async () =>
-                    {
-                        await _jobFormCategoryRepository.InsertAllAsync(jobFormCategories);
-                    });
-                });
+                await _jobFormCategoryRepository.InsertAllAsync(jobFormCategories);
             }
             catch (Exception e)
             {
