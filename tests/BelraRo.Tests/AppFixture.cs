@@ -144,7 +144,11 @@ namespace BelraRo.Tests
         // The login page, after logging out the way the app does when one is logged in.
         public async Task<BelraRo.ViewModels.LoginViewModel> ToLoginPage()
         {
-            // The app's logout closes the company's database, so the next login opens its own.
+            // The app's logout closes the company's database, so the next login opens its own;
+            // like the app, it waits until no sync or submission is using it, and the work the
+            // last page started has ended (a query on a closed connection crashes natively).
+            await WaitFor(() => !App.IsSyncInProgress && !App.IsSubmissionInProgress, 120);
+            await Task.Delay(1000);
             await OnMain(() => { Resolve<BelraRo.Core.Interfaces.IAppDatabase>().RemoveSQLiteConnection(); return true; });
             if (Shown?.BindingContext is BelraRo.ViewModels.LoginViewModel shown)
             {

@@ -253,6 +253,11 @@ namespace BelraRo.Tests
             fixture.Answers.Enqueue("Camera");
             await Tap(await Cell("Site photos"), "Tap to select photos");
             await fixture.WaitFor(() => !string.IsNullOrEmpty(page.CurrentFormSubmissionQuestions[0].FormSubmissionAnswer.AnswerValue));
+            var pdf = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
+            System.IO.File.WriteAllBytes(pdf, new byte[] { 37, 80, 68, 70 });
+            fixture.Answers.Enqueue(pdf);
+            await Tap(await Cell("Documents"), "Tap to select files");
+            await fixture.WaitFor(() => !string.IsNullOrEmpty(page.CurrentFormSubmissionQuestions.First(q => q.Question == "Documents").FormSubmissionAnswer.AnswerValue));
             await Tap(await Cell("Inspector signature"), "Tap to mark your signature");
             var pad = await fixture.WaitForViewModel<SignaturePadViewModel>();
             await Do(() => pad.SignaturePad.Strokes.Add(new[] { new Point(10, 10), new Point(60, 40) }));
@@ -277,6 +282,7 @@ namespace BelraRo.Tests
                 var image = await images.FirstOrDefaultAsync(i => i.Id == imageId);
                 Assert.True(System.IO.File.Exists(image?.Path), question);
             }
+            Assert.Equal(new byte[] { 37, 80, 68, 70 }, System.IO.File.ReadAllBytes(saved["Documents"]));
 
             // Reopened from the unfinished forms, the cells show the answers again.
             page = await Reopen(id, "General");
