@@ -29,51 +29,37 @@ namespace BelraRo.Pages
                     VerticalOptions = LayoutOptions.FillAndExpand
                 };
 
-                var editLabel = new Label
-                {
-                    BackgroundColor = Color.LightGray,
-                    FontFamily = (string)FindResource("FontAwesomeRegular"),
-                    FontSize = (double)FindResource("TitleIconSize"),
-                    HorizontalOptions = LayoutOptions.FillAndExpand,
-                    HorizontalTextAlignment = TextAlignment.Center,
-                    Text = "\uF044",
-                    TextColor = (Color)FindResource("BrandColor"),
-                    VerticalOptions = LayoutOptions.FillAndExpand,
-                    VerticalTextAlignment = TextAlignment.Center
-                };
-                // The icon is shown only when the bound entry's IsEditable is true.
-                editLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsEditable"));
-                var editTap = new TapGestureRecognizer();
-                // The command comes from the list view's BindingContext because each row's context
-                // is the entry itself, which is passed as the parameter.
-                editTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.ItemEditCommand", source: inventoryListView));
-                editTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
-                editLabel.GestureRecognizers.Add(editTap);
-                actions.Children.Add(editLabel);
-
-                var deleteLabel = new Label
-                {
-                    BackgroundColor = Color.Red,
-                    FontFamily = (string)FindResource("FontAwesomeRegular"),
-                    FontSize = (double)FindResource("TitleIconSize"),
-                    HorizontalOptions = LayoutOptions.FillAndExpand,
-                    HorizontalTextAlignment = TextAlignment.Center,
-                    Text = "\uF2ED",
-                    TextColor = (Color)FindResource("BrandColor"),
-                    VerticalOptions = LayoutOptions.FillAndExpand,
-                    VerticalTextAlignment = TextAlignment.Center
-                };
-                // The delete icon shows only when the entry's IsDeletable is true.
-                deleteLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsDeletable"));
-                var deleteTap = new TapGestureRecognizer();
-                deleteTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.ItemDeleteCommand", source: inventoryListView));
-                deleteTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
-                deleteLabel.GestureRecognizers.Add(deleteTap);
-                actions.Children.Add(deleteLabel);
+                // Each icon shows only when the bound entry allows its action (IsEditable,
+                // IsDeletable). The command comes from the list view's BindingContext because each
+                // row's context is the entry itself, which is passed as the parameter.
+                actions.Children.Add(ActionLabel(Color.LightGray, "\uF044", "IsEditable", "BindingContext.ItemEditCommand"));
+                actions.Children.Add(ActionLabel(Color.Red, "\uF2ED", "IsDeletable", "BindingContext.ItemDeleteCommand"));
 
                 grid.Children.Add(actions);
                 return grid;
             });
+        }
+
+        private Label ActionLabel(Color background, string glyph, string visibleWhen, string commandPath)
+        {
+            var label = new Label
+            {
+                BackgroundColor = background,
+                FontFamily = (string)FindResource("FontAwesomeRegular"),
+                FontSize = (double)FindResource("TitleIconSize"),
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                HorizontalTextAlignment = TextAlignment.Center,
+                Text = glyph,
+                TextColor = (Color)FindResource("BrandColor"),
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                VerticalTextAlignment = TextAlignment.Center
+            };
+            label.SetBinding(VisualElement.IsVisibleProperty, new Binding(visibleWhen));
+            var tap = new TapGestureRecognizer();
+            tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(commandPath, source: inventoryListView));
+            tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+            label.GestureRecognizers.Add(tap);
+            return label;
         }
 
         /// <summary>
