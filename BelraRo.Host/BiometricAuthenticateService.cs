@@ -1,4 +1,4 @@
-// Stands in for the Android head's biometric service: this device has no sensor.
+// Stands in for the Android head's biometric service: a supported fingerprint device; the sensor itself is the Plugin.Fingerprint stand-in.
 using System.Threading.Tasks;
 using BelraRo.Interfaces;
 
@@ -6,14 +6,14 @@ namespace BelraRo.Host
 {
     public class BiometricAuthenticateService : IBiometricAuthenticateService
     {
-        public string GetAuthenticationType() => "None";
+        public string GetAuthenticationType() => "Fingerprint";
 
-        public string GetBiometricType() => "None";
+        public string GetBiometricType() => "Fingerprint";
 
         public Task<bool> AuthenticateUserIDWithTouchID() => Task.FromResult(false);
 
         public string fingerprintEnabled() => "false";
 
-        public bool fingerprintSupported() => false;
+        public bool fingerprintSupported() => true;
     }
 }

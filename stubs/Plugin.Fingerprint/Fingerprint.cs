@@ -1,7 +1,7 @@
-// Stand-in for Plugin.Fingerprint: the device has no sensor, so it is never available and never authenticates.
-using System;
+// Stand-in for Plugin.Fingerprint: the sensor is present; each authentication asks on the current page for a recognised finger, an unrecognised one or the request's cancel.
 using System.Threading;
 using System.Threading.Tasks;
+using Acr.UserDialogs;
 using Plugin.Fingerprint.Abstractions;
 
 namespace Plugin.Fingerprint
@@ -13,16 +13,21 @@ namespace Plugin.Fingerprint
 
     public class FingerprintImplementation
     {
-        public Task<bool> IsAvailableAsync(bool allowAlternativeAuthentication = false) => Task.FromResult(false);
+        const string Recognised = "Recognised finger";
+        const string Unrecognised = "Unrecognised finger";
 
-        public Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration authRequestConfig, CancellationToken cancellationToken = default)
+        public Task<bool> IsAvailableAsync(bool allowAlternativeAuthentication = false) => Task.FromResult(true);
+
+        public async Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration authRequestConfig, CancellationToken cancellationToken = default)
         {
-            Console.WriteLine($"Fingerprint: {authRequestConfig.Title}: {authRequestConfig.Reason}: no sensor");
-            return Task.FromResult(new FingerprintAuthenticationResult
+            var answer = await UserDialogs.Instance.ActionSheetAsync($"{authRequestConfig.Title}: {authRequestConfig.Reason}", authRequestConfig.CancelTitle, null, cancellationToken, Recognised, Unrecognised);
+            if (answer == Recognised)
             {
-                Status = FingerprintAuthenticationResultStatus.NotAvailable,
-                ErrorMessage = "No fingerprint sensor."
-            });
+                return new FingerprintAuthenticationResult { Authenticated = true, Status = FingerprintAuthenticationResultStatus.Succeeded };
+            }
+            return answer == Unrecognised
+                ? new FingerprintAuthenticationResult { Status = FingerprintAuthenticationResultStatus.Failed, ErrorMessage = "Fingerprint not recognised." }
+                : new FingerprintAuthenticationResult { Status = FingerprintAuthenticationResultStatus.Canceled, ErrorMessage = "Authentication cancelled." };
         }
     }
 }
@@ -31,6 +36,9 @@ namespace Plugin.Fingerprint.Abstractions
 {
     public enum FingerprintAuthenticationResultStatus
     {
+        Succeeded,
+        Failed,
+        Canceled,
         NotAvailable
     }
 

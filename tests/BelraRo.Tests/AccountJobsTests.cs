@@ -67,13 +67,31 @@ namespace BelraRo.Tests
         });
 
         [Fact]
-        public async Task Passcode_TurnedOnChangedAndOff_UnderOneKey_BiometricsReportNoSensor()
+        public async Task Passcode_TurnedOnChangedAndOff_UnderOneKey_BiometricSwitchUnlocksByFinger()
         {
             await fixture.Login();
             fixture.Dialogs.Clear();
             var security = await Open<SecuritySettingsViewModel>();
-            await fixture.WaitFor(() => security.BiometricInformation == AppResources.BiometricNotAvailInformation && security.PasscodeSetting == AppResources.TurnPasscodeOn);
-            Assert.False(security.IsBiometricEnabled);
+            await fixture.WaitFor(() => security.IsBiometricEnabled && security.BiometricInformation == AppResources.BiometricInformation && security.PasscodeSetting == AppResources.TurnPasscodeOn);
+            var page = fixture.Shown;
+            var biometricSwitch = await fixture.OnMain(() => All(page).OfType<Switch>().Single());
+            await fixture.OnMain(() => biometricSwitch.IsToggled = true);
+            Assert.Equal("True", Pref(AppPreferences.IsFingetAuthEnable));
+            fixture.Answers.Enqueue("No");
+            await fixture.OnMain(() => biometricSwitch.IsToggled = false);
+            await fixture.WaitFor(() => biometricSwitch.IsToggled && fixture.Dialogs.Any(d => d.Contains("Are you sure")));
+            Assert.Equal("True", Pref(AppPreferences.IsFingetAuthEnable));
+
+            fixture.Answers.Enqueue("Unrecognised finger");
+            await fixture.OnMain(() => { fixture.App.SetStartPage(true); return true; });
+            var unlock = await fixture.WaitForViewModel<BiometricAuthenticationViewModel>();
+            await fixture.WaitFor(() => fixture.Dialogs.Count(d => d.StartsWith("Authentication")) == 1 && fixture.Answers.IsEmpty);
+            Assert.IsType<BiometricAuthenticationPage>(fixture.Shown);
+            fixture.Answers.Enqueue("Recognised finger");
+            await fixture.OnMain(() => { unlock.BiometricLoginCommand.Execute(null); return true; });
+            await fixture.WaitForViewModel<DashboardViewModel>();
+            fixture.Resolve<ISettingService>().SavePreferences(AppPreferences.IsFingetAuthEnable.ToString(), "");
+            security = await Open<SecuritySettingsViewModel>();
 
             await fixture.OnMain(() => { security.OnPinSettingClicked.Execute(null); return true; });
             var pin = await fixture.WaitForViewModel<PinAuthenticationViewModel>();
