@@ -36,8 +36,8 @@ namespace BelraRo.Tests
         public async Task Submit_ChecksRequiredAnswers_SendsAnswersAndFiles_CompletesWithServerId()
         {
             var form = await Open("Site Inspection");
-            // Next on the question page checks the category's required answers; Send then refuses while one is missing.
-            await fixture.OnMain(() => fixture.Resolve<IFormSubmissionService>().ValidateCategory(form.Categories.First(c => c.Name == "General")));
+            await fixture.Resolve<ISubmittedFormsRepository>().DeleteAllAsync();
+            // Send checks every required answer itself, though Next never ran, and refuses while one is missing.
             await Do(() => form.SendCommand.Execute(null));
             await fixture.WaitFor(() => fixture.Dialogs.Contains($"{AppResources.Alert}: Please fill the data in required fields to submit the form."));
 
@@ -58,7 +58,6 @@ namespace BelraRo.Tests
             Answer(form, "Inspector signature", signature.Id.ToString());
             Answer(form, "Supervisor signature", routed.Id.ToString());
             Answer(form, "Documents", pdf);
-            await fixture.OnMain(() => fixture.Resolve<IFormSubmissionService>().ValidateCategory(form.Categories.First(c => c.Name == "General")));
 
             await Send(form, AppResources.FormSubmissionSuccessMessage);
 
@@ -73,8 +72,15 @@ namespace BelraRo.Tests
             var files = server.Query<ServerFile>("SELECT AnswerValueType, Finalize, length(Data) AS Size FROM SubmissionFile WHERE FormId = ? ORDER BY rowid", sent.FormSubmissionId)
                 .Select(f => $"{f.AnswerValueType} {f.Finalize} {f.Size > 0}");
             Assert.Equal(new[] { "ImageUpload False True", "ImageUpload True False", "FileUpload False True", "Signature False True" }, files);
-            var last = await fixture.Resolve<ISubmittedFormsRepository>().FirstOrDefaultAsync(s => s.FormTypes == sent.EntityType && s.UserName == "jane");
-            Assert.Equal(DateTime.Now.ToString("MM'/'dd'/'yyyy"), last?.LastSubmittedDate);
+
+            // A second form submitted after it: My Forms shows the last submitted date of both.
+            form = await Open("Daily Log");
+            Answer(form, "Work done", note);
+            await Send(form, AppResources.FormSubmissionSuccessMessage);
+            await FromDrawer<DashboardViewModel>(AppResources.Home);
+            var forms = await FromDrawer<MyFormsViewModel>(AppResources.MyForms);
+            await fixture.WaitFor(() => forms.FormsData?.Count > 0);
+            Assert.Equal(new[] { DateTime.Now.ToString("MM'/'dd'/'yyyy") }, forms.FormsData.Select(f => f.LastSubmittedDate).Distinct());
         }
 
         [Theory]
@@ -150,6 +156,7 @@ namespace BelraRo.Tests
             var note = "Route " + Guid.NewGuid().ToString("N").Substring(0, 6);
             Answer(form, "Notes", note);
             Answer(form, "Crew size", "2");
+            Answer(form, "Rating", "3");
             Assert.True(form.IsRouteEnable);
             fixture.Answers.Enqueue(kind == "Users" ? AppResources.Users : AppResources.Groups);
             await Do(() => form.RouteCommand.Execute(null));

@@ -9,6 +9,7 @@ using BelraRo.Helpers;
 using BelraRo.Interfaces;
 using System;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -211,6 +212,17 @@ namespace BelraRo.ViewModels
 										// images when the form is saved or submitted.
 										submissionQuestion.FinalizeQuestionImages = false;
 									}
+								}
+								else if (submissionQuestion.FormSubmissionAnswer.AnswerValueType.Equals("FileUpload") && !string.IsNullOrEmpty(submissionQuestion.FormSubmissionAnswer.AnswerValue))
+								{
+									// Each file is copied under a new name, as a picked file is, so the copy's
+									// files get upload records of their own and are sent with it.
+									submissionQuestion.FormSubmissionAnswer.AnswerValue = string.Join(",", submissionQuestion.FormSubmissionAnswer.AnswerValue.Split(',').Select(path =>
+									{
+										var filePath = Path.Combine(Path.GetDirectoryName(path), Guid.NewGuid().ToString().Replace("-", "") + ".pdf");
+										File.Copy(path, filePath);
+										return filePath;
+									}));
 								}
 							}
 						}

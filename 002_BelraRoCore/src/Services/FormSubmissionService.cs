@@ -1747,6 +1747,9 @@ namespace BelraRo.Core.Services
 
                         if (validator != null)
                         {
+                            var error = string.Empty;
+                            question.HasError = !validator.IsValid(question, out error);
+                            question.ErrorMessage = question.HasError ? error : "";
                             formSubmissionQuestions.Add(question);
                         }
                     }
@@ -1890,7 +1893,7 @@ namespace BelraRo.Core.Services
             var submitted = await _submittedFormsRepository.FirstOrDefaultAsync(x => x.FormId == formId && x.FormTypes == formType && x.UserName == userName)
                 ?? new SubmittedForms { FormId = formId, FormTypes = formType, UserName = userName };
             submitted.LastSubmittedDate = DateTime.Now.ToString("MM'/'dd'/'yyyy");
-            await _submittedFormsRepository.InsertOrReplaceAsync(submitted);
+            await (submitted.Id == 0 ? _submittedFormsRepository.InsertAsync(submitted) : _submittedFormsRepository.UpdateAsync(submitted));
         }
 
         public async Task<List<string>> GetListOfQuestionTokens(int formId)

@@ -173,6 +173,17 @@ namespace BelraRo.Views.AnswerTypes
         public System.Windows.Input.ICommand DeleteAnImage { get { return _deleteAnImage; } }
         public System.Windows.Input.ICommand ShowPdfCommand { get { return _showPdfCommand; } }
         /// <summary>
+        /// The "+N" tile lists every file; the one chosen is opened or deleted as its thumbnail does.
+        /// </summary>
+        public System.Windows.Input.ICommand ShowAllImagesCommand => new Command(async () =>
+        {
+            var dialogs = (Application.Current as IApp)?.Container.Resolve<IDialogsService>();
+            var name = await dialogs.ActionMenu("Files", "Cancel", null, SelectedFiles.Select(Path.GetFileName).ToArray());
+            var path = SelectedFiles.FirstOrDefault(file => Path.GetFileName(file) == name);
+            var action = path != null ? await dialogs.ActionMenu(name, "Cancel", "Delete", new[] { "Open" }) : null;
+            (action == "Open" ? _showPdfCommand : action == "Delete" ? _deleteAnImage : null)?.Execute(path);
+        });
+        /// <summary>
         /// Same steps as the DeleteAnImage command.
         /// </summary>
         private async void DeleteImage(string path)
