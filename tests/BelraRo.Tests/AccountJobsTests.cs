@@ -288,16 +288,21 @@ namespace BelraRo.Tests
         }
 
         [Fact]
-        public async Task SystemFeature_FromDrawer_OpensWebPageOnCompanyServer()
+        public async Task SystemFeature_FirstSyncAddsItToOpenDrawer_OpensWebPageOnCompanyServer()
         {
+            // The company's features are not synced yet when the drawer opens.
             await fixture.Login();
-            await fixture.OnMain(() => fixture.Resolve<ISyncHelper>().SyncData());
+            await fixture.Resolve<ISystemFeatureRepository>().DeleteAllAsync();
+            await fixture.Login();
             var drawer = await fixture.OnMain(() =>
             {
                 var flyout = (FlyoutPage)fixture.App.MainPage;
                 flyout.IsPresented = true;
                 return (DrawerMenuViewModel)flyout.Flyout.BindingContext;
             });
+            await fixture.WaitFor(() => drawer.DrawerMenuList?.Any(m => m.Title.EndsWith(AppResources.Settings.ToUpper())) == true);
+            Assert.DoesNotContain(drawer.DrawerMenuList, m => m.Title == "DOCUMENTS");
+            await fixture.OnMain(() => fixture.Resolve<ISyncHelper>().SyncData());
             await fixture.WaitFor(() => drawer.DrawerMenuList?.Any(m => m.Title == "DOCUMENTS") == true);
             await fixture.OnMain(() => drawer.SelectedMenuItem = drawer.DrawerMenuList.Single(m => m.Title == "DOCUMENTS"));
 

@@ -274,7 +274,7 @@ namespace BelraRo.Tests
         }
 
         [Fact]
-        public async Task PickTicket_Reject_AsksForACommentThenSetsRejected()
+        public async Task PickTicket_Reject_AsksForACommentThenSetsRejectedWithIt()
         {
             var items = await OpenItems(await OpenList("Pick Ticket"), "PT-0003");
             await fixture.WaitFor(() => items.Inventories?.Count == 1);
@@ -296,7 +296,7 @@ namespace BelraRo.Tests
             await fixture.WaitFor(() => fixture.Dialogs.Any(d => d.Contains(AppResources.PickTicketRejectedSuccessfully)));
             Assert.Equal((int)PickTicketTypeStatus.Rejected, (await Headers()).Single(x => x.InvMobileHeaderId == PickToReject).InvMobileHeaderTypeStatusId);
             var header = (await Server("InvMobileHeader/GetAll?deviceId=other&userId=" + App.CurrentUser.UserId)).Single(h => (string)h["InvMobile_HeaderId"] == PickToReject);
-            Assert.Equal((int)PickTicketTypeStatus.Rejected, (int)header["InvMobile_HeaderTypeStatusId"]);
+            Assert.Equal(((int)PickTicketTypeStatus.Rejected, "Wrong site"), ((int)header["InvMobile_HeaderTypeStatusId"], (string)header["RejectionComments"]));
         }
 
         // Logs in, takes the company's settings and users as the main sync does, and opens INVENTORY from the drawer; its sync has finished on return.

@@ -198,6 +198,7 @@ namespace BelraRo.Helpers
                 }
                 // Sent whether or not the completion alert was shown.
                 MessagingCenter.Send((object)this, "ForceLoadDashboardTiles", false);
+                MessagingCenter.Send((object)this, "ForceReloadDrawerMenu");
             }
             catch (UnauthorizedException)
             {

@@ -144,7 +144,6 @@ namespace BelraRo.Popups
                 var _username = string.Empty;
                 var _password = string.Empty;
                 if (_settingService == null) return;
-                _settingService.SavePreferences(AppPreferences.ClientURL.ToString(), userHistory.ClientUrl);
 
                 if (string.IsNullOrEmpty(UserNameEntry) || string.IsNullOrEmpty(PasswordEntry))
                 {
@@ -155,6 +154,7 @@ namespace BelraRo.Popups
                     });
                     return;
                 }
+                _settingService.SavePreferences(AppPreferences.ClientURL.ToString(), userHistory.ClientUrl);
                 DebugLog.WriteLine("Username is : " + UserNameEntry?.Trim());
                 _username = UserNameEntry?.Trim();
                 _password = PasswordEntry?.Trim();

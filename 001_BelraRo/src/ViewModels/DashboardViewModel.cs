@@ -108,6 +108,11 @@ namespace BelraRo.ViewModels
 
         private async Task LoadTiles()
         {
+            // Once no company is selected (its last one deleted, or logged out), its database is not touched.
+            if (string.IsNullOrEmpty(_settingService.GetPreferences(AppPreferences.ClientDBName)))
+            {
+                return;
+            }
             try
             {
                 var tiles = JsonConvert.DeserializeObject<List<DashboardTile>>(_settingService.GetPreferences(AppPreferences.DashboardTiles) ?? string.Empty);

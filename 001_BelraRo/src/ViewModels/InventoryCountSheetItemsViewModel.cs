@@ -600,8 +600,8 @@ namespace BelraRo.ViewModels
 
         /// <summary>
         /// The popup reports a comment and a cancel flag. An empty reason shows an alert and stops.
-        /// A non-empty reason starts the rejection submit, but the comment is only logged and is
-        /// never passed on.
+        /// A non-empty reason goes into the header's RejectionComments, then the rejection is
+        /// submitted.
         /// </summary>
         void RejectCommandHandler()
         {
@@ -621,6 +621,7 @@ namespace BelraRo.ViewModels
                         });
                         return;
                     }
+                    invMobileSyncHeader.RejectionComments = comment;
                     SubmitPickTicketCommandHandler(true);
                 }
             });

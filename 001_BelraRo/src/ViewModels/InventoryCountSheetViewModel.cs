@@ -296,6 +296,8 @@ namespace BelraRo.ViewModels
             }
         }
 
+        public ICommand ShowOptionCommand { get; }
+
         readonly IDialogsService dialogsService;
 
         public InventoryCountSheetViewModel(IApp app, IDialogsService dialogsService,
@@ -320,6 +322,7 @@ namespace BelraRo.ViewModels
             SelectionChanged = new Command(OnSelectionChange);
             MultipleDeleteCommand = new Command(MultipleDeleteItemHandler);
             SelectAllCommand = new Command(SelectAllHandler);
+            ShowOptionCommand = new Command<InvMobile_Header>(ShowOption);
         }
 
         void OnSearchTextChanged()
@@ -664,6 +667,26 @@ namespace BelraRo.ViewModels
                     dialogsService.HideLoading();
                 });
             }
+        }
+
+        /// <summary>
+        /// The row's arrow offers what the row allows, edit and delete, each done as its swipe does.
+        /// </summary>
+        async void ShowOption(InvMobile_Header header)
+        {
+            var actions = new List<string>();
+            if (header.IsEditable)
+                actions.Add("Edit");
+            if (header.IsDeletable)
+                actions.Add(AppResources.Delete);
+            if (actions.Count == 0)
+                return;
+
+            var result = await dialogsService.ActionMenu(AppResources.SelectOptionTagLine, AppResources.Cancel, null, actions.ToArray());
+            if (result == "Edit")
+                EditItemHandler(header);
+            else if (result == AppResources.Delete)
+                DeleteItemHandler(header);
         }
 
         async void EditItemHandler(object obj)

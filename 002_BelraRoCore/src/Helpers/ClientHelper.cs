@@ -172,6 +172,7 @@ namespace BelraRo.Core.Helpers
                  else
                  {
                      await this._appDatabase.DeleteAllSyncTableDataAsync();
+                     callback?.Invoke(model);
                  }
                 
             }
