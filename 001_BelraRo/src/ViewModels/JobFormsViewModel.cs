@@ -251,11 +251,9 @@ namespace BelraRo.ViewModels
                 // Title takes PageTitle as it is after the "Set Job Name" message is sent, so any
                 // handler that sets PageTitle must run synchronously during Send.
                 Title = PageTitle;
-                // LoadJobForms and SetLastSubmittedDate are async void and are not awaited, so
-                // both start together; SetLastSubmittedDate may see JobFormsData still empty and
-                // return without setting any dates.
+                // LoadJobForms is async void and is not awaited; it sets the last submitted dates
+                // once the forms are loaded, before the list is shown.
                 LoadJobForms();
-                SetLastSubmittedDate();
                 EmptyViewErrorText = "No job forms available. Please sync the data again!";
             }
             catch (Exception ex)
@@ -287,6 +285,7 @@ namespace BelraRo.ViewModels
                     // read Form.Name.
                     var sortedForms = allJobForms.Where((x) => x.Form != null).OrderBy((a) => a.Form.Name);
                     JobFormsData = sortedForms.ToList();
+                    await SetLastSubmittedDate();
                     // The filtered list is a separate copy, so filtering never changes
                     // JobFormsData.
                     JobFilteredFormsData = new List<JobFormViewModel>(JobFormsData);
@@ -299,7 +298,7 @@ namespace BelraRo.ViewModels
             }
         }
 
-        async void SetLastSubmittedDate()
+        async Task SetLastSubmittedDate()
         {
             try
             {
