@@ -161,6 +161,15 @@ namespace BelraRo.Tests
             Assert.Equal(new[] { "Demo Company", "North Depot" }, companies.UserHistories.Select(h => h.ClientName).OrderBy(n => n));
 
             fixture.Dialogs.Clear();
+            var demoUrl = Pref(AppPreferences.ClientURL);
+            fixture.Answers.Enqueue("Make Primary Client");
+            fixture.Answers.Enqueue(AppResources.Cancel);
+            await Tap(companies, "North Depot");
+            await Authorize("jane", "jane1234");
+            await fixture.WaitFor(() => fixture.Dialogs.Any(d => d.Contains("change the client to North Depot")));
+            Assert.Equal(demoUrl, Pref(AppPreferences.ClientURL));
+
+            fixture.Dialogs.Clear();
             fixture.Answers.Enqueue("Make Primary Client");
             fixture.Answers.Enqueue(AppResources.Yes);
             await Tap(companies, "North Depot");

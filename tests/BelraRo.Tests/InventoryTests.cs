@@ -107,10 +107,12 @@ namespace BelraRo.Tests
             var edit = await fixture.WaitForViewModel<CreateInventoryCountSheetViewModel>();
             await fixture.WaitFor(() => edit.IsEdit && edit.ListItems.Count == 4);
             await Run(() => edit.ListItems[0].FormSubmissionAnswer.AnswerValue = "Edited");
+            await Run(() => edit.ListItems[2].FormSubmissionAnswer.AnswerValue = "12/25/2026");
             fixture.Answers.Enqueue(AppResources.Yes);
             await Run(() => edit.CreateCommand.Execute(null));
             await fixture.WaitForViewModel<InventoryCountSheetViewModel>();
             await fixture.WaitFor(() => list.InvMobileHeaderCollection.Any(x => x.Name == "Edited"));
+            Assert.StartsWith("12/25/2026", (await Headers()).Single(x => x.InvMobileHeaderId == sheet.InvMobileHeaderId).DateCreatedLocal);
             fixture.Answers.Clear();
 
             fixture.Answers.Enqueue(AppResources.Yes);
@@ -159,6 +161,7 @@ namespace BelraRo.Tests
 
             var sent = (await fixture.OnMain(() => fixture.Resolve<IInvMobileHeaderDetailsRepository>().FindAllAsync(x => x.InvMobileHeaderDetailsId == line.InvMobileHeaderDetailsId))).Single();
             Assert.Equal(InventoryCountSheetStatus.SubmittedSuccessFully.ToString(), sent.Status);
+            Assert.Equal((int)CountSheetTypeStatus.MobileSubmitted, (await Headers()).Single(x => x.Name == name).InvMobileHeaderTypeStatusId);
             var held = await Server("InvMobileHeaderDetails/GetAll?deviceId=other&userId=" + App.CurrentUser.UserId);
             Assert.Contains(held, d => (string)d["InvMobile_HeaderDetailsId"] == line.InvMobileHeaderDetailsId && (double)d["QtyCount"] == 7);
             var header = (await Server("InvMobileHeader/GetAll?deviceId=other&userId=" + App.CurrentUser.UserId)).Single(h => (string)h["Name"] == name);

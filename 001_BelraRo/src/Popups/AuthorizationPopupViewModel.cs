@@ -165,6 +165,9 @@ namespace BelraRo.Popups
                 });
 
                 var isUserCredentialsValid = await _accountService.AreUserCredentialsValid(_username, _password);
+                // The chosen company's address serves only this check. The current one is restored,
+                // and a confirmed action sets the address it needs again.
+                _settingService.SavePreferences(AppPreferences.ClientURL.ToString(), oldClientUrl);
                 if (isUserCredentialsValid && !userHistory.AuthData_Username.Equals(_username))
                 {
                     // Remove DB Connection and delete existing .sqlite file for former client
@@ -214,9 +217,6 @@ namespace BelraRo.Popups
                     {
                         _dialogsService.HideLoading();
                     });
-                    // Restore Old ClientUrl if new arguments provided are wrong
-                    if (_settingService == null) return;
-                    _settingService.SavePreferences(AppPreferences.ClientURL.ToString(), oldClientUrl);
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         if (_dialogsService == null) return;

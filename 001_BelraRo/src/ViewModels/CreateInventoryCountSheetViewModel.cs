@@ -390,16 +390,18 @@ namespace BelraRo.ViewModels
                 DebugLog.WriteLine("");
                 DateTime countDateTime;
                 // Tries the exact MM/dd/yyyy format first, then falls back to a parse in the
-                // current culture. The parsed date is not written to the header.
+                // current culture. The date plus the current time of day is stored in UTC, as
+                // the create path does.
                 if (DateTime.TryParseExact(ListItems[2].FormSubmissionAnswer.AnswerValue, "MM'/'dd'/'yyyy", null, DateTimeStyles.None, out countDateTime))
                 {
-                    var timeOfDay = DateTime.Now.TimeOfDay;
+                    countDateTime += DateTime.Now.TimeOfDay;
                 }
                 else
                 {
                     countDateTime = Convert.ToDateTime(ListItems[2].FormSubmissionAnswer.AnswerValue);
-                    var timeOfDay = DateTime.Now.TimeOfDay;
+                    countDateTime += DateTime.Now.TimeOfDay;
                 }
+                invMobileHeader.DateCreated = countDateTime.ToUniversalTime();
                 invMobileHeader.Name = ListItems[0].FormSubmissionAnswer.AnswerValue;
                 // Location gets the displayed text; InvLocationId was already updated in
                 // ReloadTableData when a new location was picked.

@@ -1108,7 +1108,7 @@ namespace BelraRo.ViewModels
                         #region Update all sent rows in DB, Set Status to Success code
                         // Acknowledged rows are marked SubmittedSuccessFully before the
                         // push-complete call. Unlike the pick ticket path, the header itself is
-                        // not saved to the repository here.
+                        // saved only once the server confirms completion.
                         submittedHeaderDetailsItems.ForEach(dto => dto.Status = InventoryCountSheetStatus.SubmittedSuccessFully.ToString());
 
                         // Updating the all submitted InvMobileHeaderDetails row's Status
@@ -1125,6 +1125,7 @@ namespace BelraRo.ViewModels
                         {
                             // Selected InvMobileHeader's Status to SubmittedPending
                             invMobileSyncHeader.UpdateHeaderTypeStatus((int)InventoryCountSheetStatus.SubmittedPending, false);
+                            await invMobileHeaderRepository.UpdateAsync(invMobileSyncHeader);
                             DebugLog.WriteLine("Data submitted successfully!");
                             await navigationService.PopAsync();
                             Device.BeginInvokeOnMainThread(() =>
