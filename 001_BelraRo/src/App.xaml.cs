@@ -600,7 +600,7 @@ namespace BelraRo
                 UpgradeDatabaseOnAppUpdateWithLatestVersion(); // if there is anything need to be update on app update should be implemented here.
                 // UpgradeDatabaseOnAppUpdateWithLatestVersion is not awaited, but it runs
                 // synchronously up to its first await. On an upgrade launch the flag is therefore
-                // already false when read here, and the status reset is skipped.
+                // already true when read here, and the status reset runs.
                 if (this.hasRequireToUpdateTheFormSubmissionStatus)
                 {
                     UpdateSyncingStausFailed();
@@ -722,7 +722,7 @@ namespace BelraRo
                 && !VersionTracking.PreviousVersion.Equals(VersionTracking.CurrentVersion)
                 && VersionTracking.IsFirstLaunchForCurrentVersion)
             {
-                this.hasRequireToUpdateTheFormSubmissionStatus = false;
+                this.hasRequireToUpdateTheFormSubmissionStatus = true;
                 DebugLog.WriteLine("App updated...");
                 // if there is anything need to be update on app update should be implemented here.
                 try
