@@ -249,10 +249,11 @@ namespace BelraRo.Base
         /// </summary>
         public async Task SubmitForm(bool finalSubmission)
         {
+            FormSubmission formSubmission = null;
             try
             {
                 BelraRo.App.CurrentApp.IsSubmissionInProgress = finalSubmission;
-                var formSubmission = CurrentFormSubmission;
+                formSubmission = CurrentFormSubmission;
                 formSubmission.IsSubmitted = finalSubmission;
                 if (finalSubmission)
                 {
@@ -351,6 +352,15 @@ namespace BelraRo.Base
             finally
             {
                 BelraRo.App.CurrentApp.IsSubmissionInProgress = false;
+                if (finalSubmission && formSubmission != null && BelraRo.App.CurrentApp.SubmittingFormIds != null)
+                {
+                    var remainingFormSubmission = BelraRo.App.CurrentApp.SubmittingFormIds.FirstOrDefault(x =>
+                        x.DateCreated == formSubmission.DateCreated);
+                    if (remainingFormSubmission != null)
+                    {
+                        BelraRo.App.CurrentApp.SubmittingFormIds.Remove(remainingFormSubmission);
+                    }
+                }
             }
         }
 
