@@ -126,7 +126,12 @@ namespace BelraRo.Helpers
                     prop.PropertyType == typeof(DateTime) ||
                     prop.PropertyType == typeof(DateTime?) ||
                     prop.PropertyType == typeof(decimal) ||
-                    prop.PropertyType == typeof(decimal?))
+                    prop.PropertyType == typeof(decimal?) ||
+                    (Nullable.GetUnderlyingType(prop.PropertyType)?.GetTypeInfo().IsPrimitive ?? false) ||
+                    prop.PropertyType == typeof(Guid) ||
+                    prop.PropertyType == typeof(Guid?) ||
+                    prop.PropertyType == typeof(TimeSpan) ||
+                    prop.PropertyType == typeof(TimeSpan?))
                 {
                     var equals = selfV.Equals(toV);
                     if (!equals)
