@@ -35,8 +35,8 @@ namespace BelraRo.Helpers
         }
 
         /// <summary>
-        /// Recomputes and saves the reference for every stored submission. Returns before the work
-        /// is done, because the loop runs inside a main-thread callback that nobody awaits.
+        /// Recomputes and saves the reference for every stored submission. The loop runs on the
+        /// main thread and is awaited, so the task completes after the saves.
         /// </summary>
         public async Task UpdateFormReference()
         {
@@ -54,10 +54,9 @@ namespace BelraRo.Helpers
                 var userFormRepository = AppContextHelper.AppContainer.Resolve<IUserFormRepository>();
                 var jobFormRepository = AppContextHelper.AppContainer.Resolve<IJobFormRepository>();
                 var formSubmissions = await formSubmissionRepository.AllAsync();
-                // The async lambda runs as fire-and-forget. Exceptions thrown inside it are not
-                // caught by the surrounding try/catch, and callers cannot tell when the saves have
-                // finished.
-                Device.BeginInvokeOnMainThread(async () =>
+                // The loop runs on the main thread and is awaited, so exceptions thrown inside it
+                // reach the surrounding try/catch.
+                await Device.InvokeOnMainThreadAsync(async () =>
                 {
                     if (formSubmissions != null && formSubmissions.Count > 0)
                     {
@@ -236,14 +235,14 @@ namespace BelraRo.Helpers
                                         var returnValue = "";
                                         // Checklist labels and values are paired by position. For
                                         // example, "A|B" with "1|0" gives "A#1|B#0". If there are
-                                        // fewer values than labels, indexing throws and the whole
-                                        // reference becomes empty.
+                                        // fewer values than labels, the missing values are left
+                                        // empty.
                                         var tempentryTypes = questions[i].EntryType.Split('|');
                                         var tmpValues = questions[i].FormSubmissionAnswer.AnswerValue.Split('|');
 
                                         for (int j = 0; j < tempentryTypes.Count(); j++)
                                         {
-                                            returnValue += tempentryTypes[j] + "#" + tmpValues[j] + "|";
+                                            returnValue += tempentryTypes[j] + "#" + (j < tmpValues.Length ? tmpValues[j] : "") + "|";
                                         }
 
                                         if (!string.IsNullOrWhiteSpace(returnValue))
@@ -312,7 +311,7 @@ namespace BelraRo.Helpers
 
                                         for (int j = 0; j < tempentryTypes.Count(); j++)
                                         {
-                                            returnValue += tempentryTypes[j] + "#" + tmpValues[j] + "|";
+                                            returnValue += tempentryTypes[j] + "#" + (j < tmpValues.Length ? tmpValues[j] : "") + "|";
                                         }
 
                                         if (!string.IsNullOrWhiteSpace(returnValue))
