@@ -39,7 +39,7 @@ namespace BelraRo.Helpers
         private readonly IInsightsService _insightsService;
         INotificationManager notificationManager;
         /// <summary>
-        /// MoveToAutoSyncProcess replaces this with a new popup on each call, and the button
+        /// MoveToAutoSyncProcess sets this to the popup it actually shows, and the button
         /// handlers dismiss whichever popup is current.
         /// </summary>
         private SfPopupLayout popupLayout = new SfPopupLayout();
@@ -418,7 +418,7 @@ namespace BelraRo.Helpers
         /// </summary>
         private async Task MoveToAutoSyncProcess()
         {
-            popupLayout = new SfPopupLayout();
+            var popupLayout = new SfPopupLayout();
             DataTemplate popupContentTemplate = new DataTemplate(() =>
             {
                 Grid grid;
@@ -489,6 +489,7 @@ namespace BelraRo.Helpers
                     await Task.Delay(300);
                 }
 
+                this.popupLayout = popupLayout;
                 popupLayout.Show();
                 (Application.Current as IApp).IsAutoSyncInitiated = true;
             });
