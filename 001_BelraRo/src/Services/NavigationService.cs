@@ -226,7 +226,17 @@ namespace BelraRo.Services
         {
             try
             {
-                Device.BeginInvokeOnMainThread(async () => await Navigation.PopToRootAsync());
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    try
+                    {
+                        await Navigation.PopToRootAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        DebugLog.WriteLine(ex.Message);
+                    }
+                });
             }
             catch (Exception ex)
             {
@@ -248,7 +258,7 @@ namespace BelraRo.Services
             if (Navigation != null)
             {
                 var pageType = PageLocator.ResolvePageType(typeof(TViewModel));
-                foreach (var page in Navigation.NavigationStack.Reverse().Skip(1).ToList())
+                foreach (var page in Navigation.NavigationStack.Skip(1).Reverse().Skip(1).ToList())
                 {
                     if (page.GetType() == pageType)
                     {
@@ -314,9 +324,10 @@ namespace BelraRo.Services
             where TResult : class, IIdentifiable
         {
             // Resolved synchronously so ResultTask exists before the push. The await ends when the
-            // view model sets its result, not when the page is popped.
+            // view model sets its result or the push fails, not when the page is popped.
             var page = ResolvePageFor<TViewModel>(args);
             var vm = (TViewModel)page.BindingContext;
+            var pushFailed = new TaskCompletionSource<bool>();
 
             Device.BeginInvokeOnMainThread(async () =>
             {
@@ -324,11 +335,14 @@ namespace BelraRo.Services
                 {
                     await Navigation.PushAsync(page);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    DebugLog.WriteLine(ex.Message);
+                    pushFailed.TrySetException(ex);
                 }
             });
 
+            await await Task.WhenAny(vm.ResultTask.Task, pushFailed.Task);
             return await vm.ResultTask.Task;
         }
 
