@@ -238,7 +238,7 @@ namespace BelraRo.ViewModels
 					}
 
 					// Reached only on success. An exception after ShowLoading goes to the catch,
-					// which does not hide the loading indicator.
+					// which also hides the loading indicator.
 					Dialogs.HideLoading();
 					await Dialogs.AlertAsync(BelraRo.Resources.AppResources.SubmittedFormCopiedSuccessMessage, BelraRo.Resources.AppResources.Alert, null);
 					await Navigation.PopAsync();
@@ -246,6 +246,7 @@ namespace BelraRo.ViewModels
 			}
 			catch (Exception ex)
 			{
+				Dialogs.HideLoading();
 				DebugLog.WriteLine(ex.Message);
 				Insights.ReportException(ex, DebugLog.ReturnData(ex.Message));
 			}
