@@ -136,6 +136,7 @@ namespace BelraRo.ViewModels
         private async Task LoadLocaionData()
         {
             var invMobileLocationdata = await invMobileLocationRepository.AllAsync();
+            InvMobileLoationData = invMobileLocationdata?.ToList();
         }
 
         public override async void OnClosing()
