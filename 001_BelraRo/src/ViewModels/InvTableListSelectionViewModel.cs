@@ -27,6 +27,7 @@ namespace BelraRo.ViewModels
         private bool _isChecked;
         public string SelectedValue;
         public int batchNumber = 0;
+        private int searchBatchNumber = 0;
 
         private readonly IInvMobileLocationRepository invMobileLocationRepository;
         private readonly IInvMobileLocationAreaRepository invMobileLocationAreaRepository;
@@ -237,6 +238,7 @@ namespace BelraRo.ViewModels
                     return;
                 }
                 _searchText = value;
+                searchBatchNumber = 0;
                 // The search runs as a queued main-thread action, so the setter returns at once
                 // and the list is replaced later. The queries read _searchText when they run, not
                 // the captured value, so a newer keystroke can change what an earlier action
@@ -544,17 +546,14 @@ namespace BelraRo.ViewModels
                         {
                             _isUpdating = true;
                             await _semaphoreSlim.WaitAsync();
-                            // LoadMoreDataAsync is async void and is only queued here. The
-                            // semaphore is released and _isUpdating cleared as soon as the load is
-                            // queued, not when its rows have arrived, so the count logged below is
-                            // the count before the new page.
+                            // LoadMoreDataAsync is async void and is only queued here. It releases
+                            // the semaphore and clears _isUpdating once its rows have arrived, so
+                            // the count logged below is the count before the new page.
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 LoadMoreDataAsync();
                             });
 
-                            _semaphoreSlim.Release();
-                            _isUpdating = false;
                             DebugLog.WriteLine("new count : " + FilteredItems.Count);
                         }
                         catch (Exception ex)
@@ -580,8 +579,16 @@ namespace BelraRo.ViewModels
                 DebugLog.WriteLine("current count : " + tempCount);
                 IsBusy = true;
                 // batchNumber goes up before the query. The first call after LoadData therefore
-                // passes 1, after the initial load passed 0.
-                batchNumber++;
+                // passes 1, after the initial load passed 0. searchBatchNumber counts the pages of
+                // the current search the same way and restarts when the search text changes.
+                if (string.IsNullOrEmpty(SearchText))
+                {
+                    batchNumber++;
+                }
+                else
+                {
+                    searchBatchNumber++;
+                }
                 if (this.App.TableListDataType.Equals("TableList_InvMobileItemLocation"))
                 {
                     var locations = new List<InvMobile_Location>();
@@ -589,7 +596,7 @@ namespace BelraRo.ViewModels
                     // Otherwise it continues through the unfiltered set.
                     if (!string.IsNullOrEmpty(SearchText))
                     {
-                        locations = await invMobileLocationRepository.FindAllAsync(dto => dto.IsActive == true && (dto.Name.ToLower().Contains(SearchText.ToLower()) || dto.Address1.ToLower().Contains(SearchText.ToLower()) || dto.City.ToLower().Contains(SearchText.ToLower()) || dto.ZipCode.ToLower().Contains(SearchText.ToLower())), this.batchSize, this.batchNumber);
+                        locations = await invMobileLocationRepository.FindAllAsync(dto => dto.IsActive == true && (dto.Name.ToLower().Contains(SearchText.ToLower()) || dto.Address1.ToLower().Contains(SearchText.ToLower()) || dto.City.ToLower().Contains(SearchText.ToLower()) || dto.ZipCode.ToLower().Contains(SearchText.ToLower())), this.batchSize, this.searchBatchNumber);
                     }
                     else
                     {
@@ -623,7 +630,7 @@ namespace BelraRo.ViewModels
                     var items = new List<InvMobile_Item>();
                     if (!string.IsNullOrEmpty(SearchText))
                     {
-                        items = await this.invMobileItemRepository.FindAllAsync(x => x.ItemNumber.ToLower().Contains(SearchText.ToLower()) || x.Name.ToLower().Contains(_searchText.ToLower()), this.batchSize, this.batchNumber);
+                        items = await this.invMobileItemRepository.FindAllAsync(x => x.ItemNumber.ToLower().Contains(SearchText.ToLower()) || x.Name.ToLower().Contains(_searchText.ToLower()), this.batchSize, this.searchBatchNumber);
                     }
                     else
                     {
@@ -670,11 +677,20 @@ namespace BelraRo.ViewModels
                     List<InvMobile_CustomUom> customUom = new List<InvMobile_CustomUom>();
                     if (invMobileSelectedData is not null)
                     {
-                        if (invMobileSelectedData.SelectedInvMobileItemUom is not null)
+                        bool isSearching = !string.IsNullOrEmpty(SearchText);
+                        if (isSearching ? invMobileSelectedData.SelectedInvMobileItemUom is not null : invMobileSelectedData.SelectedInvMobileItem is not null)
                         {
-                            // Paging item units uses the selected item unit's INVItemId, with no
-                            // text filter.
-                            invMobile_ItemUoms = await this.invMobileItemUomRepository.FindAllAsync(dto => dto.INVItemId == invMobileSelectedData.SelectedInvMobileItemUom.INVItemId, this.batchSize, this.batchNumber).ConfigureAwait(true);
+                            // Without search text, paging follows the first load and scopes by the
+                            // selected item's INVItemId. With search text, it follows the search and
+                            // scopes by the selected item unit's INVItemId and the text.
+                            if (isSearching)
+                            {
+                                invMobile_ItemUoms = await this.invMobileItemUomRepository.FindAllAsync(dto => dto.INVItemId == invMobileSelectedData.SelectedInvMobileItemUom.INVItemId && dto.UOM.ToLower().Contains(SearchText.ToLower()), this.batchSize, this.searchBatchNumber).ConfigureAwait(true);
+                            }
+                            else
+                            {
+                                invMobile_ItemUoms = await this.invMobileItemUomRepository.FindAllAsync(dto => dto.INVItemId == invMobileSelectedData.SelectedInvMobileItem.INVItemId, this.batchSize, this.batchNumber).ConfigureAwait(true);
+                            }
                             if (invMobile_ItemUoms is not null && invMobile_ItemUoms.Count > 0)
                             {
                                 foreach (var item in invMobile_ItemUoms)
@@ -704,12 +720,13 @@ namespace BelraRo.ViewModels
                     }
 
                     // The custom units are paged only when the item-unit page came back null or
-                    // empty, following the same fallback rule as the first load.
-                    if (invMobile_ItemUoms is null || (invMobile_ItemUoms is not null && invMobile_ItemUoms.Count == 0))
+                    // empty and the list shows no item units, following the same fallback rule as
+                    // the first load.
+                    if ((invMobile_ItemUoms is null || invMobile_ItemUoms.Count == 0) && !FilteredItems.Any(x => x.TableName == "InvMobile_ItemUom"))
                     {
                         if (!string.IsNullOrEmpty(SearchText))
                         {
-                            customUom = await this.invMobileCustomUomRepository.FindAllAsync(x => x.UOM.ToLower().Contains(SearchText.ToLower()), this.batchSize, this.batchNumber).ConfigureAwait(true);
+                            customUom = await this.invMobileCustomUomRepository.FindAllAsync(x => x.UOM.ToLower().Contains(SearchText.ToLower()), this.batchSize, this.searchBatchNumber).ConfigureAwait(true);
                         }
                         else
                         {
@@ -750,7 +767,14 @@ namespace BelraRo.ViewModels
                     {
                         if (invMobileSelectedData.SelectedInvMobilHeader is not null)
                         {
-                            invMobile_LocationAreas = await this.invMobileLocationAreaRepository.FindAllAsync(dto => dto.INVLocationId == invMobileSelectedData.SelectedInvMobilHeader.InvLocationId, this.batchSize, this.batchNumber).ConfigureAwait(true);
+                            if (!string.IsNullOrEmpty(SearchText))
+                            {
+                                invMobile_LocationAreas = await this.invMobileLocationAreaRepository.FindAllAsync(dto => dto.INVLocationId == invMobileSelectedData.SelectedInvMobilHeader.InvLocationId && dto.Name.ToLower().Contains(SearchText.ToLower()), this.batchSize, this.searchBatchNumber).ConfigureAwait(true);
+                            }
+                            else
+                            {
+                                invMobile_LocationAreas = await this.invMobileLocationAreaRepository.FindAllAsync(dto => dto.INVLocationId == invMobileSelectedData.SelectedInvMobilHeader.InvLocationId, this.batchSize, this.batchNumber).ConfigureAwait(true);
+                            }
                         }
                     }
 
@@ -790,6 +814,8 @@ namespace BelraRo.ViewModels
             DebugLog.WriteLine("threshold Data Added");
 
             IsBusy = false;
+            _isUpdating = false;
+            _semaphoreSlim.Release();
         }
 
         public ICommand TableListItemTapped
@@ -904,8 +930,8 @@ namespace BelraRo.ViewModels
                 {
                     if (invMobileSelectedData.SelectedInvMobileItem is not null)
                     {
-                        // The first load scopes units by the selected item's INVItemId, while
-                        // search and paging scope by the selected item unit's INVItemId.
+                        // The first load and paging scope units by the selected item's INVItemId,
+                        // while search scopes by the selected item unit's INVItemId.
                         invMobile_ItemUoms = await this.invMobileItemUomRepository.FindAllAsync(dto => dto.INVItemId == invMobileSelectedData.SelectedInvMobileItem.INVItemId, this.batchSize, this.batchNumber).ConfigureAwait(true);
                         if (invMobile_ItemUoms is not null && invMobile_ItemUoms.Count > 0)
                         {
@@ -1066,7 +1092,10 @@ namespace BelraRo.ViewModels
                         {
                             if (invMobileSelectedData.SelectedInvMobileItem is not null)
                             {
-                                FilteredItems.FirstOrDefault(x => x.Id == invMobileSelectedData.SelectedInvMobileItem.Id).IsSelected = true;
+                                foreach (var row in FilteredItems.Where(x => x.Id == invMobileSelectedData.SelectedInvMobileItem.Id).Take(1))
+                                {
+                                    row.IsSelected = true;
+                                }
                             }
                         }
                     }
@@ -1076,11 +1105,17 @@ namespace BelraRo.ViewModels
                         {
                             if (invMobileSelectedData.SelectedInvMobileItemUom is not null)
                             {
-                                FilteredItems.FirstOrDefault(x => x.Id == invMobileSelectedData.SelectedInvMobileItemUom.Id).IsSelected = true;
+                                foreach (var row in FilteredItems.Where(x => x.Id == invMobileSelectedData.SelectedInvMobileItemUom.Id).Take(1))
+                                {
+                                    row.IsSelected = true;
+                                }
                             }
                             else if (invMobileSelectedData.SelectedInvMobileCustomUom is not null)
                             {
-                                FilteredItems.FirstOrDefault(x => x.Id == invMobileSelectedData.SelectedInvMobileCustomUom.Id).IsSelected = true;
+                                foreach (var row in FilteredItems.Where(x => x.Id == invMobileSelectedData.SelectedInvMobileCustomUom.Id).Take(1))
+                                {
+                                    row.IsSelected = true;
+                                }
                             }
                         }
                     }
@@ -1090,7 +1125,10 @@ namespace BelraRo.ViewModels
                         {
                             if (invMobileSelectedData.SelectedInvMobileLocationArea is not null)
                             {
-                                FilteredItems.FirstOrDefault(x => x.Id == invMobileSelectedData.SelectedInvMobileLocationArea.Id).IsSelected = true;
+                                foreach (var row in FilteredItems.Where(x => x.Id == invMobileSelectedData.SelectedInvMobileLocationArea.Id).Take(1))
+                                {
+                                    row.IsSelected = true;
+                                }
                             }
                         }
                     }
@@ -1100,7 +1138,10 @@ namespace BelraRo.ViewModels
                         {
                             if (invMobileSelectedData.SelectedInvMobilHeader is not null)
                             {
-                                FilteredItems.FirstOrDefault(x => x.Id == invMobileSelectedData.SelectedInvMobilHeader.InvLocationId).IsSelected = true;
+                                foreach (var row in FilteredItems.Where(x => x.Id == invMobileSelectedData.SelectedInvMobilHeader.InvLocationId).Take(1))
+                                {
+                                    row.IsSelected = true;
+                                }
                             }
                         }
                     }
