@@ -698,9 +698,10 @@ namespace BelraRo.ViewModels
             Dictionary<string, string> additionalErrorInfo = new Dictionary<string, string>();
             // Holds the same header object as invMobileSyncHeader, so it cannot preserve the
             // original status. Any UpdateHeaderTypeStatus call on the header is also seen through
-            // this variable. The restore calls below therefore write back whatever status the
-            // header carries at that moment.
+            // this variable. The original status id is therefore kept separately, and the restore
+            // calls below write that value back.
             InvMobile_Header _invMobileHeader = invMobileSyncHeader;
+            int? originalHeaderTypeStatusId = invMobileSyncHeader?.InvMobileHeaderTypeStatusId;
             try
             {
                 DebugLog.WriteLine("Header ID : " + invMobileSyncHeader.InvMobileHeaderId);
@@ -939,7 +940,7 @@ namespace BelraRo.ViewModels
                         else
                         {
                             // Selected InvMobileHeader's Status is to Failed
-                            invMobileSyncHeader.UpdateHeaderTypeStatus(_invMobileHeader.InvMobileHeaderTypeStatusId.Value);
+                            invMobileSyncHeader.UpdateHeaderTypeStatus(originalHeaderTypeStatusId.Value);
 
                             DebugLog.WriteLine("3 || Something went wrong!!");
                             Device.BeginInvokeOnMainThread(() =>
@@ -962,7 +963,7 @@ namespace BelraRo.ViewModels
                     else
                     {
                         // Selected InvMobileHeader's Status is to Failed
-                        invMobileSyncHeader.UpdateHeaderTypeStatus(_invMobileHeader.InvMobileHeaderTypeStatusId.Value);
+                        invMobileSyncHeader.UpdateHeaderTypeStatus(originalHeaderTypeStatusId.Value);
 
                         DebugLog.WriteLine("2 || Something went wrong!!");
                         Device.BeginInvokeOnMainThread(() =>
@@ -986,7 +987,7 @@ namespace BelraRo.ViewModels
                 else
                 {
                     // Selected InvMobileHeader's Status is to Failed
-                    invMobileSyncHeader.UpdateHeaderTypeStatus(_invMobileHeader.InvMobileHeaderTypeStatusId.Value);
+                    invMobileSyncHeader.UpdateHeaderTypeStatus(originalHeaderTypeStatusId.Value);
 
                     DebugLog.WriteLine("1 || Something went wrong!!");
                     Device.BeginInvokeOnMainThread(() =>
@@ -1009,10 +1010,10 @@ namespace BelraRo.ViewModels
             }
             catch (Exception excOnSubmit)
             {
-                // Also runs after each deliberate throw above. The restore uses _invMobileHeader's
+                // Also runs after each deliberate throw above. The restore uses the saved original
                 // status, so .Value throws again if that status is null, and then the report call
                 // is never reached.
-                invMobileSyncHeader.UpdateHeaderTypeStatus(_invMobileHeader.InvMobileHeaderTypeStatusId.Value);
+                invMobileSyncHeader.UpdateHeaderTypeStatus(originalHeaderTypeStatusId.Value);
 
                 DebugLog.WriteLine(excOnSubmit.Message);
                 insightsService.ReportException(excOnSubmit, additionalErrorInfo);
