@@ -352,7 +352,7 @@ namespace BelraRo.ViewModels
 
                 // A new collection instance is assigned, so the setter sees a different reference
                 // and notifies the view.
-                InvMobileHeaderCollection = new ObservableCollection<InvMobile_Header>(results);
+                InvMobileHeaderCollection = new ObservableCollection<InvMobile_Header>((IsSelection && IsPickTicket) ? results.Where(x => x.IsDeletable) : results);
 
             }
             catch (Exception) { }
@@ -507,7 +507,7 @@ namespace BelraRo.ViewModels
                     // empty name, because string.Format renders null as empty.
                     if (headerDestinationLocationArea != null && !string.IsNullOrEmpty(headerDestinationLocationArea.Name))
                     {
-                        destLocation = string.Format("Destination Location : {0}", headerDestinationLocation.Name) + " | " + headerDestinationLocationArea.Name;
+                        destLocation = string.Format("Destination Location : {0}", headerDestinationLocation?.Name) + " | " + headerDestinationLocationArea.Name;
                     }
                     item.DestinationLocation = destLocation;
                     // Name "PT" and InvReferenceId 1045 give "PT - 1045".
@@ -739,6 +739,7 @@ namespace BelraRo.ViewModels
             catch (Exception ex)
             {
                 DebugLog.WriteLine(ex.Message);
+                dialogsService.HideLoading();
             }
         }
 
