@@ -155,10 +155,12 @@ namespace BelraRo.ViewModels
 
         private void UpdateSuggestions()
         {
+            if (Items == null)
+                return;
             if (!string.IsNullOrEmpty(SearchText))
             {
-                // Matching ignores case and leading or trailing spaces on both sides. Items must
-                // be loaded first, or this throws.
+                // Matching ignores case and leading or trailing spaces on both sides. Nothing is
+                // filtered until Items is loaded.
                 var filteredarr = Items.Where(x => x.ToLower().Trim().Contains(SearchText.ToLower().Trim())).ToList();
                 FilteredItems = new List<string>(filteredarr);
             }
