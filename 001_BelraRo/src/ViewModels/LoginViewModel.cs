@@ -296,7 +296,7 @@ namespace BelraRo.ViewModels
                     // The username is saved as soon as the server accepts the access code, before
                     // the accessibility and version checks.
                     _settingService.SavePreferences(nameof(AppPreferences.Username), UserName);
-                    Preferences.Set(nameof(AppPreferences.IsDualPaymentEnable), response.MinimumMobileVersion);
+                    Preferences.Set(nameof(AppPreferences.MinimumMobileAppVersion), response.MinimumMobileVersion);
 
 
 // Stop as soon as the server reports this client cannot use the app. Hide the loading dialog
@@ -371,6 +371,10 @@ if (!CheckAppAccessibility(clientData))
             catch (Exception ex)
             {
                 Insights.ReportException(ex);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Dialogs.HideLoading();
+                });
                 return;
             }
         }
@@ -435,6 +439,11 @@ if (!CheckAppAccessibility(clientData))
             catch (Exception ex)
             {
                 Insights.ReportException(ex);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Dialogs.HideLoading();
+                    Dialogs.Alert(AppResources.InvalidCredentials, AppResources.Alert, AppResources.OK);
+                });
             }
         }
         #endregion
