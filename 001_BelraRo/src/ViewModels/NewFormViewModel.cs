@@ -629,6 +629,7 @@ namespace BelraRo.ViewModels
         /// </summary>
         async void SubmitCommandMethod(object obj)
         {
+            var setBusy = false;
             try
             {
                 DebugLog.WriteLine("");
@@ -641,13 +642,14 @@ namespace BelraRo.ViewModels
                     return;
                 }
 
-                // Blocks a second submit while one is running. The finally block always clears the
-                // flag.
+                // Blocks a second submit while one is running. The finally block clears the flag
+                // only when this call set it.
                 if (IsBusy)
                 {
                     return;
                 }
                 IsBusy = true;
+                setBusy = true;
 
                 //This will show an alert if required field is missing
                 if (await _formSubmissionService.ValidateFormSubmission(CurrentFormSubmission))
@@ -689,7 +691,10 @@ namespace BelraRo.ViewModels
             }
             finally
             {
-                IsBusy = false;
+                if (setBusy)
+                {
+                    IsBusy = false;
+                }
             }
         }
 
@@ -936,7 +941,7 @@ namespace BelraRo.ViewModels
                 {
                     Dialogs.ShowLoading(AppResources.AutoIncrementLoading);
 
-                    var qustionId = 0;
+                    var qustionId = (obj as CustomImageButton)?.QuestionId ?? 0;
 
                     var response = await _questionAutoIncrementService.GetNextSequence(qustionId, CurrentFormSubmission.Token);
 
