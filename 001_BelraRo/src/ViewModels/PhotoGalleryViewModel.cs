@@ -126,7 +126,8 @@ namespace BelraRo.ViewModels
                     // Only records whose id appears in the answer are considered, so a path that
                     // matches a record outside this answer is never removed.
                     var formAnswerImages = (await _formAnswerImageRepository.AllAsync()).Where(x => ImageListIds.Contains(x.Id.ToString())).ToList();
-                    var selectedImageData = formAnswerImages.Find(x => x.Path.Equals(imagePath.ToString()));
+                    var imageContainer = (Xamarin.Forms.Application.Current as IApp).Container.Resolve<IImageContainer>();
+                    var selectedImageData = formAnswerImages.Find(x => !string.IsNullOrEmpty(x.Path) && imageContainer.GetFileName(x.Path) == imageContainer.GetFileName(imagePath.ToString()));
                     if (selectedImageData != null)
                     {
                         formAnswerImages.Remove(selectedImageData);
@@ -253,8 +254,8 @@ namespace BelraRo.ViewModels
                 // edit has been opened, even if that edit was cancelled.
                 imageEditInitiated = true;
                 var imageName = (Xamarin.Forms.Application.Current as IApp).Container.Resolve<IImageContainer>().GetFileName(path);
-                // The path is normalised the same way as in OnChangeData, so the lookup by path
-                // below matches the stored record only if its stored path is already in this form.
+                // The path is normalised the same way as in OnChangeData; the lookups below match
+                // the stored record and the list entry by file name.
                 path = (Xamarin.Forms.Application.Current as IApp).Container.Resolve<IImageContainer>().GetImagePath(imageName);
 
                 DebugLog.WriteLine($"Name : {imageName}");
@@ -271,7 +272,9 @@ namespace BelraRo.ViewModels
                 AddEditResult<PictureModel> result = await _navigationService.NavigateToAddEditModel<EditorViewModel, PictureModel>(editorPageParameters);
                 if (result.Status == AddEditResultStatus.Saved)
                 {
-                    var formAnswerImage = await _formAnswerImageRepository.FirstOrDefaultAsync(x => x.Path == path);
+                    var imageContainer = (Xamarin.Forms.Application.Current as IApp).Container.Resolve<IImageContainer>();
+                    var answerIds = Question.FormSubmissionAnswer.AnswerValue.Split(',');
+                    var formAnswerImage = (await _formAnswerImageRepository.AllAsync()).FirstOrDefault(x => answerIds.Contains(x.Id.ToString()) && !string.IsNullOrEmpty(x.Path) && imageContainer.GetFileName(x.Path) == imageName);
                     if (formAnswerImage != null)
                     {
                         formAnswerImage.Path = result.Model.Path;
@@ -279,10 +282,10 @@ namespace BelraRo.ViewModels
                     }
                     var ImageList = ImagesCSV.Split(',').ToList();
                     // The edited image keeps its position in the list. If the path is not found,
-                    // index is -1 and Insert throws; the catch below only logs and reports the
+                    // index is -1 and RemoveAt throws; the catch below only logs and reports the
                     // error.
-                    var index = ImageList.IndexOf(path);
-                    ImageList.Remove(path);
+                    var index = ImageList.FindIndex(x => !string.IsNullOrEmpty(x) && imageContainer.GetFileName(x) == imageName);
+                    ImageList.RemoveAt(index);
                     ImageList.Insert(index, result.Model.Path);
                     ImagesCSV = string.Join(",", ImageList);
                 }
