@@ -223,6 +223,13 @@ namespace BelraRo.ViewModels
                             Dialogs.Alert(ex.Message, AppResources.RoutingFailed, AppResources.OK);
                             Dialogs.HideLoading();
                         }
+                        catch (Exception ex)
+                        {
+                            Dialogs.HideLoading();
+                            DebugLog.WriteLine(ex.Message);
+                            Insights.ReportException(ex);
+                            Dialogs.Alert(ex.Message, AppResources.RoutingFailed, AppResources.OK);
+                        }
                     });
                 }
                 catch (Exception ex)
@@ -259,7 +266,7 @@ namespace BelraRo.ViewModels
             if (users != null)
                 Usersdata = users.ToList();
 
-            FilteredUsersData = new List<SystemUser>(Usersdata);
+            FilteredUsersData = new List<SystemUser>(Usersdata ?? new List<SystemUser>());
         }
 
         async void InitGroupsList(int index)
