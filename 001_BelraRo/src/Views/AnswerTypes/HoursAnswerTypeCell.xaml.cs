@@ -44,10 +44,15 @@ namespace BelraRo.Views.AnswerTypes
 
                         if (HoursMainView != null && HoursSavedAnswers != null)
                         {
-                            // First bind creates one entry per rate. A recycled cell, with entries
-                            // and saved answers already present, takes the branch below, which
-                            // only refreshes the text, so the entry count set on first bind never
-                            // changes here.
+                            // First bind creates one entry per rate. A recycled cell whose rate
+                            // count differs is cleared so the entries are built again; otherwise it
+                            // takes the branch below, which refreshes the titles and text.
+                            if (HoursMainView.Children.Count != strRates.Length)
+                            {
+                                HoursMainView.Children.Clear();
+                                HoursSavedAnswers.Clear();
+                            }
+
                             if (HoursMainView.Children.Count == 0 && HoursSavedAnswers.Count == 0)
                             {
 
@@ -96,6 +101,14 @@ namespace BelraRo.Views.AnswerTypes
                                 // recycled cell shows that question's answer and not the previous
                                 // one's.
                                 UpdateSavedAnswer(model);
+
+                                for (int i = 0; i < HoursMainView.Children.Count && i < strRates.Length; i++)
+                                {
+                                    if (HoursMainView.Children[i].FindByName<Label>("HourTitle") is Label hourTitle)
+                                    {
+                                        hourTitle.Text = strRates[i] + ":";
+                                    }
+                                }
 
                                 if (HoursSavedAnswers != null && HoursSavedAnswers.Count > 0)
                                 {
