@@ -97,8 +97,11 @@ namespace BelraRo.Views.AnswerTypes
                     }
                     else
                     {
-                        SelectedSegment = -1;
-                        NumericEntryAnswer = question.FormSubmissionAnswer.AnswerValue;
+                        // No stored answer: show an empty cell without writing back to the model.
+                        selectedSegment = -1;
+                        OnPropertyChanged("SelectedSegment");
+                        numericEntryAnswer = question.FormSubmissionAnswer.AnswerValue;
+                        OnPropertyChanged("NumericEntryAnswer");
                     }
                 }
             }
