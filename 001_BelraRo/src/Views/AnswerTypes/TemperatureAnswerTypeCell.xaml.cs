@@ -241,11 +241,11 @@ namespace BelraRo.Views.AnswerTypes
                             temperatureList[1] = new ObservableCollection<object>(temperatureDigitMainList.Take(74));
                             picker.ItemsSource = temperatureList;
                             // On iOS the selection is set again by hand after a column swap. A
-                            // number still in temperatureDigitList is kept. Any other number is
-                            // replaced by the last entry of that list.
+                            // number still in the new number column is kept. Any other number is
+                            // replaced by the last entry of that column.
                             if (DeviceInfo.Platform == DevicePlatform.iOS && !isCollectionChanged)
                             {
-                                if (temperatureDigitList.Contains((NewValue as System.Collections.IList)[1]))
+                                if ((temperatureList[1] as ObservableCollection<object>).Contains((NewValue as System.Collections.IList)[1]))
                                 {
                                     object selectedTemp = picker.SelectedItem = SelectedTemperature = new ObservableCollection<object>{
                                 (NewValue as System.Collections.IList)[0].ToString(),
@@ -257,7 +257,7 @@ namespace BelraRo.Views.AnswerTypes
                                 {
                                     object selectedTemp = picker.SelectedItem = SelectedTemperature = new ObservableCollection<object>{
                                 (NewValue as System.Collections.IList)[0].ToString(),
-                                temperatureDigitList.LastOrDefault(),
+                                (temperatureList[1] as ObservableCollection<object>).LastOrDefault(),
                                 (NewValue as System.Collections.IList)[2].ToString()
                             };
                                 }
@@ -289,7 +289,7 @@ namespace BelraRo.Views.AnswerTypes
                             {
                                 if (!isCollectionChanged)
                                 {
-                                    if (temperatureDigitList.Contains((NewValue as System.Collections.IList)[1]))
+                                    if ((temperatureList[1] as ObservableCollection<object>).Contains((NewValue as System.Collections.IList)[1]))
                                     {
                                         object selectedTemp = picker.SelectedItem = SelectedTemperature = new ObservableCollection<object>{
                                     (NewValue as System.Collections.IList)[0].ToString(),
@@ -301,7 +301,7 @@ namespace BelraRo.Views.AnswerTypes
                                     {
                                         object selectedTemp = picker.SelectedItem = SelectedTemperature = new ObservableCollection<object>{
                                     (NewValue as System.Collections.IList)[0].ToString(),
-                                    temperatureDigitList.LastOrDefault(),
+                                    (temperatureList[1] as ObservableCollection<object>).LastOrDefault(),
                                     (NewValue as System.Collections.IList)[2].ToString()
                                 };
                                     }
@@ -320,7 +320,7 @@ namespace BelraRo.Views.AnswerTypes
                             picker.ItemsSource = temperatureList;
                             if (DeviceInfo.Platform == DevicePlatform.iOS && !isCollectionChanged)
                             {
-                                if (temperatureDigitList.Contains((NewValue as System.Collections.IList)[1]))
+                                if ((temperatureList[1] as ObservableCollection<object>).Contains((NewValue as System.Collections.IList)[1]))
                                 {
                                     object selectedTemp = picker.SelectedItem = SelectedTemperature = new ObservableCollection<object>{
                                 (NewValue as System.Collections.IList)[0].ToString(),
@@ -332,7 +332,7 @@ namespace BelraRo.Views.AnswerTypes
                                 {
                                     object selectedTemp = picker.SelectedItem = SelectedTemperature = new ObservableCollection<object>{
                                 (NewValue as System.Collections.IList)[0].ToString(),
-                                temperatureDigitList.LastOrDefault(),
+                                (temperatureList[1] as ObservableCollection<object>).LastOrDefault(),
                                 (NewValue as System.Collections.IList)[2].ToString()
                             };
                                 }
