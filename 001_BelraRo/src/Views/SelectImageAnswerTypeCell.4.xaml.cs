@@ -54,6 +54,8 @@ namespace BelraRo.Views
                                 if (deleteImageToAdnsewrDb != null)
                                 {
                                     await _formAnswerImageRepository.DeleteAsync(deleteImageToAdnsewrDb);
+                                    Question.FormSubmissionAnswer.AnswerValue = string.Join(",", (Question.FormSubmissionAnswer.AnswerValue ?? string.Empty)
+                                        .Split(',').Where(x => x.Trim() != deleteImageToAdnsewrDb.Id.ToString()));
                                 }
                             }
                             try
@@ -65,8 +67,8 @@ namespace BelraRo.Views
                             {
 
                             }
-                            // This only raises change notifications; it does not remove the
-                            // deleted attachment's id from AnswerValue.
+                            // This only raises change notifications; the deleted attachment's id
+                            // was removed from AnswerValue above.
                             ReloadAnswerValue();
 
                             Device.BeginInvokeOnMainThread(() =>
