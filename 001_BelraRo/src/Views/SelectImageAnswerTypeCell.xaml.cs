@@ -75,8 +75,8 @@ namespace BelraRo.Views
             get
             {
                 // This getter also sets the badge and cross visibility flags and
-                // App.ImageBadgeCount, so reading it changes state. Nothing resets those flags
-                // when the count drops to the threshold or below.
+                // App.ImageBadgeCount, so reading it changes state. At the threshold or below the
+                // flags go back to a hidden badge and a visible cross.
                 if (SelectedImages != null && SelectedImages.Count > CurrentImageThreshold)
                 {
                     // The badge counts images beyond the first CurrentImageThreshold (2) shown as
@@ -105,6 +105,8 @@ namespace BelraRo.Views
                     }
                     return "+" + (SelectedImages.Count - CurrentImageThreshold);
                 }
+                IsBadgeVisible = false;
+                IsCrossVisible = true;
                 return string.Empty;
             }
         }
@@ -273,6 +275,9 @@ namespace BelraRo.Views
 
                                 tempList.Add(tempUrl);
                             }
+
+                            if (!ReferenceEquals(BindingContext, questionModel))
+                                return;
 
                             SelectedImages = new ObservableCollection<string>(tempList);
                             try
