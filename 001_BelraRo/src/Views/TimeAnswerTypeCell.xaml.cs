@@ -58,6 +58,7 @@ namespace BelraRo.Views
                             switch (formSubmissionQuestion.FormSubmissionAnswer.AnswerValueType)
                             {
                                 case "TimePicker":
+                                    MinuteIntervel = 0;
                                     break;
                                 case "TimePicker5":
                                     MinuteIntervel = 5;
@@ -66,11 +67,12 @@ namespace BelraRo.Views
                                     MinuteIntervel = 15;
                                     break;
                                 default:
+                                    MinuteIntervel = 0;
                                     break;
                             }
 
-                            // Zero means no step, so "TimePicker" and unknown types keep the
-                            // current time set in the constructor.
+                            // Zero means no step, so "TimePicker" and unknown types get the
+                            // current time, as set in the constructor.
                             if (MinuteIntervel == 5 || MinuteIntervel == 15)
                             {
                                 // The default time is rounded up so it already falls on one of the
@@ -78,6 +80,10 @@ namespace BelraRo.Views
                                 var time = RoundUp(TimeSpan.FromMinutes(MinuteIntervel));
 
                                 timePicker.Time = time.TimeOfDay;
+                            }
+                            else
+                            {
+                                timePicker.Time = DateTime.Now.TimeOfDay;
                             }
 
                         }
