@@ -223,9 +223,10 @@ namespace BelraRo.Core.Helpers
                             {
                                 string queryString = query.Substring(index);
 
-                                if(!queryString.ToLower().Contains("replace"))
                                 {
                                     int closeIndex = queryString.IndexOf(")", StringComparison.CurrentCulture);
+                                    if (closeIndex != -1 && queryString.Substring(0, closeIndex).ToLower().Contains("replace"))
+                                        closeIndex = queryString.IndexOf(")", closeIndex + 1, StringComparison.CurrentCulture);
                                     queryString = queryString.Substring(0, closeIndex + 1);
                                 }
                                 
@@ -268,11 +269,11 @@ namespace BelraRo.Core.Helpers
 
                                     if (!string.IsNullOrEmpty(answer))
                                     {
-                                        char splitChar = formTokenModel.SplitChar.ToCharArray().First();
-                                        int position = Convert.ToInt32(formTokenModel.Position);
+                                        char splitChar = formTokenModel.SplitChar.ToCharArray().FirstOrDefault();
+                                        int position = string.IsNullOrEmpty(formTokenModel.Position) ? 0 : Convert.ToInt32(formTokenModel.Position);
                                         try
                                         {
-                                            replacementString = answer.Split(splitChar)[position - 1];
+                                            replacementString = splitChar == default(char) ? answer : answer.Split(splitChar)[position - 1];
                                         }
                                         catch (Exception ex)
                                         {
@@ -353,11 +354,11 @@ namespace BelraRo.Core.Helpers
                                         int number = Convert.ToInt32(subStringModel.AddOrRemoveNumber);
                                         if (subStringModel.AddOrRemoveSign == "-")
                                         {
-                                            replacementString = answer.Substring(position, charIndex2 - number);
+                                            replacementString = answer.Substring(position - 1, charIndex2 - number);
                                         }
                                         else
                                         {
-                                            replacementString = answer.Substring(position, charIndex2 + number);
+                                            replacementString = answer.Substring(position - 1, charIndex2 + number);
                                         }
                                         replacementString = "'" + replacementString.Replace("'", "''") + "'";
                                     }
@@ -500,11 +501,11 @@ namespace BelraRo.Core.Helpers
                 }
                 if (query.ToLower().Contains("len(") || query.ToLower().Contains("len ("))
                 {
-                    query = query.ToLower().Replace("len", "length");
+                    query = Regex.Replace(query, @"\blen\s*\(", "length(", RegexOptions.IgnoreCase);
                 }
                 if (query.ToLower().Contains("isnull"))
                 {
-                    query = query.ToLower().Replace("isnull", "ifnull");
+                    query = Regex.Replace(query, "isnull", "ifnull", RegexOptions.IgnoreCase);
                 }
                 if (query.Contains("+"))
                 {
@@ -512,13 +513,11 @@ namespace BelraRo.Core.Helpers
                 }
                 if (query.ToLower().Contains("top"))
                 {
-                    query = query.ToLower().UpdateQueryWithTopKeywordSupport();
+                    query = query.UpdateQueryWithTopKeywordSupport();
                 }
                 if (!(query.ToLower().Contains("as result")) && !(query.ToLower().Contains("result")))
                 {
-                    query = query.Replace("from", "AS Result from");
-                    query = query.Replace("From", "AS Result From");
-                    query = query.Replace("FROM", "AS Result FROM");
+                    query = AddResultAlias(query);
                 }
                 if (!(query.ToLower().Contains("as result")) && !(query.ToLower().Contains("result")) && !(query.ToLower().Contains("from")))
                 {
@@ -555,6 +554,24 @@ namespace BelraRo.Core.Helpers
             }
             DebugLog.WriteLine("Executable Query | " + query);
 
+            return query;
+        }
+
+        private static string AddResultAlias(string query)
+        {
+            int depth = 0;
+            List<int> fromIndexes = new List<int>();
+            foreach (Match match in Regex.Matches(query, @"'[^']*'|\(|\)|\bfrom\b", RegexOptions.IgnoreCase))
+            {
+                if (match.Value == "(")
+                    depth++;
+                else if (match.Value == ")")
+                    depth--;
+                else if (depth == 0 && !match.Value.StartsWith("'"))
+                    fromIndexes.Add(match.Index);
+            }
+            for (int i = fromIndexes.Count - 1; i >= 0; i--)
+                query = query.Insert(fromIndexes[i], "AS Result ");
             return query;
         }
 
@@ -602,7 +619,7 @@ namespace BelraRo.Core.Helpers
                             }
 
                             queryString = queryString.Replace(tokenQuery, "'" + id?.Trim() + "'");
-                            query = query.Replace(replacementString, id?.Trim().Replace("'", "''"));
+                            query = query.Replace(replacementString, indexOfDblash != -1 ? id?.Trim().Replace("'", "''") : "'" + id?.Trim().Replace("'", "''") + "'");
 
                         }
                         catch (Exception ex)
