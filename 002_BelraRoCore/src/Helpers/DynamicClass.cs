@@ -25,7 +25,7 @@ namespace BelraRo.Core.Helpers
                 Type type = _fields[binder.Name].Key;
                 // The runtime type must equal the declared type exactly, so setting an int 5 on a
                 // long field, or a subclass instance on a base-type field, throws.
-                if (value.GetType() == type)
+                if (value == null || value.GetType() == type)
                 {
                     _fields[binder.Name] = new KeyValuePair<Type, object>(type, value);
                     return true;
