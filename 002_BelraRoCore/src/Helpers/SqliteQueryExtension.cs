@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace BelraRo.Core.Helpers
 {
@@ -31,7 +32,7 @@ namespace BelraRo.Core.Helpers
                         // When no digits follow "top ", the single character at that spot is used
                         // as the count.
                         var attribute_ = length_ > 0 ? sql.Substring(index_, length_) : sql[index_].ToString();
-                        selectTopToTheEnd = selectTopToTheEnd.ToLower().Replace("top " + attribute_, "");
+                        selectTopToTheEnd = Regex.Replace(selectTopToTheEnd, Regex.Escape("top " + attribute_), "", RegexOptions.IgnoreCase);
                         selectTopToTheEnd = selectTopToTheEnd + " limit " + attribute_;
                         DebugLog.WriteLine(selectTopToTheEnd);
 
@@ -45,7 +46,7 @@ namespace BelraRo.Core.Helpers
                     var length_ = 0;
                     while (index_ + length_ < sql.Length && char.IsDigit(sql[index_ + length_])) length_++;
                     var attribute_ = length_ > 0 ? sql.Substring(index_, length_) : sql[index_].ToString();
-                    sql = sql.ToLower().Replace("top " + attribute_, "");
+                    sql = sql.Remove(index_ - 4, 4 + attribute_.Length);
                     sql = sql + " limit " + attribute_;
                 }
             }
