@@ -331,7 +331,7 @@ namespace BelraRo.Core.Services
             DebugLog.WriteLine("App Version => " + json);
 
             Preferences.Set(AppPreferences.WebApiVersion.ToString(), json);
-            return decimal.Parse(json);
+            return decimal.Parse(json, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
