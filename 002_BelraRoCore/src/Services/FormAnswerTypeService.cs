@@ -44,8 +44,8 @@ namespace BelraRo.Core.Services
         public async Task<string> GetAnswerTypeById(int id)
         {
             var formAnswerType = await _formAnswerTypeRepository.FirstOrDefaultAsync(a => a.Id == id);
-            // Throws a NullReferenceException when no local row has this id.
-            return formAnswerType.ValueType;
+            // Returns an empty string when no local row has this id.
+            return formAnswerType?.ValueType ?? string.Empty;
         }
 
         /// <summary>
@@ -107,7 +107,7 @@ namespace BelraRo.Core.Services
                 }
                 // A version of 0 means a full sync, so local rows are wiped before the fresh set
                 // is inserted.
-                if (_rowVersion == 0)
+                if (_rowVersion == 0 && formAnswerTypes != null && formAnswerTypes.Any())
                 {
                     await _formAnswerTypeRepository.DeleteAllAsync();
                 }
