@@ -112,7 +112,7 @@ namespace BelraRo.Core.Services
                             RwVersion = ex.RwVersion
                         };
 
-                        var existData = formCategoryQuestionsQueryData.Find(x => x.FormCategoryQuestionsId == questionQueryModel.FormCategoryQuestionsId);
+                        var existData = formCategoryQuestionsQueryData.Find(x => x.FormCategoryQuestionQueryId == questionQueryModel.FormCategoryQuestionQueryId);
                         if (existData != null)
                         {
                             if (existData.RwVersion != null && questionQueryModel.RwVersion != null)
