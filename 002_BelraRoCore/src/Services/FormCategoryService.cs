@@ -72,24 +72,30 @@ namespace BelraRo.Core.Services
             try
             {
                 IEnumerable<Form> forms = await _formService.GetForms();
-                // All links are cleared before any refetch, so a failure partway through leaves
-                // only the links of the forms already handled.
-                _ = await _formFormCategoryRepository.DeleteAllAsync();
+                // All links are fetched first and the table is rewritten once, so a failure
+                // partway through leaves the existing links in place.
+                var links = new List<FormFormCategory>();
                 foreach (Form form in forms)
                 {
                     int[] categoryIds = await _formCategoryApi.GetFormCategoryIdsByFormServiceId(form.ServerId);
-                    // A null result leaves that form with no links; the other forms still go
+                    // A null result keeps that form's existing links; the other forms still go
                     // ahead.
                     if (categoryIds != null)
                     {
-                        _ = await _formFormCategoryRepository.InsertAllAsync(categoryIds.Select(a =>
+                        links.AddRange(categoryIds.Select(a =>
                         {
                             // Links use the local form Id, while the API is queried by the form's
                             // ServerId.
                             return new FormFormCategory() { CategoryId = a, FormId = form.Id };
                         }));
                     }
+                    else
+                    {
+                        links.AddRange(await _formFormCategoryRepository.FindAsync(a => a.FormId == form.Id));
+                    }
                 }
+                _ = await _formFormCategoryRepository.DeleteAllAsync();
+                _ = await _formFormCategoryRepository.InsertAllAsync(links);
             }
             catch (Exception ex)
             {
@@ -245,6 +251,10 @@ namespace BelraRo.Core.Services
                     if (lastRwVersion != 0)
                     {
                         await _rowVersionsRepository.AddOrUpdateRowVersion("FormCategory", lastRwVersion);
+                    }
+                    else
+                    {
+                        repeatCall = false;
                     }
                     rwVersions.Clear();
                     rwVersions = null;
