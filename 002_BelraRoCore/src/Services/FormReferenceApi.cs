@@ -30,9 +30,9 @@ namespace BelraRo.Core.Services
                 HttpResponseMessage response = await _baseApi.PostRequestAsync(url, body);
                 response.EnsureSuccessStatusCode();
                 string result = await response.Content.ReadAsStringAsync();
-                // The response is treated as a JSON string wrapped in quotes with escaped inner
-                // quotes; removing every backslash also strips any backslash in the data.
-                string _result = result.TrimStart('\"').TrimEnd('\"').Replace("\\", string.Empty).Trim();
+                // The response may be a JSON string wrapped in quotes with escaped inner
+                // quotes; it is then unwrapped by parsing it as a JSON string.
+                string _result = result.Trim().StartsWith("\"") ? JsonConvert.DeserializeObject<string>(result.Trim())?.Trim() : result.Trim();
                 var jsonResult = JsonConvert.DeserializeObject<ICollection<FormReference>>(_result);
                 return jsonResult ?? (new List<FormReference>());
             }
