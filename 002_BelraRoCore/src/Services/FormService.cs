@@ -209,7 +209,7 @@ namespace BelraRo.Core.Services
                     rwVersions.Clear();
                     rwVersions = null;
 
-                    if (repeatCall)
+                    if (repeatCall && lastRwVersion != 0)
                     {
                         //repeat api call again using last row version... 
                         await SyncFormsByRowVersions(lastRwVersion);
@@ -333,9 +333,8 @@ namespace BelraRo.Core.Services
                             Token = formCategory.Token,
                             RwVersion = formCategory.RwVersion
                         };
-                        // Categories are matched by row version, not by Id; a null RwVersion on
-                        // either side throws here and only that category is skipped.
-                        var item = formCategoryList.Find(x => BitConverter.ToInt64(x.RwVersion, 0) == BitConverter.ToInt64(formCategoryModel.RwVersion, 0));
+                        // Categories are matched by Id, so a changed category is updated in place.
+                        var item = formCategoryList.Find(x => x.Id == formCategoryModel.Id);
                         
                         //update or insert the data
                         if (item != null)
