@@ -98,8 +98,8 @@ namespace BelraRo.Core.Services
                     var payload = Newtonsoft.Json.JsonConvert.SerializeObject(formSubmissionQuestion);
                     var questionData = (FormSubmissionQuestion)formSubmissionQuestion;
                     // Only requests with an empty answer value are logged, which keeps large image
-                    // payloads out of the log; a null answer or value throws here.
-                    if (questionData.FormSubmissionAnswer.AnswerValue.Equals(""))
+                    // payloads out of the log; a null answer or value is not logged.
+                    if (questionData.FormSubmissionAnswer?.AnswerValue == "")
                     {
                         DebugLog.WriteLine("Request | " + payload);
                     }
