@@ -109,6 +109,7 @@ namespace BelraRo.Core.Services
                 DebugLog.WriteLine(string.Format("{0} | TOTAL COUNT | ", $"{tableData.Count}"));
 
                 List<Int64> rwVersions = new List<Int64>();
+                bool rowFailed = false;
                 // Loaded once before the loop; rows inserted during this pass are not in it, so
                 // duplicate ids within one response are both inserted.
                 var tableDataList = await invMobileCustomUomRepository.AllAsync();
@@ -150,7 +151,7 @@ namespace BelraRo.Core.Services
 
                         // A row is recorded even when it was unchanged, so the stored version
                         // still advances over it.
-                        if (isSupportDifferentialSync)
+                        if (isSupportDifferentialSync && !rowFailed)
                         {
                             if (model.RwVersion != null)
                             {
@@ -161,6 +162,7 @@ namespace BelraRo.Core.Services
                     }
                     catch (Exception tblEx)
                     {
+                        rowFailed = true;
                         DebugLog.WriteLine(tblEx.Message);
                         DebugLog.WriteLine(tblEx.InnerException?.Message);
                     }
@@ -185,7 +187,7 @@ namespace BelraRo.Core.Services
                     rwVersions.Clear();
                     rwVersions = null;
 
-                    if (repeatCall)
+                    if (repeatCall && lastRwVersion != 0 && lastRwVersion != _rowVersion)
                     {
                         // Recurses with the newly stored version; each pass relies on the server
                         // eventually returning one matching row or none.
