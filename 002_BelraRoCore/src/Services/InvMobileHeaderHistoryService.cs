@@ -209,8 +209,9 @@ namespace BelraRo.Core.Services
                     rwVersions.Clear();
                     rwVersions = null;
                     // Each recursive pass starts from the cursor just saved. The recursion ends
-                    // only when a pass returns a single row equal to the cursor, or no rows.
-                    if (repeatCall)
+                    // when a pass returns a single row equal to the cursor, no rows, or does not
+                    // move the cursor.
+                    if (repeatCall && lastRwVersion != 0 && lastRwVersion != _rowVersion)
                     {
                         //There are more records for this same table entity so fetch again the next one
                         await SyncInvMobileHeaderHistoryData();
