@@ -179,7 +179,7 @@ namespace BelraRo.Core.Services
 
                     // The recursive pass re-reads the stored version, so it continues from the
                     // value just saved.
-                    if (repeatCall)
+                    if (repeatCall && rowVersion != 0 && rowVersion != _rowVersion)
                         await SyncInvMobileHeaderTypeData();
                 }
 
