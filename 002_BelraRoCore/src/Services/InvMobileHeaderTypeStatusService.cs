@@ -107,6 +107,7 @@ namespace BelraRo.Core.Services
                 // server key.
                 List<InvMobile_HeaderTypeStatus> tableDataList = await invMobileHeaderTypeStatusRepository.AllAsync();
 
+                bool rowFailed = false;
                 foreach (var id in tableData)
                 {
                     try
@@ -146,7 +147,7 @@ namespace BelraRo.Core.Services
                         }
                         // Reached only after a successful insert or update, so skipped rows add no
                         // version.
-                        if (isSupportDifferentialSync && model.RwVersion != null)
+                        if (isSupportDifferentialSync && model.RwVersion != null && !rowFailed)
                         {
                             long rw = BitConverter.ToInt64(model.RwVersion, 0);
                             rwVersions.Add(rw);
@@ -156,6 +157,7 @@ namespace BelraRo.Core.Services
                     {
                         DebugLog.WriteLine(ex.Message);
                         DebugLog.WriteLine(ex.InnerException?.Message);
+                        rowFailed = true;
                     }
                 }
 
@@ -178,7 +180,7 @@ namespace BelraRo.Core.Services
                     rwVersions = null;
 
                     // The next pass reads the version just saved and requests rows after it.
-                    if (repeatCall)
+                    if (repeatCall && rowVersion != 0 && rowVersion != _rowVersion)
                         await SyncInvMobileHeaderTypeStatusData();
                 }
 
