@@ -102,6 +102,7 @@ namespace BelraRo.Core.Services
 
                 DebugLog.WriteLine($"{tableData.Count} | TOTAL COUNT | ");
                 List<long> rwVersions = new List<long>();
+                bool rowFailed = false;
 
                 // All local rows are loaded once per pass. Lookup is by InvMobileImagesId, the
                 // server key.
@@ -146,8 +147,9 @@ namespace BelraRo.Core.Services
                         {
                             await invMobileImagesRepository.InsertAsync(model);
                         }
-                        // A version is recorded only for rows that saved without an exception.
-                        if (isSupportDifferentialSync && model.RwVersion != null)
+                        // A version is recorded only for rows that saved without an exception,
+                        // and only while no earlier row in this pass has failed.
+                        if (isSupportDifferentialSync && model.RwVersion != null && !rowFailed)
                         {
                             long rw = BitConverter.ToInt64(model.RwVersion, 0);
                             rwVersions.Add(rw);
@@ -155,6 +157,7 @@ namespace BelraRo.Core.Services
                     }
                     catch (Exception ex)
                     {
+                        rowFailed = true;
                         DebugLog.WriteLine(ex.Message);
                         DebugLog.WriteLine(ex.InnerException?.Message);
                     }
@@ -180,7 +183,7 @@ namespace BelraRo.Core.Services
 
                     // The repeat pass reloads the stored version, so it resumes after the value
                     // just written.
-                    if (repeatCall)
+                    if (repeatCall && rowVersion != 0 && rowVersion != _rowVersion)
                         await SyncInvMobileImagesData();
                 }
 
