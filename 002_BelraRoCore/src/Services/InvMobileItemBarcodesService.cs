@@ -130,6 +130,7 @@ namespace BelraRo.Core.Services
                 // Loaded once per batch. Matching uses INVItemBarcodesId and does not see rows
                 // inserted during this loop.
                 var tableDataList = await invMobileItemBarcodesRepository.AllAsync();
+                bool rowFailed = false;
                 foreach (var model in tableData)
                 {
                     try
@@ -175,7 +176,7 @@ namespace BelraRo.Core.Services
                         }
 
                         //collect the row versions in case the api allows for load by row versions
-                        if (isSupportDifferentialSync && newModel.RwVersion != null)
+                        if (isSupportDifferentialSync && newModel.RwVersion != null && !rowFailed)
                         {
                             var valRwVersion = BitConverter.ToInt64(newModel.RwVersion, 0);
                             // Added only after a successful insert or update. A failing record is
@@ -186,9 +187,11 @@ namespace BelraRo.Core.Services
                     catch (Exception ex)
                     {
                         // Errors on a single barcode are logged and the rest of the batch
-                        // continues.
+                        // continues, recording no later version, so the stored version stays
+                        // before the failing record.
                         DebugLog.WriteLine(ex.Message);
                         DebugLog.WriteLine(ex.InnerException?.Message);
+                        rowFailed = true;
                     }
                 }
 
@@ -214,7 +217,7 @@ namespace BelraRo.Core.Services
                     rwVersions.Clear();
                     rwVersions = null;
                     //if more records remain, call the api again until 1 record is there or no records are there.
-                    if (repeatCall)
+                    if (repeatCall && lastRowVersion != 0 && lastRowVersion != _rowVersion)
                         await SyncInvMobileItemBarcodesData();
                 }
                 #endregion
