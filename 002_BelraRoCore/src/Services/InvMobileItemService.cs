@@ -225,7 +225,7 @@ namespace BelraRo.Core.Services
                     rwVersions.Clear();
                     rwVersions = null;
                     //if more records remain, call the api again until 1 record is there or no records are there.
-                    if (repeatCall)
+                    if (repeatCall && lastRowVersion != 0 && lastRowVersion != _rowVersion)
                         await SyncInvMobileItemData();
                 }
                 #endregion
