@@ -114,6 +114,7 @@ namespace BelraRo.Core.Services
                 
                 DebugLog.WriteLine($"{tableData.Count} | TOTAL COUNT | ");
                 List<long> rwVersions = new List<long>();
+                bool rowFailed = false;
                 // Local rows are loaded once per batch and matched in memory by INVItemTypeId, not
                 // by Id.
                 var tableDataList =  await invMobileItemTypeRepository.AllAsync();
@@ -161,7 +162,7 @@ namespace BelraRo.Core.Services
                             await invMobileItemTypeRepository.InsertAsync(modelToSete);
                         }
 
-                        if (isSupportDifferentialSync)
+                        if (isSupportDifferentialSync && !rowFailed)
                         {
                             if (modelToSete.RwVersion != null)
                             {
@@ -175,6 +176,7 @@ namespace BelraRo.Core.Services
                     }
                     catch (Exception ex)
                     {
+                        rowFailed = true;
                         DebugLog.WriteLine(ex.Message);
                         DebugLog.WriteLine(ex.InnerException?.Message);
                     }
@@ -199,11 +201,10 @@ namespace BelraRo.Core.Services
                     rwVersions.Clear();
                     rwVersions = null;
                     
-                    if (repeatCall)
+                    if (repeatCall && lRwVersion != 0 && lRwVersion != _rowVersion)
                     {
                         // Each recursion starts again from the version just saved. If that version
-                        // did not move, the same batch is fetched again and the recursion does not
-                        // stop.
+                        // did not move, the recursion stops.
                         await SyncInvMobileItemTypeData(); // Recursive Function For Next Batch Of Insertion
                     }
                 }
