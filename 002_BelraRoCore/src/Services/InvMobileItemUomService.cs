@@ -108,6 +108,7 @@ namespace BelraRo.Core.Services
                 // Matching is by INVItemUomId against a snapshot taken once per batch, so
                 // duplicates inside a batch are each inserted.
                 var tableDataList =  await invMobileItemUomRepository.AllAsync();
+                bool rowFailed = false;
                 foreach (var model in tableData)
                 {
                     try
@@ -152,7 +153,7 @@ namespace BelraRo.Core.Services
 
                         if (isSupportDifferentialSync)
                         {
-                            if (modelToSete.RwVersion != null)
+                            if (modelToSete.RwVersion != null && !rowFailed)
                             {                            
                                 var rwVersion = BitConverter.ToInt64(modelToSete.RwVersion, 0);
                                 // Versions are collected for rows that were not written too, so
@@ -165,6 +166,10 @@ namespace BelraRo.Core.Services
                     {
                         DebugLog.WriteLine(ex.Message);
                         DebugLog.WriteLine(ex.InnerException?.Message);
+                        if (isSupportDifferentialSync)
+                        {
+                            rowFailed = true;
+                        }
                     }
                 }
                 
@@ -186,10 +191,10 @@ namespace BelraRo.Core.Services
                     rwVersions.Clear();
                     rwVersions = null;
                     
-                    if (repeatCall)
+                    if (repeatCall && lRwVersion != 0 && lRwVersion != _rowVersion)
                     {
-                        // If the saved version does not advance, this recursion fetches the same
-                        // batch again.
+                        // Recursion runs only when the saved version advanced past the requested
+                        // one.
                         await SyncInvMobileItemUomData(); // Recursive Function For Next Batch Of Insertion
                     }
                 }
