@@ -107,6 +107,7 @@ namespace BelraRo.Core.Services
                 // A snapshot taken once per batch is matched by INVLocationAreaId; rows inserted
                 // in this batch are not in it.
                 var tableDataList =  await invMobileLocationAreaRepository.AllAsync();
+                bool rowFailed = false;
                 foreach (var model in tableData)
                 {
                     try
@@ -145,7 +146,7 @@ namespace BelraRo.Core.Services
 
                         if (isSupportDifferentialSync)
                         {
-                            if (modelToSete.RwVersion != null)
+                            if (modelToSete.RwVersion != null && !rowFailed)
                             {
                                 var rwVersion = BitConverter.ToInt64(modelToSete.RwVersion, 0);
                                 rwVersions.Add(rwVersion);
@@ -156,6 +157,7 @@ namespace BelraRo.Core.Services
                     {
                         DebugLog.WriteLine(ex.Message);
                         DebugLog.WriteLine(ex.InnerException?.Message);
+                        rowFailed = true;
                     }
                 }
                 
@@ -177,10 +179,10 @@ namespace BelraRo.Core.Services
                     rwVersions.Clear();
                     rwVersions = null;
                     
-                    if (repeatCall)
+                    if (repeatCall && lRwVersion != 0 && lRwVersion != _rowVersion)
                     {
-                        // The recursion resumes from the saved version; if that version did not
-                        // advance, the same batch is fetched again and the recursion does not end.
+                        // The recursion resumes from the saved version, and only when that version
+                        // advanced.
                         await SyncInvMobileLocationAreaData(); // Recursive Function For Next Batch Of Insertion
                     }
                 }
