@@ -125,6 +125,7 @@ namespace BelraRo.Core.Services
                 // INVLocationId.
                 var tableDataList = await invMobileLocationRepository.AllAsync();
 
+                bool rowFailed = false;
                 foreach (var tableItem in tableData)
                 {
                     try
@@ -191,7 +192,7 @@ namespace BelraRo.Core.Services
                             await invMobileLocationRepository.InsertAsync(model);
                         }
 
-                        if (isSupportDifferentialSync && model.RwVersion != null)
+                        if (isSupportDifferentialSync && model.RwVersion != null && !rowFailed)
                         {
                             var _rwVersion = BitConverter.ToInt64(model.RwVersion, 0);
                             rwVersions.Add(_rwVersion);
@@ -201,6 +202,10 @@ namespace BelraRo.Core.Services
                     {
                         DebugLog.WriteLine(ex.Message);
                         DebugLog.WriteLine(ex.InnerException?.Message);
+                        if (isSupportDifferentialSync)
+                        {
+                            rowFailed = true;
+                        }
                     }
                 }
 
@@ -222,14 +227,19 @@ namespace BelraRo.Core.Services
                         await rowVersionsRepository.AddOrUpdateRowVersion("InvMobile_Location", lastRwVersion);
                     }
 
+                    if (lastRwVersion == 0 || lastRwVersion == _rowVersion)
+                    {
+                        repeatCall = false;
+                    }
+
                     // ** clear the data
                     rwVersions.Clear();
                     rwVersions = null;
 
                     if (repeatCall)
                     {
-                        // Recursion has no depth limit; it ends only when a reply holds at most
-                        // one row.
+                        // Recursion has no depth limit; it ends when a reply holds at most one row
+                        // or the stored version does not advance.
                         await SyncInvMobileLocationData();
                     }
                 }
