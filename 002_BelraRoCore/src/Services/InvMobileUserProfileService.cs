@@ -119,6 +119,7 @@ namespace BelraRo.Core.Services
                 // both be inserted.
                 var tableDataList = await invMobileUserProfileRepository.AllAsync();
 
+                bool rowFailed = false;
                 foreach (var tableItem in tableData)
                 {
                     try
@@ -182,7 +183,7 @@ namespace BelraRo.Core.Services
                             await invMobileUserProfileRepository.InsertAsync(model);
                         }
 
-                        if (isSupportDifferentialSync && model.RwVersion != null)
+                        if (isSupportDifferentialSync && model.RwVersion != null && !rowFailed)
                         {
                             var _rwVersion = BitConverter.ToInt64(model.RwVersion, 0);
                             rwVersions.Add(_rwVersion);
@@ -192,6 +193,9 @@ namespace BelraRo.Core.Services
                     {
                         DebugLog.WriteLine(ex.Message);
                         DebugLog.WriteLine(ex.InnerException?.Message);
+                        // No later version is recorded, so the saved version stays below this row and the next sync retries it.
+                        repeatCall = false;
+                        rowFailed = true;
                     }
                 }
 
