@@ -61,8 +61,8 @@ namespace BelraRo.Core.Services
         }
 
         /// <summary>
-        /// Full resync from row version 0; FirstOrDefault(...).Id throws when a job form refers to
-        /// a form not stored locally, and the catch then leaves the table empty.
+        /// Full resync from row version 0; job forms that refer to a form not stored locally are
+        /// left out.
         /// </summary>
         public async Task SyncAllJobForms()
         {
@@ -71,7 +71,7 @@ namespace BelraRo.Core.Services
                 await _jobFormRepository.DeleteAllAsync();
                 var jobFormsFromServer = await _jobFormApi.GetJobFormsFromServer(0);
                 List<Form> forms = await _formRepository.AllAsync();
-                await _jobFormRepository.InsertAllAsync(jobFormsFromServer.Select(jobForm => new JobForm
+                await _jobFormRepository.InsertAllAsync(jobFormsFromServer.Where(jobForm => forms.Any(a => a.ServerId == jobForm.FormId)).Select(jobForm => new JobForm
                 {
                     Id = jobForm.Id,
                     EmailAddress = jobForm.EmailAddress,
