@@ -158,6 +158,7 @@ namespace BelraRo.Core.Services
 
                 DebugLog.WriteLine("Job | TOTAL COUNT | " + jobs.Count());
                 var rwVersions = new List<long>();
+                bool rowFailed = false;
 
                 // Loaded once before the loop; rows inserted in this batch are not in this list,
                 // so a duplicate Id later in the same batch is inserted again.
@@ -204,7 +205,7 @@ namespace BelraRo.Core.Services
 
                         if (isSupportDifferentialSync)
                         {
-                            if (jobModel.RwVersion != null)
+                            if (jobModel.RwVersion != null && !rowFailed)
                             {
                                 var rowVersionNum = BitConverter.ToInt64(jobModel.RwVersion, 0);
                                 rwVersions.Add(rowVersionNum);
@@ -213,6 +214,7 @@ namespace BelraRo.Core.Services
                     }
                     catch (Exception ex)
                     {
+                        rowFailed = true;
                         DebugLog.WriteLine(ex.Message);
                     }
                 }
@@ -238,7 +240,7 @@ namespace BelraRo.Core.Services
                     rwVersions.Clear();
                     rwVersions = null;
 
-                    if (repeatCall)
+                    if (repeatCall && lastRwVersion != 0 && !rowFailed)
                     {
                         // Recurses with the new version, which being nonzero makes the next round
                         // read the just-saved version from the store.
