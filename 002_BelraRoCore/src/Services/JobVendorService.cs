@@ -42,28 +42,33 @@ namespace BelraRo.Core.Services
         }
         
         /// <summary>
-        /// Clears every link before fetching, so a failure partway leaves links only for the jobs
-        /// done so far.
+        /// Fetches every job's links first and replaces the stored links only when some were
+        /// returned.
         /// </summary>
         public async Task SyncAllJobVendors()
         {
             try
             {
                 var jobs = await _jobRepository.AllAsync();
-                await _jobVendorRepository.DeleteAllAsync();
+                var allJobVendors = new List<JobVendor>();
                 foreach (var job in jobs)
                 {
                     // Asks by the job's server id; each call is a separate request, so time grows
                     // with the job count.
                     var jobVendors = await _jobVendorApi.GetJobVendorsByJobId(job.ServerId);
-                    // Only the two ids are kept; the row version is dropped, so a later
-                    // incremental sync finds no local version to compare and never updates these
-                    // rows.
-                    await _jobVendorRepository.InsertAllAsync(jobVendors.Select(a => new JobVendor()
+                    // The two ids and the row version are kept, so a later incremental sync can
+                    // compare versions.
+                    allJobVendors.AddRange(jobVendors.Select(a => new JobVendor()
                     {
                         JobId = a.JobId,
-                        VendorId = a.VendorId
+                        VendorId = a.VendorId,
+                        RwVersion = a.RwVersion
                     }));
+                }
+                if (allJobVendors.Count > 0)
+                {
+                    await _jobVendorRepository.DeleteAllAsync();
+                    await _jobVendorRepository.InsertAllAsync(allJobVendors);
                 }
             }
             catch (Exception ex)
@@ -141,12 +146,11 @@ namespace BelraRo.Core.Services
                             RwVersion = job.RwVersion
                         };
 
-                        // The new model's Id is never set from the server, so this match only
-                        // finds a local row whose Id equals the default value; most rows take the
-                        // insert path.
-                        var localDBJobVendor = jobsVendorsList.Find(x => x.Id == jobVendorModel.Id);
+                        // Matches the local row by its job and vendor ids.
+                        var localDBJobVendor = jobsVendorsList.Find(x => x.JobId == jobVendorModel.JobId && x.VendorId == jobVendorModel.VendorId);
                         if (localDBJobVendor != null)
                         {
+                            jobVendorModel.Id = localDBJobVendor.Id;
                             if (localDBJobVendor.RwVersion != null && jobVendorModel.RwVersion != null)
                             {
                                 var rowVersionNum = BitConverter.ToInt64(jobVendorModel.RwVersion, 0);
