@@ -134,7 +134,7 @@ namespace BelraRo.Core.Services
 
                             //matching records by rowVersion
                             var existingRecord = ListTableItemsList.Find(x => (x.RwVersion != null && ListTableItemModel.RwVersion != null)
-                            && BitConverter.ToInt64(x.RwVersion, 0) == BitConverter.ToInt64(listTableItem.RwVersion, 0) || x.Id == listTableItem.Id);
+                            && BitConverter.ToInt64(x.RwVersion, 0) == BitConverter.ToInt64(listTableItem.RwVersion, 0) || x.ServerId == listTableItem.Id);
                             //if already exisits, Get RwVersion, Compare between existing vs coming from Serve
                             //if exisitng is lt comming from Server, then update the record in local DB
                             if (existingRecord != null)
@@ -145,6 +145,7 @@ namespace BelraRo.Core.Services
                                 {
                                     if (BitConverter.ToInt64(ListTableItemModel.RwVersion, 0) != BitConverter.ToInt64(existingRecord.RwVersion, 0))
                                     {
+                                        ListTableItemModel.Id = existingRecord.Id;
                                         await _listTableItemRepository.UpdateAsync(ListTableItemModel);
                                     }
                                 }
