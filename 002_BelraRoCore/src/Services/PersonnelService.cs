@@ -55,10 +55,14 @@ namespace BelraRo.Core.Services
             try
             {
                 string query = @"SELECT [PERSONNEL_KEY], [PERSONNEL_ID],[FIRST_NAME],[MIDDLE_NAME],[LAST_NAME],[PERSONNEL_STATUS_IND],[EMAIL],[NAME],[DATE_OF_HIRE],[UNION_ID],[UNION_LOCAL],[UNION_CLASS],[CERTIFIED_CLASS],[DEFAULT_JOB],[UNION_IND] FROM[M_PERSONNEL]";
-               // The delete runs before the fetch. If the fetch throws, the outer catch logs it
-               // and the table is left empty.
-               await _personnelRepository.DeleteAllAsync();
+               // The fetch runs before the delete. A failed fetch returns an empty list, so the
+               // table is cleared only when rows came back.
                  var personnelItems =await _formCategoryQuestionsQueryApi.GetPersonnelTableDataAsync(query);
+               if (personnelItems.Count == 0)
+               {
+                   return;
+               }
+               await _personnelRepository.DeleteAllAsync();
                
                 foreach (var item in personnelItems)
                 {
@@ -126,19 +130,12 @@ namespace BelraRo.Core.Services
                 DebugLog.WriteLine("M_Personnel | ROW VERSION | FOR API CALL | " + _rowVersion);
 
                 var personnels = await GetAllPersonnel(_rowVersion);
-                // A page with exactly one row that matches the last key saved from a multi-row
-                // page means the server has nothing newer, so paging stops. With one row and a
-                // different key, repeatCall keeps whatever value it had before.
+                // A page with exactly one row means the server has nothing newer, so paging stops
+                // after this page, whether or not it matches the last key saved from a multi-row
+                // page.
                 if (personnels != null && personnels.Count() == 1)
                 {
-                    var currentPersonnelKey = personnels.FirstOrDefault().Personnel_Key;
-                    // Guid.Parse throws if the preference is missing or not a GUID. The outer
-                    // catch then logs it and ends this sync.
-                    lastRecordPersonnelKey = Guid.Parse(_settingService?.GetPreferences(AppPreferences.LastPersonnelKeyPersonnel));
-                    if (currentPersonnelKey == lastRecordPersonnelKey)
-                    {
-                        repeatCall = false;
-                    }
+                    repeatCall = false;
                 }
                 else if (personnels != null && personnels.Count() > 1)
                 {
@@ -165,8 +162,10 @@ namespace BelraRo.Core.Services
                 // Personnel_Key without a query per row.
                 var personnelsData = await _personnelRepository.AllAsync();
 
+                bool rowFailed = false;
                 foreach (var item in personnels)
                 {
+                    var written = false;
                     try
                     {
                         var personnelModel = new M_Personnel()
@@ -198,8 +197,9 @@ namespace BelraRo.Core.Services
                         {
                             await _personnelRepository.InsertAsync(personnelModel);
                         }
+                        written = true;
 
-                        if (personnelModel.RwVersion != null)
+                        if (personnelModel.RwVersion != null && !rowFailed)
                         {
                             // Reads the first 8 bytes of the row version in the machine's byte
                             // order. For example, {1,0,0,0,0,0,0,0} on a little-endian device
@@ -213,6 +213,11 @@ namespace BelraRo.Core.Services
                     {
                         //for catch block break point
                         DebugLog.WriteLine(ex.Message);
+                        if (!written)
+                        {
+                            repeatCall = false;
+                            rowFailed = true;
+                        }
                     }
                 }
 
@@ -245,11 +250,10 @@ namespace BelraRo.Core.Services
                 rwVersions = null;
 
 
-                if (repeatCall)
+                if (repeatCall && lastRwVersion != 0)
                 {
                     // Passing lastRwVersion only signals that paging should resume from the stored
-                    // version. If no page version was readable it is 0, and the next call
-                    // downloads everything again.
+                    // version. If no page version was readable it is 0, and paging stops.
                     await SyncMPersonnelDataByRowVersion(lastRwVersion);
                 }
             }
