@@ -174,10 +174,10 @@ namespace BelraRo.Core.Services
                 rwVersions.Clear();
 
 
-                if (repeatCall)
+                if (repeatCall && lastRwVersion != 0)
                 {
-                    // Recursion continues while pages return more than one row. Passing 0 here
-                    // would restart the download from version 0.
+                    // Recursion continues while pages return more than one row and a version was
+                    // stored. Passing 0 here would restart the download from version 0.
                     await SyncQuestionListTableByRowVersions(lastRwVersion);
                 }
             }
