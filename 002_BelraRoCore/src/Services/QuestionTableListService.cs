@@ -173,7 +173,7 @@ namespace BelraRo.Core.Services
 
                 rwVersions.Clear();
 
-                if (repeatCall)
+                if (repeatCall && lastRwVersion != 0)
                 {
                     await SyncQuestionTableListByRowVersion(lastRwVersion);
                 }
