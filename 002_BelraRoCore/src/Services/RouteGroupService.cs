@@ -83,9 +83,9 @@ namespace BelraRo.Core.Services
                     }
                 }
 
-                // The delete happens before the empty check, so a full fetch that returns nothing
-                // or fails clears the local route groups.
-                if (_rowVersion == 0)
+                // A full fetch clears the local route groups unless the fetch failed (null), so a
+                // failed fetch keeps them.
+                if (_rowVersion == 0 && routeGroups != null)
                 {
                     await _routeGroupRepository.DeleteAllAsync();
                 }
