@@ -28,8 +28,8 @@ namespace BelraRo.Core.Services
         }
 
         /// <summary>
-        /// This is async void, so the "no users" exception and any later failure cannot be awaited
-        /// or caught by the caller.
+        /// This is async void, so any failure cannot be awaited or caught by the caller; when there
+        /// are no users it logs and returns.
         /// </summary>
         public async void SyncSystemUserFormsFromMothership()
         {
@@ -37,7 +37,8 @@ namespace BelraRo.Core.Services
             if (!systemUsers.Any())
             {
                 // Forms are fetched per user name, so users must already be synced locally.
-                throw new Exception("There are no users. Need to sync users first!");
+                DebugLog.WriteLine("There are no users. Need to sync users first!");
+                return;
             }
 
             foreach (var systemUser in systemUsers)
