@@ -228,9 +228,8 @@ namespace BelraRo.Core.Services
                             RwVersion = user.RwVersion
                         };
 
-                        // With differential sync, the existence check uses the saved last user
-                        // name rather than this user's id. It throws if LastUserName is null.
-                        var existingRow = isSupportDifferentialSync ? systemUserList.Find(x => x.UserName.ToLower().Equals(LastUserName.ToLower())) : systemUserList.Find(x => x.UserId.Equals(systemUserModel.UserId));
+                        // The existence check uses this user's id.
+                        var existingRow = systemUserList.Find(x => x.UserId.Equals(systemUserModel.UserId));
 
                         if (existingRow != null)
                         {
@@ -297,7 +296,7 @@ namespace BelraRo.Core.Services
 
                     // The recursive call passes lastRwVersion, but the method reads _rowVersion
                     // again from the repository record, not from this argument.
-                    if (repeatCall)
+                    if (repeatCall && lastRwVersion != 0 && lastRwVersion != _rowVersion)
                     {
                         await SyncSystemUserByRowVersions(lastRwVersion).ConfigureAwait(false);
                     }
