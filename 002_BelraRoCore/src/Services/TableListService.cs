@@ -162,6 +162,7 @@ namespace BelraRo.Core.Services
                         DebugLog.WriteLine(e.Message);
                     }
                 }
+                existingTables.Clear();
             }
 
             foreach (TableList item in tableListsItems)
@@ -198,8 +199,9 @@ namespace BelraRo.Core.Services
                                 #region Delete TableList
                                 try
                                 {
-                                    var deleteQuery = $"DELETE FROM {QuoteIdentifier(item.Name)}";
+                                    var deleteQuery = $"DROP TABLE {QuoteIdentifier(item.Name)}";
                                     _appDatabase.ExecuteSql(deleteQuery);
+                                    _appDatabase.ExecuteSql($"DROP TABLE IF EXISTS {QuoteIdentifier(item.Name + "_temp")}");
                                     var rowVersionItem = rowVersionsList.Find(
                                                             x => x.TableName.Equals(item.Name)
                                                         );
@@ -207,7 +209,7 @@ namespace BelraRo.Core.Services
                                     if (rowVersionItem != null)
                                     {
                                         rowVersionItem.LastRwVersion = 0;
-                                        await _tableListRepository.UpdateAsync(tableListModel);
+                                        await _rowVersionsRepository.AddOrUpdateRowVersion(item.Name, 0);
                                     }
                                 }
                                 catch (Exception e)
