@@ -87,9 +87,9 @@ namespace BelraRo.Core.Services
                     }
                 }
 
-                // Unlike the UserForm sync, the table is cleared whenever the cursor is 0, even
-                // when the server then returns no rows.
-                if (_rowVersion == 0)
+                // Unlike the UserForm sync, the table is cleared whenever the cursor is 0 and the
+                // fetch did not fail (null), even when the server then returns no rows.
+                if (_rowVersion == 0 && userRouteGroups != null)
                 {
                     await _userRouteGroupRepository.DeleteAllAsync();
                 }
@@ -102,6 +102,7 @@ namespace BelraRo.Core.Services
                 DebugLog.WriteLine("UserRouteGroup | TOTAL COUNT | " + userRouteGroups.Count.ToString());
                 List<long> rwVersions = new List<long>();
                 var userRouteGroupList = await _userRouteGroupRepository.AllAsync();
+                bool rowFailed = false;
                 foreach (var item in userRouteGroups)
                 {
                     try
@@ -137,7 +138,7 @@ namespace BelraRo.Core.Services
                         // cursor is stored and no further page is requested.
                         if (isSupportDifferentialSync)
                         {
-                            if (userRouteGroup.RwVersion != null)
+                            if (userRouteGroup.RwVersion != null && !rowFailed)
                             {
                                 var version = BitConverter.ToInt64(userRouteGroup.RwVersion, 0);
                                 rwVersions.Add(version);
@@ -148,6 +149,11 @@ namespace BelraRo.Core.Services
                     {
                         DebugLog.WriteLine(ex.Message);
                         DebugLog.WriteLine(ex.InnerException?.Message);
+                        if (isSupportDifferentialSync)
+                        {
+                            repeatCall = false;
+                            rowFailed = true;
+                        }
                     }
                 }
                 if (isSupportDifferentialSync)
