@@ -122,11 +122,12 @@ namespace BelraRo.Core.Services
                             //sync data from api and store in database
                             if (isSupportDifferentialSync)
                             {
-                                var existedData = vendorsData.Find(x => x.Id == objModel.Id);
+                                var existedData = vendorsData.Find(x => x.ServerId == objModel.ServerId);
 
                                 //update data on basis of differential sync
                                 if (existedData != null)
                                 {
+                                    objModel.Id = existedData.Id;
                                     // A matching row with a null version on either side is neither
                                     // updated nor inserted.
                                     if (existedData.RwVersion != null && objModel.RwVersion != null)
