@@ -22,21 +22,21 @@ namespace BelraRo.Core.Validators
                 return true;
             }
 
-            // A required question with a null FormSubmissionAnswer throws a NullReferenceException
-            // here.
-            if (question.IsRequired)
+            // A required question with a null FormSubmissionAnswer counts as not answered.
+            if (question != null && question.IsRequired)
             {
-                if (string.IsNullOrEmpty(question.FormSubmissionAnswer.AnswerValue))
+                if (question.FormSubmissionAnswer == null || string.IsNullOrEmpty(question.FormSubmissionAnswer.AnswerValue))
                 {
                     error = "This field is required";
                     return false;
                 }
 
-                if (question.FormSubmissionAnswer.AnswerValueType.Equals("Hours"))
+                if ("Hours".Equals(question.FormSubmissionAnswer.AnswerValueType))
                 {
-                      // An Hours answer of "0", or any value holding "0|0", counts as not
-                      // answered.
-                      if (question.FormSubmissionAnswer.AnswerValue == "0" || question.FormSubmissionAnswer.AnswerValue.Contains("0|0") || string.IsNullOrEmpty(question.FormSubmissionAnswer.AnswerValue) || question.FormSubmissionAnswer.AnswerValue == "")
+                      // An Hours answer whose parts are all "0" or empty, with at least one
+                      // "0", such as "0" or "0|0|", counts as not answered.
+                      var hourParts = question.FormSubmissionAnswer.AnswerValue.Split('|');
+                      if (Array.IndexOf(hourParts, "0") >= 0 && Array.TrueForAll(hourParts, a => a == "" || a == "0"))
                        {
                            error = "This field is required";
                            return false;
