@@ -55,12 +55,14 @@ namespace BelraRo.Views
                                             selectedImagesCollection.Remove(selectedImagePath.ToString());
                                         }
 
-                                        // The stored record is found by exact path match; if none
-                                        // matches, only the in-memory list changes.
+                                        // The stored record is found by file name, since the shown
+                                        // path is rebuilt from it; if none matches, only the
+                                        // in-memory list changes.
                                         var formAnswerImages = await _formAnswerImageRepository.AllAsync();
                                         if (formAnswerImages != null && formAnswerImages.Count > 0)
                                         {
-                                            var deleteImage = formAnswerImages.FirstOrDefault(x => x.Path == selectedImagePath.ToString());
+                                            var imageContainer = (Application.Current as IApp).Container.Resolve<BelraRo.Core.Interfaces.Helpers.IImageContainer>();
+                                            var deleteImage = formAnswerImages.FirstOrDefault(x => !string.IsNullOrEmpty(x.Path) && imageContainer.GetFileName(x.Path) == imageContainer.GetFileName(selectedImagePath.ToString()));
                                             if (deleteImage != null)
                                             {
                                                 await _formAnswerImageRepository.DeleteAsync(deleteImage);

@@ -343,9 +343,13 @@ namespace BelraRo.Views
                 {
                     Task.Run(async () =>
                     {
+                        // The shown paths are rebuilt from the file names, so records are matched
+                        // by file name.
+                        var imageContainer = ((App)App.Current).Container.Resolve<IImageContainer>();
+                        var names = SelectedImages.Select(imageContainer.GetFileName).ToList();
                         foreach (var img in SelectedImages)
                         {
-                            var fileIds = (await _formAnswerImageRepository.FindAsync(x => x.FormAnswerType == Question.FormSubmissionAnswer.AnswerValueType)).Where(x => string.Join(",", SelectedImages).Contains(x.Path)).Select(x => x.Id).ToList();
+                            var fileIds = (await _formAnswerImageRepository.FindAsync(x => x.FormAnswerType == Question.FormSubmissionAnswer.AnswerValueType)).Where(x => !string.IsNullOrEmpty(x.Path) && names.Contains(imageContainer.GetFileName(x.Path))).Select(x => x.Id).ToList();
 
                             Question.FormSubmissionAnswer.AnswerValue = string.Join(",", fileIds);
                         }
