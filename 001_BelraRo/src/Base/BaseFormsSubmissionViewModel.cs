@@ -370,6 +370,7 @@ namespace BelraRo.Base
         /// </summary>
         public async void RouteCommandHandler(FormSubmission _formSubmission)
         {
+            var setBusy = false;
             try
             {
                 if (Connectivity.NetworkAccess != NetworkAccess.Internet)
@@ -415,6 +416,7 @@ namespace BelraRo.Base
                 }
 
                 IsBusy = true;
+                setBusy = true;
 
                 // A true result shows the required-field alert, naming the first category with a
                 // question flagged HasError, and stops before navigation.
@@ -441,7 +443,10 @@ namespace BelraRo.Base
             }
             finally
             {
-                IsBusy = false;
+                if (setBusy)
+                {
+                    IsBusy = false;
+                }
             }
         }
     }

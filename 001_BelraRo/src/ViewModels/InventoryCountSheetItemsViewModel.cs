@@ -1036,11 +1036,11 @@ namespace BelraRo.ViewModels
         {
             DebugLog.WriteLine("");
             Dictionary<string, string> additionalErrorInfo = new Dictionary<string, string>();
+            if (IsBusy)
+                return;
+            IsBusy = true;
             try
             {
-                if (IsBusy)
-                    return;
-                IsBusy = true;
                 // Both count sheets and pick tickets need internet access. The check comes before
                 // the pick ticket hand-off, so an offline pick ticket is stopped here too.
                 if (Connectivity.NetworkAccess != NetworkAccess.Internet)
