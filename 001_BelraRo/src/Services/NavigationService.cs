@@ -207,13 +207,20 @@ namespace BelraRo.Services
                 Device.BeginInvokeOnMainThread(
                     async () =>
                     {
-                        // With no modal open there is nothing to pop.
-                        if (Navigation.ModalStack.Count == 0)
+                        try
                         {
-                            return;
-                        }
+                            // With no modal open there is nothing to pop.
+                            if (Navigation.ModalStack.Count == 0)
+                            {
+                                return;
+                            }
 
-                        await Navigation.PopModalAsync();
+                            await Navigation.PopModalAsync();
+                        }
+                        catch (Exception ex)
+                        {
+                            DebugLog.WriteLine(ex.Message);
+                        }
                     });
             }
             catch (Exception ex)
