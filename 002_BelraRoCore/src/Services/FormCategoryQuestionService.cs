@@ -196,6 +196,7 @@ namespace BelraRo.Core.Services
                 List<FormCategoryQuestion> formCategoryQuestionData = await _formCategoryQuestionRepository.AllAsync();
                 List<long> rwVersions = new List<long>();
 
+                bool rowFailed = false;
                 foreach (var item in questions)
                 {
                     try
@@ -241,7 +242,7 @@ namespace BelraRo.Core.Services
                             await _formCategoryQuestionRepository.InsertAsync(formCategoryQuestionModel);
                         }
 
-                        if (isSupportDifferentialSync && formCategoryQuestionModel.RwVersion != null)
+                        if (isSupportDifferentialSync && formCategoryQuestionModel.RwVersion != null && !rowFailed)
                         {
                             long lastRowVersion = BitConverter.ToInt64(formCategoryQuestionModel.RwVersion, 0);
                             rwVersions.Add(lastRowVersion);
@@ -250,6 +251,10 @@ namespace BelraRo.Core.Services
                     catch (Exception ex1)
                     {
                         DebugLog.WriteLine(ex1.Message);
+                        if (isSupportDifferentialSync)
+                        {
+                            rowFailed = true;
+                        }
                     }
                 }
 
@@ -322,11 +327,11 @@ namespace BelraRo.Core.Services
                     rwVersions.Clear();
                     rwVersions = null;
 
-                    if (repeatCall)
+                    if (repeatCall && last_rowVersion != 0 && last_rowVersion != _rowVersion)
                     {
-                        // Recursion continues while each page holds more than one record. It ends
-                        // when a page returns exactly one record matching the requested version,
-                        // or one or zero records.
+                        // Recursion continues while each page holds more than one record and the
+                        // stored version advances. It ends when a page returns exactly one record
+                        // matching the requested version, or one or zero records.
                         await SyncFormCategoryQuestions_V2(last_rowVersion);
                     }
                 }                 

@@ -130,10 +130,11 @@ namespace BelraRo.Core.Services
                 // which avoids one query per row.
                 List<InvMobile_HeaderDetailsStatus> tableDataList = await invMobileHeaderDetailsStatusRepository.AllAsync();
 
+                bool rowFailed = false;
                 foreach (var row in tableData)
                 {
-                    // A failed row is logged and skipped, but its version is not recorded. If it
-                    // was the last row, the cursor stays at an earlier row.
+                    // A failed row is logged and no later version is recorded, so the cursor
+                    // stays before it and the next sync fetches it again.
                     try
                     {
                         InvMobile_HeaderDetailsStatus model = new InvMobile_HeaderDetailsStatus()
@@ -178,7 +179,7 @@ namespace BelraRo.Core.Services
                         // Versions are collected in the order the server returned them. The last
                         // one becomes the new cursor, which assumes the server sends rows in
                         // ascending version order.
-                        if (isSupportDifferentialSync && model.RwVersion != null)
+                        if (isSupportDifferentialSync && model.RwVersion != null && !rowFailed)
                         {
                             var rw = BitConverter.ToInt64(model.RwVersion, 0);
                             rwVersions.Add(rw);
@@ -188,6 +189,7 @@ namespace BelraRo.Core.Services
                     {
                         DebugLog.WriteLine(ex.Message);
                         DebugLog.WriteLine(ex.InnerException?.Message);
+                        rowFailed = true;
                     }
                 }
 

@@ -129,6 +129,7 @@ namespace BelraRo.Core.Services
                 // which avoids one query per row.
                 List<InvMobile_HeaderHistory> tableDataList = await invMobileHeaderHistoryRepository.AllAsync();
 
+                bool rowFailed = false;
                 foreach (var row in tableData)
                 {
                     try
@@ -175,7 +176,7 @@ namespace BelraRo.Core.Services
                         // Versions are collected in the order the server returned them. The last
                         // one becomes the new cursor, which assumes the server sends rows in
                         // ascending version order.
-                        if (isSupportDifferentialSync && model.RwVersion != null)
+                        if (isSupportDifferentialSync && model.RwVersion != null && !rowFailed)
                         {
                             var rw = BitConverter.ToInt64(model.RwVersion, 0);
                             rwVersions.Add(rw);
@@ -185,6 +186,7 @@ namespace BelraRo.Core.Services
                     {
                         DebugLog.WriteLine(ex.Message);
                         DebugLog.WriteLine(ex.InnerException?.Message);
+                        rowFailed = true;
                     }
                 }
 

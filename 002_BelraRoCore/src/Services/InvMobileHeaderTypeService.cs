@@ -108,6 +108,7 @@ namespace BelraRo.Core.Services
                 // (InvMobileHeaderTypeId), not the local Id.
                 List<InvMobile_HeaderType> tableDataList = await invMobileHeaderTypeRepository.AllAsync();
 
+                bool rowFailed = false;
                 foreach (var id in tableData)
                 {
                     try
@@ -145,7 +146,7 @@ namespace BelraRo.Core.Services
                         }
                         // Only rows that were saved without throwing reach this point, so a failed
                         // row never contributes its version.
-                        if (isSupportDifferentialSync && model.RwVersion != null)
+                        if (isSupportDifferentialSync && model.RwVersion != null && !rowFailed)
                         {
                             long rw = BitConverter.ToInt64(model.RwVersion, 0);
                             rwVersions.Add(rw);
@@ -155,6 +156,7 @@ namespace BelraRo.Core.Services
                     {
                         DebugLog.WriteLine(ex.Message);
                         DebugLog.WriteLine(ex.InnerException?.Message);
+                        rowFailed = true;
                     }
                 }
 

@@ -137,6 +137,7 @@ namespace BelraRo.Core.Services
                 // Local rows are loaded once per batch and matched in memory by INVInventoryId.
                 // Records inserted earlier in this same batch are not in this list.
                 var tableDataList = await invMobileInventoryRepository.AllAsync();
+                bool rowFailed = false;
                 foreach (var model in tableData)
                 {
                     try
@@ -193,7 +194,7 @@ namespace BelraRo.Core.Services
                         }
 
                         //collect the row versions in case the api allows for load by row versions
-                        if (isSupportDifferentialSync && newModel.RwVersion != null)
+                        if (isSupportDifferentialSync && newModel.RwVersion != null && !rowFailed)
                         {
                             var valRwVersion = BitConverter.ToInt64(newModel.RwVersion, 0);
                             // This is reached only when the insert or update above did not throw.
@@ -204,10 +205,11 @@ namespace BelraRo.Core.Services
                     }
                     catch (Exception ex)
                     {
-                        // A failure on one record is logged and the loop continues with the next
-                        // record.
+                        // A failure on one record is logged and no later version is recorded,
+                        // so the stored version stays before it.
                         DebugLog.WriteLine(ex.Message);
                         DebugLog.WriteLine(ex.InnerException?.Message);
+                        rowFailed = true;
                     }
                 }
 

@@ -130,6 +130,7 @@ namespace BelraRo.Core.Services
                 // Snapshot taken once per batch. Matches use INVItemId and ignore rows inserted
                 // within this loop.
                 var tableDataList = await invMobileItemRepository.AllAsync();
+                bool rowFailed = false;
                 foreach (var model in tableData)
                 {
                     try
@@ -187,7 +188,7 @@ namespace BelraRo.Core.Services
                         }
 
                         //collect the row versions in case the api allows for load by row versions
-                        if (isSupportDifferentialSync && newModel.RwVersion != null)
+                        if (isSupportDifferentialSync && newModel.RwVersion != null && !rowFailed)
                         {
                             var valRwVersion = BitConverter.ToInt64(newModel.RwVersion, 0);
                             // Recorded only when the save succeeded. Failed records do not advance
@@ -197,9 +198,11 @@ namespace BelraRo.Core.Services
                     }
                     catch (Exception ex)
                     {
-                        // A single failed item is logged and the batch goes on.
+                        // A single failed item is logged and no later version is recorded, so
+                        // the stored version stays before it.
                         DebugLog.WriteLine(ex.Message);
                         DebugLog.WriteLine(ex.InnerException?.Message);
+                        rowFailed = true;
                     }
                 }
 

@@ -81,6 +81,7 @@ namespace BelraRo.Core.Services
                 }
 
                 long lastRwVersion = 0;
+                bool rowFailed = false;
                 foreach (var item in listTables)
                 {
                     try
@@ -92,7 +93,7 @@ namespace BelraRo.Core.Services
                             Name = item.Name,
                             RwVersion = item.RwVersion
                         });
-                        if (item.RwVersion != null)
+                        if (item.RwVersion != null && !rowFailed)
                         {
                             lastRwVersion = BitConverter.ToInt64(item.RwVersion, 0);
                         }
@@ -100,6 +101,7 @@ namespace BelraRo.Core.Services
                     catch (Exception ex)
                     {
                         DebugLog.WriteLine(ex.Message);
+                        rowFailed = true;
                     }
                 }
 
@@ -107,7 +109,7 @@ namespace BelraRo.Core.Services
                 {
                     await _rowVersionsRepository.AddOrUpdateRowVersion("ListTable", lastRwVersion);
                 }
-                if (repeatCall)
+                if (repeatCall && lastRwVersion != 0 && lastRwVersion != currentRowVersion)
                 {
                     await SyncListTablesByRowVersion(lastRwVersion);
                 }

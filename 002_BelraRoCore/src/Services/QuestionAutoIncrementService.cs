@@ -131,6 +131,7 @@ namespace BelraRo.Core.Services
                 DebugLog.WriteLine("QuestionAutoIncrement | TOTAL COUNT | " + questionAutoIncrementItems.Count);
                 var questionAutoIncrementList = await _questionAutoIncrementRepository.AllAsync();
                 var rwVersions = new System.Collections.Generic.List<long>();
+                bool rowFailed = false;
                 foreach (var item in questionAutoIncrementItems)
                 {
                     try
@@ -167,7 +168,7 @@ namespace BelraRo.Core.Services
                                 await _questionAutoIncrementRepository.InsertAsync(questionAutoIncrementModel); //insert question record
                             }
 
-                            if (questionAutoIncrementModel.RwVersion != null)
+                            if (questionAutoIncrementModel.RwVersion != null && !rowFailed)
                             {
                                 var intRwVersion = BitConverter.ToInt64(questionAutoIncrementModel.RwVersion, 0);
                                 rwVersions.Add(intRwVersion);
@@ -182,6 +183,10 @@ namespace BelraRo.Core.Services
                     {
                         //for catch block break point
                         DebugLog.WriteLine(ex.Message);
+                        if (isSupportDifferentialSync)
+                        {
+                            rowFailed = true;
+                        }
                     }
                 }
 
@@ -205,7 +210,7 @@ namespace BelraRo.Core.Services
                     rwVersions = null;
 
 
-                    if (repeatCall)
+                    if (repeatCall && lastRwVersion != 0 && lastRwVersion != _rowVersion)
                     {
                         // The stored version is what the next call actually resumes from. A zero
                         // argument would restart from version 0 instead.

@@ -276,7 +276,7 @@ namespace BelraRo.Core.Services
 				}
 
 				//if API clal has more data, then call again for the same table until Remaining item is reached to ZERO
-				if (entry.Remaining != 0)
+				if (entry.Remaining != 0 && latestRowVersion != _rowVersion)
 				{
 					//call method again to get the requied data
 					await AddTableEntries(table);
