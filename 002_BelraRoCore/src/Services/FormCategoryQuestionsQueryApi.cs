@@ -105,11 +105,9 @@ namespace BelraRo.Core.Services
             {
                 var url = URLHelper.GetFormCategoryQuestionQueryResultUrl(query);
                 var httpResponse = await _baseApi.PostRequestAsync(url, "");
-                // The body arrives as a JSON string that itself holds JSON: stripping the outer
-                // quotes and every backslash turns it back into a parseable array. This also
-                // removes backslashes that belong inside values, so escaped quotes in a field
-                // would break parsing and land in the catch.
-                var response = (await httpResponse.Content.ReadAsStringAsync()).TrimStart('\"').TrimEnd('\"').Replace("\\", "");
+                // The body arrives as a JSON string that itself holds JSON: parsing it as a
+                // string gives the array, with the escapes inside values kept.
+                var response = JsonConvert.DeserializeObject<String>(await httpResponse.Content.ReadAsStringAsync()) ?? string.Empty;
                 var data = JsonConvert.DeserializeObject<List<M_Personnel>>(response) ?? new List<M_Personnel>();
                 return data;
             }
@@ -128,8 +126,8 @@ namespace BelraRo.Core.Services
                 var url = URLHelper.GetFormCategoryQuestionQueryResultUrl(query);
                 var httpResponse = await _baseApi.PostRequestAsync(url, "");
                 // Same unwrapping as the personnel call: the result is a JSON-encoded string, so
-                // outer quotes and escape backslashes are removed before parsing as a list.
-                var response = (await httpResponse.Content.ReadAsStringAsync()).TrimStart('\"').TrimEnd('\"').Replace("\\","");
+                // it is parsed as a string before parsing as a list.
+                var response = JsonConvert.DeserializeObject<String>(await httpResponse.Content.ReadAsStringAsync()) ?? string.Empty;
                 var data = JsonConvert.DeserializeObject<List<Settings>>(response) ?? new List<Settings>();
                 return data;
             }
