@@ -161,9 +161,9 @@ namespace BelraRo.Core.Services
                         repeatCall = true;
                     }
                 }
-                // A zero row version means a full fetch, so local categories are wiped first; this
-                // runs even if the server returns nothing.
-                if (_rowVersion == 0) _ = await _formCategoryRepository.DeleteAllAsync();
+                // A zero row version means a full fetch, so local categories are wiped first, only
+                // when the server returned some.
+                if (_rowVersion == 0 && categories != null && categories.Any()) _ = await _formCategoryRepository.DeleteAllAsync();
                 if (categories == null || (categories != null && !categories.Any()))
                 {
                     DebugLog.WriteLine("FormCategory | NO RECORDS... SO GO FOR NEXT API CALL...");

@@ -111,8 +111,8 @@ namespace BelraRo.Core.Services
                     }
                 }
                 // A version of 0 means a full fetch, so local forms are cleared first to drop rows
-                // the server no longer returns.
-                if (_rowVersion == 0)
+                // the server no longer returns, once the server returned some.
+                if (_rowVersion == 0 && forms != null && forms.Any())
                 {
                     await _formRepository.DeleteAllAsync();
                 }

@@ -194,8 +194,9 @@ namespace BelraRo.Core.Services
                     }
                 }
 
-                // Version 0 means a full download, so local users are cleared before re-inserting.
-                if (_rowVersion == 0)
+                // Version 0 means a full download, so local users are cleared before re-inserting,
+                // once the server returned some.
+                if (_rowVersion == 0 && users != null && users.Any())
                 {
                     await _systemUserRepository.DeleteAllAsync().ConfigureAwait(false);
                 }
