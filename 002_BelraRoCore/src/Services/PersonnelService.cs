@@ -191,6 +191,7 @@ namespace BelraRo.Core.Services
                         var personnelExist = personnelsData.Find(x => x.Personnel_Key == personnelModel.Personnel_Key);
                         if (personnelExist != null)
                         {
+                            personnelModel.Id = personnelExist.Id;
                             await _personnelRepository.UpdateAsync(personnelModel);
                         }
                         else

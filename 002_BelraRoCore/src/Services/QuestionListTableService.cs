@@ -127,6 +127,7 @@ namespace BelraRo.Core.Services
                                     var existingRwVersion = BitConverter.ToInt64(existingQuestionListTable.RwVersion, 0);
                                     if (newRwVersion != existingRwVersion)
                                     {
+                                        questionListTableModel.Id = existingQuestionListTable.Id;
                                         await _questionListTableRepository.UpdateAsync(questionListTableModel); //update question record
                                     }
                                 }

@@ -130,6 +130,7 @@ namespace BelraRo.Core.Services
                             var existingRwVersion = BitConverter.ToInt64(data.RwVersion, 0);
                             if (validatedRwVersion != existingRwVersion)
                             {
+                                questionTableListModel.Id = data.Id;
                                 await _questionTableListRepository.UpdateAsync(questionTableListModel);
                             }
                         }

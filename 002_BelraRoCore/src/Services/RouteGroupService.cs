@@ -125,6 +125,7 @@ namespace BelraRo.Core.Services
                                 var existingRwVersion = BitConverter.ToInt64(routeGroupData.RwVersion, 0);
                                 if (validatedRwVersion != existingRwVersion)
                                 {
+                                    routeGroup.GroupId = routeGroupData.GroupId;
                                     await _routeGroupRepository.UpdateAsync(routeGroup);
                                 }
                             }

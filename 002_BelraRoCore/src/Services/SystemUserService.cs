@@ -234,6 +234,7 @@ namespace BelraRo.Core.Services
 
                         if (existingRow != null)
                         {
+                            systemUserModel.Id = existingRow.Id;
                             await _systemUserRepository.UpdateAsync(systemUserModel).ConfigureAwait(false);
                         }
                         else

@@ -194,6 +194,7 @@ namespace BelraRo.Core.Services
                             var rowversionFromDb = BitConverter.ToInt64(existingTableListModel.RwVersion, 0);
                             if (rowversionFromServer != rowversionFromDb)
                             {
+                                tableListModel.Id = existingTableListModel.Id;
                                 await _tableListRepository.UpdateAsync(tableListModel);
 
                                 #region Delete TableList

@@ -126,6 +126,7 @@ namespace BelraRo.Core.Services
                                 var existingUserRouteGroupModelRwVersion = BitConverter.ToInt64(existingUserRouteGroupModel.RwVersion, 0);
                                 if (currentUserRouteGroupModelRwVersion != existingUserRouteGroupModelRwVersion)
                                 {
+                                    userRouteGroup.GroupId = existingUserRouteGroupModel.GroupId;
                                     await _userRouteGroupRepository.UpdateAsync(userRouteGroup);
                                 }
                             }
