@@ -186,8 +186,9 @@ namespace BelraRo.Core.Services
 
                     // The recursive call reloads the version from the repository row just written,
                     // so lastRwVersion only matters for that stored value. Recursion continues
-                    // until a page returns exactly the single record at the current version.
-                    if (repeatCall)
+                    // until a page returns exactly the single record at the current version, or
+                    // the stored version does not advance.
+                    if (repeatCall && lastRwVersion != 0 && lastRwVersion != _rowVersion)
                     {
                         await SyncFormAnswerTypeByRowVersions(lastRwVersion);
                     }

@@ -157,7 +157,7 @@ namespace BelraRo.Core.Services
                 rwVersions.Clear();
                 rwVersions = null;
 
-                if (repeatCall)
+                if (repeatCall && lastRwVersion != 0 && lastRwVersion != _rowVersion)
                 {
                     await this.SyncFormCategoryQuestionsQueryByRowVersion(lastRwVersion);
                 }

@@ -138,6 +138,7 @@ namespace BelraRo.Core.Services
                 }
                 DebugLog.WriteLine("JobForm | TOTAL COUNT | " + jobFormsFromServer.Count.ToString());
                 var jobFormsData = await _jobFormRepository.AllAsync();
+                bool rowFailed = false;
                 foreach (var item in jobFormsFromServer)
                 {
                     try
@@ -186,11 +187,13 @@ namespace BelraRo.Core.Services
                     catch (Exception e)
                     {
                         DebugLog.WriteLine(e.Message);
+                        rowFailed = true;
                     }
 
                     // The stored checkpoint is the last row's version, so this relies on the
-                    // server returning rows in ascending version order.
-                    if(item.RwVersion!=null){
+                    // server returning rows in ascending version order. After a row that failed
+                    // to save, no version is recorded, so the checkpoint stays before it.
+                    if(item.RwVersion!=null && !rowFailed){
                    
                         long rwVersion = BitConverter.ToInt64(item.RwVersion, 0);
                         rwVersions.Add(rwVersion);
@@ -217,7 +220,7 @@ namespace BelraRo.Core.Services
                 rwVersions.Clear();
                 rwVersions = null;
 
-                if(repeatCall)
+                if (repeatCall && lastRwVersion != 0 && lastRwVersion != _rowVersion)
                 {
                     // The recursive call rereads the checkpoint just saved, so each pass asks only
                     // for newer rows.

@@ -195,7 +195,7 @@ namespace BelraRo.Core.Services
                 rwVersions.Clear();
                 rwVersions = null;
 
-                if (repeatCall)
+                if (repeatCall && lastRwVersion != 0 && lastRwVersion != _rowVersion)
                 {
                     // Recursion depth grows with the number of batches; each round awaits the
                     // next.

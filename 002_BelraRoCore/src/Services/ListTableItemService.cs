@@ -119,6 +119,7 @@ namespace BelraRo.Core.Services
                 //loop thro ListTableItems from API
                 if (ListTableItems != null && ListTableItems.Any())
                 {
+                    bool rowFailed = false;
                     foreach (var listTableItem in ListTableItems)
                     {
                         try
@@ -155,10 +156,10 @@ namespace BelraRo.Core.Services
                                 await _listTableItemRepository.InsertAsync(ListTableItemModel);
                             }
 
-                            if (ListTableItemModel.RwVersion != null)
+                            if (ListTableItemModel.RwVersion != null && !rowFailed)
                             {
-                                // Only items with a version add to the list, so items without one
-                                // never move the stored marker.
+                                // Only items with a version, saved after no failed item, add to
+                                // the list, so the stored marker stays before a failed item.
                                 long rwVersion = BitConverter.ToInt64(ListTableItemModel.RwVersion, 0);
                                 rwVersions.Add(rwVersion);
                             }
@@ -166,6 +167,7 @@ namespace BelraRo.Core.Services
                         catch (Exception ex)
                         {
                             DebugLog.WriteLine(ex.Message);
+                            rowFailed = true;
                         }
                     }
                 }
@@ -189,7 +191,7 @@ namespace BelraRo.Core.Services
 
                 rwVersions.Clear();
                 rwVersions = null;
-                if (repeatCall)
+                if (repeatCall && lastRwVersion != 0 && lastRwVersion != _rowVersion)
                 {
                     // A nonzero lastRwVersion makes the next pass read the marker just stored. If
                     // it is 0, the next pass starts again from version 0.

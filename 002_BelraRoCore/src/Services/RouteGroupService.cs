@@ -168,8 +168,8 @@ namespace BelraRo.Core.Services
                     rwVersions = null;
 
                     // The next pass starts from the version just saved. If no version was
-                    // gathered, lastRwVersion is 0, but the stored version is still read first.
-                    if (repeatCall)
+                    // gathered, or it did not advance, there is no next pass.
+                    if (repeatCall && lastRwVersion != 0 && lastRwVersion != _rowVersion)
                     {
                         await SyncRouteGroupByRowVersion(lastRwVersion);
                     }

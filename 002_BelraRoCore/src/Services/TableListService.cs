@@ -314,7 +314,7 @@ namespace BelraRo.Core.Services
             rwVersions.Clear();
 
             // repeated call has to check if more pages are present
-            if (repeatCall)
+            if (repeatCall && lastRwVersion != 0 && lastRwVersion != _rowVersion)
             {
                 await SyncTableListByRowVersion(lastRwVersion);
             }

@@ -195,6 +195,7 @@ namespace BelraRo.Core.Services
 
                 DebugLog.WriteLine("UserForm | TOTAL COUNT | " + userFormsList.Count().ToString());
                 var userFormData = await _userFormRepository.AllAsync();
+                bool rowFailed = false;
                 foreach (var item in userFormsList)
                 {
                     try
@@ -233,10 +234,10 @@ namespace BelraRo.Core.Services
                         {
                             await _userFormRepository.InsertAsync(userFormModel);
                         }
-                        if (userFormModel.RwVersion != null)
+                        if (userFormModel.RwVersion != null && !rowFailed)
                         {
-                            // Every received row adds its version, even if the write failed, so
-                            // the cursor can move past a row that was not saved.
+                            // A row adds its version only while no earlier row failed to save, so
+                            // the cursor stays before a row that was not saved.
                             var version = BitConverter.ToInt64(userFormModel.RwVersion, 0);
                             rwVersions.Add(version);
                         }
@@ -244,6 +245,7 @@ namespace BelraRo.Core.Services
                     catch (Exception ex)
                     {
                         DebugLog.WriteLine(ex.Message);
+                        rowFailed = true;
                     }
                 }
                 long lastRwVersion = 0;
@@ -261,7 +263,7 @@ namespace BelraRo.Core.Services
                 }
                 rwVersions.Clear();
                 rwVersions = null;
-                if (repeatCall == true)
+                if (repeatCall == true && lastRwVersion != 0 && lastRwVersion != _rowVersion)
                 {
                     // Fetches the next page; the single-row echo of the current version sets
                     // repeatCall to false and ends the chain.

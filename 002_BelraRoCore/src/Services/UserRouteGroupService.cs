@@ -173,7 +173,7 @@ namespace BelraRo.Core.Services
                     }
                     rwVersions.Clear();
                     rwVersions = null;
-                    if (repeatCall == true)
+                    if (repeatCall == true && lastRwVersion != 0 && lastRwVersion != _rowVersion)
                     {
                         // Recursion continues while pages return more than one row; a one-row page
                         // that echoes the current version ends it.
