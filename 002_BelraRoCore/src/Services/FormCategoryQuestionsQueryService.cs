@@ -303,7 +303,6 @@ namespace BelraRo.Core.Services
         {
             try
             {
-                await _settingsRepository.DeleteAllAsync();
                 var sqlQuery = "Select [Key],[Value] " +
                                "from Settings s " +
                                "WHERE s.[Key] in " +
@@ -313,6 +312,13 @@ namespace BelraRo.Core.Services
                                 "'DuplicateCategoryCaption')";
 
                 var settingsData = await _formCategoryQuestionsQueryApi.GetSettingsTableDataAsync(sqlQuery);
+                // A failed fetch returns an empty list, so the settings are cleared only when rows
+                // came back.
+                if (settingsData.Count == 0)
+                {
+                    return;
+                }
+                await _settingsRepository.DeleteAllAsync();
 
                 foreach (var item in settingsData)
                 {

@@ -133,17 +133,17 @@ namespace BelraRo.Core.Services
 
             List<long> rwVersions = new List<long>();
 
-            //Delete all records when sync process starts first time
-            if (_rowVersion == 0)
-            {
-                await _tableListRepository.DeleteAllAsync();
-            }
-
             //If there are no records, then there's nothing to save in database
             if (tableListsItems == null || tableListsItems != null && !tableListsItems.Any())
             {
                 DebugLog.WriteLine("TableList | NO RECORDS... SO GO FOR NEXT API CALL...");
                 return;
+            }
+
+            //Delete all records when sync process starts first time
+            if (_rowVersion == 0)
+            {
+                await _tableListRepository.DeleteAllAsync();
             }
 
             DebugLog.WriteLine("TableList | TOTAL COUNT | " + tableListsItems.Count.ToString());
