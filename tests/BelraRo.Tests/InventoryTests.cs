@@ -261,6 +261,17 @@ namespace BelraRo.Tests
         }
 
         [Fact]
+        public async Task PickTicket_SelectMode_OffersOnlyDeletableTickets_AlsoAfterASearch()
+        {
+            var list = await OpenList("Pick Ticket");
+            await fixture.WaitFor(() => list.InvMobileHeaderCollection?.Count > 0);
+            await Run(() => list.SelectCommand.Execute(null));
+            await Run(() => list.SearchText = "PT");
+            await Task.Delay(300);
+            Assert.All(await fixture.OnMain(() => list.InvMobileHeaderCollection.ToList()), x => Assert.True(x.IsDeletable));
+        }
+
+        [Fact]
         public async Task PickTicket_PartialPicked_SubmitSetsPartialPickWithoutSignature()
         {
             var items = await OpenItems(await OpenList("Pick Ticket"), "PT-0002");

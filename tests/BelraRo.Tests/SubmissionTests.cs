@@ -47,7 +47,13 @@ namespace BelraRo.Tests
             Answer(form, "Rating", "3");
             Answer(form, "Date of visit", "2026-03-05");
             Answer(form, "Estimated cost", "-");
-            Answer(form, "Hours worked", "2|1");
+            // A required Hours answer is missing only while every hour is zero.
+            form.Categories.SelectMany(c => c.FormSubmissionQuestions).Single(q => q.Question == "Hours worked").IsRequired = true;
+            Answer(form, "Hours worked", "0|0|");
+            fixture.Dialogs.Clear();
+            await Do(() => form.SendCommand.Execute(null));
+            await fixture.WaitFor(() => fixture.Dialogs.Contains($"{AppResources.Alert}: Please fill the data in required fields to submit the form."));
+            Answer(form, "Hours worked", "10|0");
             var documents = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
             var photo = await Stored(Path.Combine(documents, "temp", $"IMG_{Guid.NewGuid():N}.png"), "ImageUpload");
             var signature = await Stored(Path.Combine(documents, "temp", $"SIGN_{Guid.NewGuid():N}.png"), "Signature");
@@ -67,7 +73,7 @@ namespace BelraRo.Tests
             using var server = Server();
             Assert.Equal(1, server.ExecuteScalar<int>("SELECT IsFinalized FROM Submission WHERE FormId = ?", sent.FormSubmissionId));
             var answers = server.Query<ServerAnswer>("SELECT Question, AnswerValue FROM SubmissionAnswer WHERE FormId = ?", sent.FormSubmissionId).ToDictionary(a => a.Question, a => a.AnswerValue);
-            Assert.Equal(("03/05/2026", "", "Regular#2|Overtime#1", routed.Path), (answers["Date of visit"], answers["Estimated cost"], answers["Hours worked"], answers["Supervisor signature"]));
+            Assert.Equal(("03/05/2026", "", "Regular#10|Overtime#0", routed.Path), (answers["Date of visit"], answers["Estimated cost"], answers["Hours worked"], answers["Supervisor signature"]));
             Assert.DoesNotContain("Site photos", answers.Keys);
             var files = server.Query<ServerFile>("SELECT AnswerValueType, Finalize, length(Data) AS Size FROM SubmissionFile WHERE FormId = ? ORDER BY rowid", sent.FormSubmissionId)
                 .Select(f => $"{f.AnswerValueType} {f.Finalize} {f.Size > 0}");

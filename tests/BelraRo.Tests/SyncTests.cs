@@ -65,6 +65,15 @@ namespace BelraRo.Tests
             Assert.Single(asked, l => l.Contains($"UserFormSync/GetUserFormsByRowVersion?rowVersion={stored["UserForm"]} "));
             Assert.Single(asked, l => l.Contains($"JobFormSync/GetJobForms?rowVersion={stored["JobForm"]} "));
             Assert.Equal(stored, (await fixture.Resolve<IRowVersionsRepository>().AllAsync()).ToDictionary(r => r.TableName, r => r.LastRwVersion));
+
+            // A route group changed on the server replaces the stored row.
+            using (var server = new SQLiteConnection(Path.Combine(fixture.Root, "server.db")))
+            {
+                server.Execute("UPDATE Seq SET Value = Value + 1");
+                server.Execute("UPDATE RouteGroup SET CompanyId = 7, RwVersion = (SELECT Value FROM Seq) WHERE Id = 1");
+            }
+            await Sync(sync);
+            Assert.Equal(new[] { 7 }, (await local.QueryScalarsAsync<int>("SELECT CompanyId FROM RouteGroup")).ToArray());
         }
 
         [Theory]
