@@ -9,21 +9,21 @@ namespace BelraRo.Helpers
     /// </summary>
     public class Grouping<K, T> : ObservableCollection<T>
     {
-        K duo;
+        K _key;
 
         public K Key
         {
-            get { return duo; }
+            get { return _key; }
             // Raises a change only when the key actually changes. The key can only be set in the
             // constructor.
             private set
             {
-                if (object.Equals(duo, value))
+                if (object.Equals(_key, value))
                 {
                     return;
                 }
 
-                duo = value;
+                _key = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(Key)));
             }
         }

@@ -37,7 +37,7 @@ namespace BelraRo.Helpers
             // write the image to disk
             try
             {
-                long epcoh = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                long epoch = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                 string fileExtension = GetFileExtension(sourceFilePath);
                 string fileName = GetFileName(sourceFilePath);
 
@@ -51,12 +51,12 @@ namespace BelraRo.Helpers
                         sourceFilePath = imageSaveFolder;
                         // A stored copy under .config/Saved Images takes over as the source and
                         // gets a fresh millisecond timestamp name, e.g. IMG_1700000000000.jpg.
-                        fileName = string.Format("IMG_{0}.{1}", Math.Abs(epcoh), fileExtension);
+                        fileName = string.Format("IMG_{0}.{1}", Math.Abs(epoch), fileExtension);
                     }
                 }
                 else if (!onUpgrade)
                 {
-                    fileName = string.Format("IMG_{0}.{1}", Math.Abs(epcoh), fileExtension);
+                    fileName = string.Format("IMG_{0}.{1}", Math.Abs(epoch), fileExtension);
                     DebugLog.WriteLine("File Name Android => " + fileName);
                 }
 

@@ -5,7 +5,7 @@ namespace BelraRo.Pages
 {
 	public partial class InventoryCountSheetItemsPage : BasePage
 	{
-		private sealed partial class sv
+		private sealed partial class ItemRowTemplate
 		{
 			internal object[] parentValues;
 

@@ -9,7 +9,7 @@ namespace BelraRo.Pages
         public InventoryCountSheetItemsPage()
         {
             InitializeComponent();
-            inventoryListView.ItemTemplate = new Xamarin.Forms.DataTemplate(new sv { parentValues = new object[] { this } }.LoadDataTemplate);
+            inventoryListView.ItemTemplate = new Xamarin.Forms.DataTemplate(new ItemRowTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
             inventoryListView.RightSwipeTemplate = CreateItemActionsTemplate();
         }
 

@@ -517,8 +517,8 @@ namespace BelraRo.ViewModels
 
                     // The null check on INVItemId sits inside the predicate, so a line without an
                     // item still runs the query and simply finds nothing. ItemNumber is then null.
-                    InvMobile_Item iTeM = invMobileItemRepository.Find(dto => item.InvItemId != null && dto.INVItemId == item.InvItemId);
-                    item.ItemNumber = iTeM?.ItemNumber;
+                    InvMobile_Item invMobileItem = invMobileItemRepository.Find(dto => item.InvItemId != null && dto.INVItemId == item.InvItemId);
+                    item.ItemNumber = invMobileItem?.ItemNumber;
                     // Lines of an open sheet or ticket can be edited and deleted (tap and swipe actions).
                     item.IsEditable = item.IsDeletable = AddIconVisibility;
         

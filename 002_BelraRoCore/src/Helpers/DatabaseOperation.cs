@@ -596,10 +596,10 @@ namespace BelraRo.Core.Helpers
                             tokenQuery = tokenQuery.Substring(0, indexOfBracket + 1);
                             DebugLog.WriteLine("ReplacementString String | " + tokenQuery);
                             string replacementString = tokenQuery;
-                            int indexOfDblash = replacementString.IndexOf("##", StringComparison.CurrentCulture);
-                            if (indexOfDblash != -1)
+                            int indexOfDoubleHash = replacementString.IndexOf("##", StringComparison.CurrentCulture);
+                            if (indexOfDoubleHash != -1)
                             {
-                                replacementString = replacementString.Substring(indexOfDblash);
+                                replacementString = replacementString.Substring(indexOfDoubleHash);
                                 int endIndex = replacementString.LastIndexOf("##", StringComparison.CurrentCulture);
                                 if (endIndex != -1)
                                 {
@@ -619,7 +619,7 @@ namespace BelraRo.Core.Helpers
                             }
 
                             queryString = queryString.Replace(tokenQuery, "'" + id?.Trim() + "'");
-                            query = query.Replace(replacementString, indexOfDblash != -1 ? id?.Trim().Replace("'", "''") : "'" + id?.Trim().Replace("'", "''") + "'");
+                            query = query.Replace(replacementString, indexOfDoubleHash != -1 ? id?.Trim().Replace("'", "''") : "'" + id?.Trim().Replace("'", "''") + "'");
 
                         }
                         catch (Exception ex)

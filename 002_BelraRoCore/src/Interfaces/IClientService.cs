@@ -17,7 +17,7 @@ namespace BelraRo.Core.Interfaces
         /// <summary>
         /// Checks the access code in userAuth against the given client.
         /// </summary>
-        Task<bool> IsAccessCodeValid(UserAuth userAuth, Client pCl);
+        Task<bool> IsAccessCodeValid(UserAuth userAuth, Client client);
         Task<Client> AccessCodeValidation(UserAuth userAuth);
 
     }

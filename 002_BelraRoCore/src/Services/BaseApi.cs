@@ -107,15 +107,15 @@ namespace BelraRo.Core.Services
             try
             {
                 var httpClient = new HttpClient();
-                var hc = new StringContent(strItems);
-                hc.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                var content = new StringContent(strItems);
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                 if (DeviceInfo.Platform == DevicePlatform.iOS)
                 {
                     //Below function will make changes to check if iOS is on background
                     httpClient = httpClientHelper.GetHttpClientWithBypassIOSBackgroundSessionCheck();
                 }
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", GetAuthInfo());
-                return await httpClient.PostAsync(uri, hc);
+                return await httpClient.PostAsync(uri, content);
             }
             catch (TaskCanceledException taskErr)
             {
@@ -152,10 +152,10 @@ namespace BelraRo.Core.Services
             try
             {
                 var httpClient = new HttpClient();
-                var hc = new StringContent(strItems);
-                hc.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                var content = new StringContent(strItems);
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", GetAuthInfo());
-                return await httpClient.PutAsync(uri, hc);
+                return await httpClient.PutAsync(uri, content);
             }
             catch (TaskCanceledException taskErr)
             {
@@ -187,8 +187,8 @@ namespace BelraRo.Core.Services
             var additionalErrorInfo = new Dictionary<string, string> { { "URL", uri }, { "Parameters", strItems } };
             try
             {
-                var hc = new StringContent(strItems);
-                hc.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                var content = new StringContent(strItems);
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
                 var httpClient = new HttpClient();
                 if (DeviceInfo.Platform == DevicePlatform.iOS)
@@ -206,13 +206,13 @@ namespace BelraRo.Core.Services
                     {
                         additionalErrorInfo["Message"] = "Form submission Retrying | " + ex.Message;
                         insightsService.ReportException(ex, additionalErrorInfo);
-                        hc = new StringContent(strItems);
-                        hc.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                        content = new StringContent(strItems);
+                        content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                     });
 
                 await Task.Delay(500);
 
-                var results = await policy.ExecuteAsync(() => httpClient.PostAsync(uri, hc));
+                var results = await policy.ExecuteAsync(() => httpClient.PostAsync(uri, content));
 
                 DebugLog.WriteLine("RESULT : " + JsonConvert.SerializeObject(results));
 

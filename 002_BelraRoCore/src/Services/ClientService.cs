@@ -44,7 +44,7 @@ namespace BelraRo.Core.Services
             return isFirstTimeLogIn == null || (bool.Parse(isFirstTimeLogIn));
         }
 
-        private async Task<bool> IsAppFeatureEnabled(UserAuth userAuth, Client pCl)
+        private async Task<bool> IsAppFeatureEnabled(UserAuth userAuth, Client client)
         {
             var ClientDetails = await this.GetClientUrl(userAuth.AccessCode);
 
@@ -55,7 +55,7 @@ namespace BelraRo.Core.Services
             }
             else
             {
-                pCl = ClientDetails;
+                client = ClientDetails;
                 return false;
             }
         }
@@ -109,9 +109,9 @@ namespace BelraRo.Core.Services
             _settingService.SavePreferences(AppPreferences.ClientDBName.ToString(), cleanClientName);
         }
 
-        public async Task<bool> IsAccessCodeValid(UserAuth userAuth, Client pCl)
+        public async Task<bool> IsAccessCodeValid(UserAuth userAuth, Client client)
         {
-            var canContinue = await IsAppFeatureEnabled(userAuth, pCl);
+            var canContinue = await IsAppFeatureEnabled(userAuth, client);
             return canContinue;
         }
 

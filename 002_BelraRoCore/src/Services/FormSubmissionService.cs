@@ -778,13 +778,13 @@ namespace BelraRo.Core.Services
 
                         var submissionCategories = formSubmission.FormSubmissionCategories.Where(a => a.OriginalCategoryId > 0);
 
-                        foreach (var svc in submissionCategories)
+                        foreach (var submissionCategory in submissionCategories)
                         {
                             // Enable Duplicate Icon for Category
-                            var formCategoryData = await _formCategoryRepository.SelectByServerId(svc.OriginalCategoryId);
+                            var formCategoryData = await _formCategoryRepository.SelectByServerId(submissionCategory.OriginalCategoryId);
                             if (formCategoryData != null)
                             {
-                                svc.DuplicateEnabled = formCategoryData.AllowDuplication;
+                                submissionCategory.DuplicateEnabled = formCategoryData.AllowDuplication;
                             }
                         }
                     }
