@@ -4,7 +4,7 @@ namespace BelraRo.Helpers
     /// Icon font glyph codes, each a single private-use character that shows only when rendered
     /// with the matching icon font.
     /// </summary>
-    public class FontAwsome
+    public class FontAwesome
     {
         /// <summary>
         /// Changing a value changes the displayed icon everywhere it is bound.
@@ -38,7 +38,7 @@ namespace BelraRo.Helpers
         public const string Edit = "\uF044";
         public const string Reject = "\uF410";
 
-        public FontAwsome()
+        public FontAwesome()
         {
         }
     }
