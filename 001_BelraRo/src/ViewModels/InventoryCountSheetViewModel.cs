@@ -8,6 +8,7 @@ using BelraRo.Core;
 using BelraRo.Core.Helpers;
 using BelraRo.Core.Interfaces.Repository;
 using BelraRo.Core.Models;
+using BelraRo.Core.Enums;
 using BelraRo.Resources;
 using BelraRo.Enum;
 using BelraRo.Interfaces;
@@ -527,7 +528,7 @@ namespace BelraRo.ViewModels
                         // Pick tickets with status id 26 or 27, and count sheets with status id
                         // 12, show the submitted date. Every other status shows the last audit
                         // date.
-                        if ((item.InvMobileHeaderTypeStatusId >= 26) && (item.InvMobileHeaderTypeStatusId <= 27))
+                        if ((item.InvMobileHeaderTypeStatusId >= (int)PickTicketTypeStatus.Submitted) && (item.InvMobileHeaderTypeStatusId <= (int)PickTicketTypeStatus.MobileSubmitted))
                         {
                             item.UpdatedDate = "Submitted Date: " + item.DateSubmittedLocal;
                         }
@@ -538,7 +539,7 @@ namespace BelraRo.ViewModels
                     }
                     else
                     {
-                        if (item.InvMobileHeaderTypeStatusId == 12)
+                        if (item.InvMobileHeaderTypeStatusId == (int)CountSheetTypeStatus.MobileSubmitted)
                         {
                             item.UpdatedDate = "Submitted Date: " + item.DateSubmittedLocal;
                         }
@@ -640,7 +641,7 @@ namespace BelraRo.ViewModels
                         selectedItem.IsActive = false;
                         if (!IsPickTicket)
                         {
-                            selectedItem.InvMobileHeaderTypeStatusId = 13;
+                            selectedItem.InvMobileHeaderTypeStatusId = (int)CountSheetTypeStatus.Delete;
                         }
 
                         await invMobileHeaderRepository.UpdateAsync(selectedItem);

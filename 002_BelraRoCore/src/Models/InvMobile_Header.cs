@@ -1,3 +1,4 @@
+using BelraRo.Core.Enums;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;
@@ -426,9 +427,9 @@ namespace BelraRo.Core.Models
                 // Type 1 counts as submitted only at status 12. Every other type, including a null
                 // type id, counts as submitted at status 26 or 27. A null status never matches, so
                 // it gives false.
-                if (InvMobileHeaderTypeId == 1)
-                    return InvMobileHeaderTypeStatusId == 12;
-                else if (InvMobileHeaderTypeStatusId == 26 || InvMobileHeaderTypeStatusId == 27)
+                if (InvMobileHeaderTypeId == (int)HeaderType.CountSheet)
+                    return InvMobileHeaderTypeStatusId == (int)CountSheetTypeStatus.MobileSubmitted;
+                else if (InvMobileHeaderTypeStatusId == (int)PickTicketTypeStatus.Submitted || InvMobileHeaderTypeStatusId == (int)PickTicketTypeStatus.MobileSubmitted)
                     return true;
                 return false;
             }
@@ -454,7 +455,7 @@ namespace BelraRo.Core.Models
             {
                 // Only type 1 headers can be edited, and then in any status but 12. That includes
                 // a null status, since null != 12 is true.
-                if (InvMobileHeaderTypeId == 1 && InvMobileHeaderTypeStatusId != 12)
+                if (InvMobileHeaderTypeId == (int)HeaderType.CountSheet && InvMobileHeaderTypeStatusId != (int)CountSheetTypeStatus.MobileSubmitted)
                     return true;
 
                 return false;
@@ -472,9 +473,9 @@ namespace BelraRo.Core.Models
             {
                 // Type 1 is deletable at status 11 or 12. Other types are deletable at 26 or 27,
                 // the same ids IsSubmitted uses. A null status gives false.
-                if (InvMobileHeaderTypeId == 1)
-                    return InvMobileHeaderTypeStatusId == 11 || InvMobileHeaderTypeStatusId == 12;
-                else if (InvMobileHeaderTypeStatusId == 26 || InvMobileHeaderTypeStatusId == 27)
+                if (InvMobileHeaderTypeId == (int)HeaderType.CountSheet)
+                    return InvMobileHeaderTypeStatusId == (int)CountSheetTypeStatus.New || InvMobileHeaderTypeStatusId == (int)CountSheetTypeStatus.MobileSubmitted;
+                else if (InvMobileHeaderTypeStatusId == (int)PickTicketTypeStatus.Submitted || InvMobileHeaderTypeStatusId == (int)PickTicketTypeStatus.MobileSubmitted)
                     return true;
 
                 return false;
@@ -492,15 +493,15 @@ namespace BelraRo.Core.Models
             {
                 // Type 1 uses only two colours: the brand colour at status 12, and "#DF9326" for
                 // every other status, null included.
-                if (InvMobileHeaderTypeId == 1)
-                    return InvMobileHeaderTypeStatusId == 12 ? BrandColorHex() : "#DF9326";
-                if (InvMobileHeaderTypeStatusId == 27 || InvMobileHeaderTypeStatusId == 26)
+                if (InvMobileHeaderTypeId == (int)HeaderType.CountSheet)
+                    return InvMobileHeaderTypeStatusId == (int)CountSheetTypeStatus.MobileSubmitted ? BrandColorHex() : "#DF9326";
+                if (InvMobileHeaderTypeStatusId == (int)PickTicketTypeStatus.MobileSubmitted || InvMobileHeaderTypeStatusId == (int)PickTicketTypeStatus.Submitted)
                     return BrandColorHex();
-                if (InvMobileHeaderTypeStatusId == 22)
+                if (InvMobileHeaderTypeStatusId == (int)PickTicketTypeStatus.ToPick)
                     return "#DF9326";
-                if (InvMobileHeaderTypeStatusId == 29)
+                if (InvMobileHeaderTypeStatusId == (int)PickTicketTypeStatus.ToRecall)
                     return "#9269a5";
-                if (InvMobileHeaderTypeStatusId == 24)
+                if (InvMobileHeaderTypeStatusId == (int)PickTicketTypeStatus.ReadyForPickup)
                     return "#3D9DCE";
 
                 // Any other status, including a null one, falls back to OrangeRed.

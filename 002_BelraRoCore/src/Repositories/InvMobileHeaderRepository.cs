@@ -45,7 +45,7 @@ namespace BelraRo.Core.Repositories
                         UserIdCurrentUser = guid,
                         UserIdRequester = string.Empty,
                         InvMobileHeaderTypeStatusId = 0,
-                        InvMobileHeaderTypeId = 1,
+                        InvMobileHeaderTypeId = (int)HeaderType.CountSheet,
                         InvLocationId = 0,
                         InvReferenceId = 0,
                         Name = $"Item {i} {Utils.GetRandomString(3)}",
