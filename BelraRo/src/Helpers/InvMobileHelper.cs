@@ -329,7 +329,7 @@ namespace BelraRo.Helpers
             // This value is overwritten on the next line. Item Name locks whenever an item number
             // is present, and always in edit mode, whoever owns the ticket.
             locked = questions != null ? questions[2].HasLocked : false;
-            locked = !string.IsNullOrEmpty(itemQuestion.AnswerValue) ? true : false;
+            locked = !string.IsNullOrEmpty(itemQuestion.AnswerValue);
 
             if (isEdit)
             {

@@ -375,7 +375,7 @@ namespace BelraRo.ViewModels
                         var itemToMark = InvMobileHeaderCollection.FirstOrDefault(x => x == selectedItem);
                         // Items are matched by reference, so selectedItem and itemToMark are the
                         // same object and one flag is toggled.
-                        selectedItem.IsSelected = itemToMark.IsSelected = (itemToMark.IsSelected == true) ? false : true;
+                        selectedItem.IsSelected = itemToMark.IsSelected = !itemToMark.IsSelected;
 
                         // Raised so the list re-reads the collection after the flag change.
                         OnPropertyChanged("InvMobileHeaderCollection");

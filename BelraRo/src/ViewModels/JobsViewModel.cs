@@ -102,7 +102,7 @@ namespace BelraRo.ViewModels
                 {
                     // The empty view shows only when the new grouping has no groups. A null value
                     // here throws from Count.
-                    EmptyStateViewIsVisible = value.Count > 0 ? false : true;
+                    EmptyStateViewIsVisible = value.Count == 0;
                 }
 
                 OnPropertyChanged(nameof(JobsGroup));
@@ -299,7 +299,7 @@ namespace BelraRo.ViewModels
                             .Select(JobsGroup => new Grouping<String, Job>(JobsGroup.Key, JobsGroup));
                         JobsGroup = new List<Grouping<string, Job>>(JobsGrp);
                         // The submit icon shows only when at least one group exists.
-                        SubmitIconIsVisible = JobsGroup.Count > 0 ? true : false;
+                        SubmitIconIsVisible = JobsGroup.Count > 0;
                         return;
                     }
 
@@ -310,7 +310,7 @@ namespace BelraRo.ViewModels
                 // Assigns JobsGroup a second time, so the empty-state check runs again on the
                 // ordered list.
                 JobsGroup = JobsGroup.OrderBy(x => x.Key).ToList();
-                SubmitIconIsVisible = JobsGroup.Count > 0 ? true : false;
+                SubmitIconIsVisible = JobsGroup.Count > 0;
             }
             catch (Exception e)
             {

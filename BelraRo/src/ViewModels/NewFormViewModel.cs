@@ -1234,7 +1234,7 @@ namespace BelraRo.ViewModels
             // gives true and tabs 1 and 2 give false.
             CanDuplicate = selectedTab >= Tabs.Count;
             // The first batch is the template for every later batch, so it can never be deleted.
-            DeleteButtonIsVisible = selectedTab == 1 ? false : true;
+            DeleteButtonIsVisible = selectedTab != 1;
             var _filteredQuestions = CurrentFormSubmissionCategory.FormSubmissionQuestions.Where(x => x.BatchNumber == selectedTab).OrderBy(a => a.SortOrder).ToList();
             CurrentFormSubmissionQuestions = new ObservableCollection<Core.Models.FormSubmissionQuestion>(_filteredQuestions.ToList());
             OnPropertyChanged(nameof(CurrentFormSubmissionQuestions));
