@@ -185,6 +185,7 @@ namespace BelraRo.Tests
             await Tap(companies, "North Depot");
             await Authorize("jane", "jane1234");
             await fixture.WaitForViewModel<DashboardViewModel>();
+            await fixture.WaitFor(() => fixture.Dialogs.Any(d => d.Contains("Reset North Depot data successfully")));
             for (var i = 0; i < 50 && (await fixture.Resolve<ISystemFeatureRepository>().AllAsync()).Count > 0; i++)
             {
                 await Task.Delay(100);
