@@ -1092,7 +1092,8 @@ namespace BelraRo.ViewModels
                         {
                             if (invMobileSelectedData.SelectedInvMobileItem is not null)
                             {
-                                foreach (var row in FilteredItems.Where(x => x.Id == invMobileSelectedData.SelectedInvMobileItem.Id).Take(1))
+                                var row = FilteredItems.FirstOrDefault(x => x.Id == invMobileSelectedData.SelectedInvMobileItem.Id);
+                                if (row is not null)
                                 {
                                     row.IsSelected = true;
                                 }
@@ -1105,14 +1106,16 @@ namespace BelraRo.ViewModels
                         {
                             if (invMobileSelectedData.SelectedInvMobileItemUom is not null)
                             {
-                                foreach (var row in FilteredItems.Where(x => x.Id == invMobileSelectedData.SelectedInvMobileItemUom.Id).Take(1))
+                                var row = FilteredItems.FirstOrDefault(x => x.Id == invMobileSelectedData.SelectedInvMobileItemUom.Id);
+                                if (row is not null)
                                 {
                                     row.IsSelected = true;
                                 }
                             }
                             else if (invMobileSelectedData.SelectedInvMobileCustomUom is not null)
                             {
-                                foreach (var row in FilteredItems.Where(x => x.Id == invMobileSelectedData.SelectedInvMobileCustomUom.Id).Take(1))
+                                var row = FilteredItems.FirstOrDefault(x => x.Id == invMobileSelectedData.SelectedInvMobileCustomUom.Id);
+                                if (row is not null)
                                 {
                                     row.IsSelected = true;
                                 }
@@ -1125,7 +1128,8 @@ namespace BelraRo.ViewModels
                         {
                             if (invMobileSelectedData.SelectedInvMobileLocationArea is not null)
                             {
-                                foreach (var row in FilteredItems.Where(x => x.Id == invMobileSelectedData.SelectedInvMobileLocationArea.Id).Take(1))
+                                var row = FilteredItems.FirstOrDefault(x => x.Id == invMobileSelectedData.SelectedInvMobileLocationArea.Id);
+                                if (row is not null)
                                 {
                                     row.IsSelected = true;
                                 }
@@ -1138,7 +1142,8 @@ namespace BelraRo.ViewModels
                         {
                             if (invMobileSelectedData.SelectedInvMobilHeader is not null)
                             {
-                                foreach (var row in FilteredItems.Where(x => x.Id == invMobileSelectedData.SelectedInvMobilHeader.InvLocationId).Take(1))
+                                var row = FilteredItems.FirstOrDefault(x => x.Id == invMobileSelectedData.SelectedInvMobilHeader.InvLocationId);
+                                if (row is not null)
                                 {
                                     row.IsSelected = true;
                                 }
