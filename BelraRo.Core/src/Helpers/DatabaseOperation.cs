@@ -223,12 +223,10 @@ namespace BelraRo.Core.Helpers
                             {
                                 string queryString = query.Substring(index);
 
-                                {
-                                    int closeIndex = queryString.IndexOf(")", StringComparison.CurrentCulture);
-                                    if (closeIndex != -1 && queryString.Substring(0, closeIndex).ToLower().Contains("replace"))
-                                        closeIndex = queryString.IndexOf(")", closeIndex + 1, StringComparison.CurrentCulture);
-                                    queryString = queryString.Substring(0, closeIndex + 1);
-                                }
+                                int closeIndex = queryString.IndexOf(")", StringComparison.CurrentCulture);
+                                if (closeIndex != -1 && queryString.Substring(0, closeIndex).ToLower().Contains("replace"))
+                                    closeIndex = queryString.IndexOf(")", closeIndex + 1, StringComparison.CurrentCulture);
+                                queryString = queryString.Substring(0, closeIndex + 1);
                                 
                                 
                                 
