@@ -696,11 +696,8 @@ namespace BelraRo.ViewModels
         {
             DebugLog.WriteLine("");
             Dictionary<string, string> additionalErrorInfo = new Dictionary<string, string>();
-            // Holds the same header object as invMobileSyncHeader, so it cannot preserve the
-            // original status. Any UpdateHeaderTypeStatus call on the header is also seen through
-            // this variable. The original status id is therefore kept separately, and the restore
-            // calls below write that value back.
-            InvMobile_Header _invMobileHeader = invMobileSyncHeader;
+            // UpdateHeaderTypeStatus changes the header itself, so the original status id is kept
+            // here, and the restore calls below write that value back.
             int? originalHeaderTypeStatusId = invMobileSyncHeader?.InvMobileHeaderTypeStatusId;
             try
             {
