@@ -8,6 +8,7 @@ using BelraRo.Core.Interfaces.Repository;
 using BelraRo.Helpers;
 using BelraRo.Interfaces;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -188,13 +189,28 @@ namespace BelraRo.ViewModels
 						var currentCatetoryObj = CurrentFormSubmission.FormSubmissionCategories.FirstOrDefault(a => a.OriginalCategoryId == submissionCategory.OriginalCategoryId);
 						if (currentCatetoryObj == null)
 							continue;
-						// The previous form's question objects are assigned by reference, not
-						// copied, so the edits below change that list. Categories with no matching
-						// OriginalCategoryId keep their own questions.
+						// The previous form's question objects, loaded afresh above, are taken over:
+						// each one gets the row of this form's question for the same original
+						// question, or none, so saving writes this form's rows and never the
+						// earlier submission's. Categories with no matching OriginalCategoryId keep
+						// their own questions.
+						var ownQuestions = currentCatetoryObj.FormSubmissionQuestions?.ToList() ?? new List<FormSubmissionQuestion>();
 						currentCatetoryObj.FormSubmissionQuestions = submissionCategory.FormSubmissionQuestions;
 
 						foreach (var submissionQuestion in currentCatetoryObj.FormSubmissionQuestions)
 						{
+							var ownQuestion = ownQuestions.FirstOrDefault(q => q.OriginalFormCategoryQuestionServerId == submissionQuestion?.OriginalFormCategoryQuestionServerId);
+							ownQuestions.Remove(ownQuestion);
+							if (submissionQuestion != null)
+							{
+								submissionQuestion.Id = ownQuestion?.Id ?? 0;
+								submissionQuestion.FormSubmissionCategoryId = currentCatetoryObj.Id;
+							}
+							if (submissionQuestion?.FormSubmissionAnswer != null)
+							{
+								submissionQuestion.FormSubmissionAnswer.Id = ownQuestion?.FormSubmissionAnswer?.Id ?? 0;
+								submissionQuestion.FormSubmissionAnswer.FormSubmissionQuestionId = submissionQuestion.Id;
+							}
 							if (submissionQuestion != null && submissionQuestion.FormSubmissionAnswer != null && !string.IsNullOrEmpty(submissionQuestion.FormSubmissionAnswer.AnswerValueType))
 							{
 								// Signatures, photos and auto-numbers are per-form values, so they
