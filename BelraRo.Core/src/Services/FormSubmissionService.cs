@@ -158,7 +158,7 @@ namespace BelraRo.Core.Services
 
         public bool DoesContainReferenceCategory(int formSubmissionId, out string description)
         {
-            var query = "SELECT fsa.AnswerValue FROM FormSubmissionCategory as fsc inner join FormSubmissionQuestion as fsq on fsc.Id = fsq.FormSubmissionCategoryId inner join FormSubmissionAnswer as fsa on fsq.Id = fsa.Id where fsc.FormSubmissionID = ? and fsc.Name = ? and fsq.Question = ?";
+            var query = "SELECT fsa.AnswerValue FROM FormSubmissionCategory as fsc inner join FormSubmissionQuestion as fsq on fsc.Id = fsq.FormSubmissionCategoryId inner join FormSubmissionAnswer as fsa on fsq.Id = fsa.FormSubmissionQuestionId where fsc.FormSubmissionID = ? and fsc.Name = ? and fsq.Question = ?";
             var firstOrDefault = _appDatabase.ExecuteSql<FormSubmissionAnswer>(query, formSubmissionId, FormCategoryEnum.Name, FormCategoryEnum.Question).FirstOrDefault();
 
             if (firstOrDefault != null)
@@ -1212,7 +1212,7 @@ namespace BelraRo.Core.Services
                         var imgurl = await _formSubmissionApi.PostImageQuestion(blobQuestion);
 
                         bool resultFormSubmissionImage = false;
-                        if (string.IsNullOrEmpty(imgurl) || !bool.TryParse(imgurl, out resultFormSubmissionImage))
+                        if (string.IsNullOrEmpty(imgurl) || !bool.TryParse(imgurl, out resultFormSubmissionImage) || !resultFormSubmissionImage)
                         {
                             isPostSuccess = false;
                         }
@@ -1489,7 +1489,7 @@ namespace BelraRo.Core.Services
                                             await _formSubmissionQuestionRepository.UpdateAsync(answerInvalid);
                                         }
 
-                                        var answers = answerValue.Split(',').ToList();
+                                        var answers = answerValue.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                                         if (answers != null && answers.Count > 0)
                                         {
