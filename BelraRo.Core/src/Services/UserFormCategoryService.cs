@@ -31,10 +31,12 @@ namespace BelraRo.Core.Services
             {
                 // Fetch all User forms and sequentially query all matched userform categories (One to Many)
                 List<UserForm> userForms = await _userFormRepository.AllAsync();
-                await _userFormCategoryRepository.DeleteAllAsync();
                 foreach (UserForm item in userForms)
                 {
                     IList<UserFormCategory> ufcList = await _userFormCategoryApi.GetAllUserFormCategoriesByUserformServerId(item.ServerId);
+                    // A failed fetch comes back empty, so a form's stored categories are cleared only when some came back.
+                    foreach (var storedCategory in ufcList.Count > 0 ? await _userFormCategoryRepository.FindAllAsync(a => a.UserFormId == item.ServerId) : new List<UserFormCategory>())
+                        await _userFormCategoryRepository.DeleteAsync(storedCategory);
 
                     await _userFormCategoryRepository.InsertAllAsync(ufcList.Select(a => new UserFormCategory
                         { FormCategoryId = a.FormCategoryId, ServerId = a.Id, UserFormId = a.UserFormId }));
@@ -52,21 +54,22 @@ namespace BelraRo.Core.Services
         {
             try
             {
-                //Delete All Records before sync category
-                await _userFormCategoryRepository.DeleteAllAsync();
                 // Fetch All UserForm Categories
                 IList<UserFormCategory> userFormCategories = await _userFormCategoryApi.GetAllUserFormCategory_V2();
+                //Delete All Records before saving the categories, only when the server returned some
+                if (userFormCategories.Count > 0) await _userFormCategoryRepository.DeleteAllAsync();
                 DebugLog.WriteLine("Count |  UserForm Category count : " + userFormCategories?.Count);
                 #region 
                 //API Response which is a IList of objects needs to iterate list of objects manipulate and save into local
-                await _appDatabase.GetOrCreateConnection().RunInTransactionAsync(async (obj) =>
+                // The transaction's own connection is used synchronously, so the rows are saved inside it before it commits.
+                await _appDatabase.GetOrCreateConnection().RunInTransactionAsync((obj) =>
                 {
                     foreach (UserFormCategory item in userFormCategories)
                     {
                         try
                         {
                             // Search for an existing UserForm category and skip it if already present
-                            var existingUFC = await _userFormCategoryRepository.FirstOrDefaultAsync(
+                            var existingUFC = obj.Table<UserFormCategory>().FirstOrDefault(
                                                 dto => dto.FormCategoryId == item.FormCategoryId
                                                     && dto.UserFormId == item.UserFormId
                                                     && dto.ServerId == item.Id
@@ -81,7 +84,7 @@ namespace BelraRo.Core.Services
                                 };
 
                                 //Insert data in local DB
-                                await _userFormCategoryRepository.InsertAsync(ufc);
+                                obj.Insert(ufc);
                             }
                         }
                         catch (Exception e)

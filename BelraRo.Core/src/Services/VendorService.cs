@@ -102,12 +102,12 @@ namespace BelraRo.Core.Services
 
                 DebugLog.WriteLine("Vendor | TOTAL COUNT | " + vendors.Count);
                 
-                // All inserts and updates share one transaction; a failure on one item is logged
-                // and skipped, not rolled back.
-                await _appDatabase.GetOrCreateConnection().RunInTransactionAsync(async (obj) =>
+                // All inserts and updates share one transaction, made on its own connection so they
+                // are saved before it commits; a failure on one item is logged and skipped, not rolled back.
+                await _appDatabase.GetOrCreateConnection().RunInTransactionAsync((obj) =>
                 {
 
-                    var vendorsData = await _vendorRepository.AllAsync();
+                    var vendorsData = obj.Table<Vendor>().ToList();
 
                     foreach (var item in vendors)
                     {
@@ -139,17 +139,17 @@ namespace BelraRo.Core.Services
                                         if (lastRwVersion == existedRwVersion)
                                             continue;
                                         else
-                                            await _vendorRepository.UpdateAsync(objModel);
+                                            obj.Update(objModel);
                                     }
                                 }
                                 else
                                 {
-                                    await _vendorRepository.InsertAsync(objModel);
+                                    obj.Insert(objModel);
                                 }
                             }
                             else //normal insert
                             {
-                                await _vendorRepository.InsertAsync(objModel);
+                                obj.Insert(objModel);
                             }
                         }
                         catch (Exception ex)
