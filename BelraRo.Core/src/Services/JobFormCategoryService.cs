@@ -45,9 +45,6 @@ namespace BelraRo.Core.Services
                 var jobFormsInDb = await _jobFormRepository.AllAsync();
                 int[] jobForms = jobFormsInDb.Select(a => a.ServerId).ToArray();
 
-                //Delete all
-                await _jobFormCategoryRepository.DeleteAllAsync();
-
                 var index = 0;
                 foreach (var item in jobForms)
                 {
@@ -59,6 +56,9 @@ namespace BelraRo.Core.Services
                         // Counts only forms that returned categories, so the logged count lags the
                         // loop position.
                         index++;
+                        // A failed fetch comes back empty, so a form's stored categories are cleared only here.
+                        foreach (var storedCategory in await _jobFormCategoryRepository.FindAllAsync(a => a.JobFormId == item))
+                            await _jobFormCategoryRepository.DeleteAsync(storedCategory);
                         // Copies are made so the server Id lands in ServerId and the local key is
                         // left for the store to assign.
                         await _jobFormCategoryRepository.InsertAllAsync(jobFormCategories.Select(a => new JobFormCategory
@@ -86,8 +86,9 @@ namespace BelraRo.Core.Services
         {
             try
             {
-                await _jobFormCategoryRepository.DeleteAllAsync();
                 IList<JobFormCategory> jobFormCategories = await _jobFormCategoryApi.GetJobFormCategories_V2();
+                // A failed fetch comes back empty, so the stored categories are replaced only when rows came back.
+                if (jobFormCategories.Count > 0) await _jobFormCategoryRepository.DeleteAllAsync();
                 DebugLog.WriteLine("Count | JobForm Category count : " + jobFormCategories?.Count);
                 await _jobFormCategoryRepository.InsertAllAsync(jobFormCategories);
             }

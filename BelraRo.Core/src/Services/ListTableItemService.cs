@@ -40,10 +40,8 @@ namespace BelraRo.Core.Services
 
         public async Task SyncListTableItems()
         {
-            // Every item is cleared first, so the per-table sync below rebuilds the table from
-            // scratch.
-            await _listTableItemRepository.DeleteAllAsync();
-
+            // Each table's items are rebuilt from scratch by the per-table sync below, once its
+            // fetch has returned items.
             List<ListTable> tables = await this._listTableRepository.AllAsync();
             foreach (var table in tables)
             {
@@ -211,6 +209,9 @@ namespace BelraRo.Core.Services
             var ListTableItemEntities = await _listTableItemApi.GetAllListTableItemsByIdV2(id);
             if (ListTableItemEntities.Count > 0)
             {
+                // A failed fetch comes back empty, so the stored items are cleared only here.
+                foreach (var storedItem in await _listTableItemRepository.FindAllAsync(a => a.ListTableId == id))
+                    await _listTableItemRepository.DeleteAsync(storedItem);
                 // When the V2 call returns items that all have Id 0, the list is fetched again
                 // from the older endpoint. An empty V2 result is kept as it is.
                 var item = ListTableItemEntities.All(a => a.Id == 0);
