@@ -225,19 +225,19 @@ namespace BelraRo.ViewModels
         }
 
         /// <summary>
-        /// Async void, so callers never wait for it and exceptions are only logged. It always pops
-        /// the page at the end, even after a failed insert.
+        /// Async void, so callers never wait for it. A failed save shows an alert and keeps the
+        /// page open; otherwise it pops the page at the end.
         /// </summary>
         private async void CreateOrUpdateInventoryCountSheet(object obj)
         {
             try
             {
-                // Guards against re-entry while busy, but this method never sets IsBusy to true
-                // itself.
+                // Guards against re-entry while a save is running; the finally block clears it.
                 if (IsBusy)
                 {
                     return;
                 }
+                IsBusy = true;
 
                 DebugLog.WriteLine("");
 
@@ -374,6 +374,8 @@ namespace BelraRo.ViewModels
             catch (Exception ex)
             {
                 DebugLog.WriteLine(ex.Message);
+                await Dialogs.AlertAsync(AppResources.SomethingWrong, AppResources.Alert, AppResources.OK);
+                return;
             }
             finally
             {
@@ -414,6 +416,8 @@ namespace BelraRo.ViewModels
             catch (Exception ex)
             {
                 DebugLog.WriteLine(ex.Message);
+                await Dialogs.AlertAsync(AppResources.SomethingWrong, AppResources.Alert, AppResources.OK);
+                return;
             }
             await navigationService.PopAsync();
         }
