@@ -61,6 +61,9 @@ namespace BelraRo.Views.AnswerTypes
                 // Any other binding context leaves the previous question's values in place.
                 if (BindingContext is FormSubmissionQuestion question)
                 {
+                    // Binding moves the slider without user input, so that move is not written
+                    // back as an answer, also when a recycled cell gets another question.
+                    slider.ValueChanged -= SliderValueChanged;
                     Question = question;
                     AnswerValue = Question.FormSubmissionAnswer.AnswerValue;
                     QuestionFieldMask = Question.FormSubmissionQuestionFieldMask;
@@ -68,6 +71,8 @@ namespace BelraRo.Views.AnswerTypes
                         slider.Value = double.Parse(AnswerValue);
                     else
                         slider.Value = double.Parse("0");
+                    slider.ValueChanged += SliderValueChanged;
+                    isContextChanged = true;
                 }
             }
             catch (Exception ex)
@@ -80,9 +85,8 @@ namespace BelraRo.Views.AnswerTypes
         {
             try
             {
-                // The first ValueChanged after the cell is created only sets this flag, so the
-                // value set while binding a question is not written back as an answer. Later
-                // binding changes do not reset it.
+                // Binding a question sets this flag and is not seen here, so a ValueChanged that
+                // arrives is the user's move.
                 if (isContextChanged)
                 {
                     // Rounds to the nearest whole number using banker's rounding, so 2.5 becomes
