@@ -227,6 +227,10 @@ namespace BelraRo.Popups
             catch (Exception ex)
             {
                 DebugLog.WriteLine(ex.Message);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    _dialogsService?.Alert(AppResources.SomethingWrong, AppResources.Alert, AppResources.OK);
+                });
             }
             finally
             {

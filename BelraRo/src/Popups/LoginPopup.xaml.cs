@@ -62,15 +62,15 @@ namespace BelraRo.Popups
 
         private async void OkayButtonClick(object sender, EventArgs e)
         {
+            // Read before the try, so that a failure can put the current company's address back.
+            string oldClientUrl = _settingService?.GetPreferences(AppPreferences.ClientURL);
             try
             {
-                string oldClientUrl = _settingService.GetPreferences(AppPreferences.ClientURL);
 
                 string _username = string.Empty;
                 string _password = string.Empty;
 
                 if (_settingService == null) { return; }
-                _settingService.SavePreferences(AppPreferences.ClientURL.ToString(), userHistory.ClientUrl);
 
                 if (string.IsNullOrEmpty(UserNameEntry.Text) || string.IsNullOrEmpty(PasswordEntry.Text))
                 {
@@ -81,6 +81,7 @@ namespace BelraRo.Popups
                     });
                     return;
                 }
+                _settingService.SavePreferences(AppPreferences.ClientURL.ToString(), userHistory.ClientUrl);
 
                 DebugLog.WriteLine("Username is : " + UserNameEntry.Text?.Trim());
                 _username = UserNameEntry.Text?.Trim();
@@ -110,7 +111,7 @@ namespace BelraRo.Popups
                     _userHistory.AuthData = _username + ":" + _password;
                     var newUsersString = JsonConvert.SerializeObject(userHistoryList);
                     Preferences.Set(AppPreferences.UserHistory.ToString(), newUsersString);
-                    _settingService.SavePreferences(AppPreferences.ClientName.ToString(), _username);
+                    _settingService.SavePreferences(AppPreferences.Username.ToString(), _username);
                     _settingService.SavePreferences(AppPreferences.Password.ToString(), _password);
 
                     if (_navigationService == null) { return; }
@@ -139,6 +140,11 @@ namespace BelraRo.Popups
             catch (Exception ex)
             {
                 DebugLog.WriteLine(ex.Message);
+                _settingService?.SavePreferences(AppPreferences.ClientURL.ToString(), oldClientUrl);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    _dialogsService?.Alert(AppResources.SomethingWrong, AppResources.Alert, AppResources.OK);
+                });
             }
         }
 
