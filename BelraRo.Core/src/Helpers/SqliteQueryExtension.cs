@@ -8,7 +8,8 @@ namespace BelraRo.Core.Helpers
         /// <summary>
         /// Moves the first "top n" to a trailing "limit n". "select top 5 a from t" becomes "select
         /// a from t limit 5". In "(select top 3 id from t)" only the text up to the first ")" is
-        /// rewritten, giving "(select  id from t limit 3)".
+        /// rewritten, giving "(select  id from t limit 3)". An outer "top n" is then moved the same
+        /// way.
         /// </summary>
         public static string UpdateQueryWithTopKeywordSupport(this String value)
         {
@@ -17,7 +18,7 @@ namespace BelraRo.Core.Helpers
             {
                 if (sql.ToLower().Contains("( select top") || sql.ToLower().Contains("(select top"))
                 {
-                    var top_ = sql.ToLower().IndexOf("select top");
+                    var top_ = sql.ToLower().IndexOf("select top", Regex.Match(sql, @"\(\s*select top", RegexOptions.IgnoreCase).Index);
                     if (top_ != -1)
                     {
                         var select_ = sql.Substring(top_);
@@ -26,7 +27,7 @@ namespace BelraRo.Core.Helpers
                         var selectTopToTheEndOld = selectTopToTheEnd;
                         DebugLog.WriteLine(selectTopToTheEnd);
 
-                        var index_ =  sql.ToLower().IndexOf("top", StringComparison.CurrentCulture)+4;
+                        var index_ =  sql.ToLower().IndexOf("top", top_, StringComparison.CurrentCulture)+4;
                         var length_ = 0;
                         while (index_ + length_ < sql.Length && char.IsDigit(sql[index_ + length_])) length_++;
                         // When no digits follow "top ", the single character at that spot is used
@@ -38,6 +39,8 @@ namespace BelraRo.Core.Helpers
 
                         sql = sql.Replace(selectTopToTheEndOld, selectTopToTheEnd);
                         DebugLog.WriteLine(sql);
+                        // An outer top left in the query is moved by the plain rewrite below.
+                        if (!Regex.IsMatch(sql, @"\(\s*select top", RegexOptions.IgnoreCase) && Regex.IsMatch(sql, @"\btop\s", RegexOptions.IgnoreCase)) sql = sql.UpdateQueryWithTopKeywordSupport();
                     }
                 }
                 else
