@@ -566,9 +566,9 @@ namespace BelraRo.ViewModels
         }
 
         /// <summary>
-        /// Appends the next page for the current list type to both FilteredItems and
-        /// FilteredItemsList. Keeping both in step lets a blank search restore every page loaded so
-        /// far.
+        /// Appends the next page for the current list type to FilteredItems, and, while no search
+        /// is active, to FilteredItemsList. Only unfiltered pages go there, so a blank search
+        /// restores every page loaded so far and no search results.
         /// </summary>
         async void LoadMoreDataAsync()
         {
@@ -617,7 +617,7 @@ namespace BelraRo.ViewModels
                                 Type = "TableList_InvMobileItemLocation",
                             };
                             FilteredItems.Add(model);
-                            FilteredItemsList.Add(model);
+                            if (string.IsNullOrEmpty(SearchText)) FilteredItemsList.Add(model);
                         }
                         catch (Exception ex)
                         {
@@ -667,7 +667,7 @@ namespace BelraRo.ViewModels
                             }
 
                             FilteredItems.Add(model);
-                            FilteredItemsList.Add(model);
+                            if (string.IsNullOrEmpty(SearchText)) FilteredItemsList.Add(model);
                         }
                     }
                 }
@@ -713,7 +713,7 @@ namespace BelraRo.ViewModels
                                         }
                                     }
                                     FilteredItems.Add(model);
-                                    FilteredItemsList.Add(model);
+                                    if (string.IsNullOrEmpty(SearchText)) FilteredItemsList.Add(model);
                                 }
                             }
                         }
@@ -755,7 +755,7 @@ namespace BelraRo.ViewModels
                                 }
 
                                 FilteredItems.Add(model);
-                                FilteredItemsList.Add(model);
+                                if (string.IsNullOrEmpty(SearchText)) FilteredItemsList.Add(model);
                             }
                         }
                     }
@@ -800,7 +800,7 @@ namespace BelraRo.ViewModels
                             }
 
                             FilteredItems.Add(model);
-                            FilteredItemsList.Add(model);
+                            if (string.IsNullOrEmpty(SearchText)) FilteredItemsList.Add(model);
                         }
                     }
                 }
