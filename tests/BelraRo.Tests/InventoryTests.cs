@@ -60,7 +60,21 @@ namespace BelraRo.Tests
         public async Task CountSheet_Create_IsListedWithStatusLocationAndSearch()
         {
             var name = "Count " + Guid.NewGuid().ToString("N").Substring(0, 6);
-            var list = await CreateSheet(name);
+            var list = await OpenList("Count Sheet");
+            fixture.Answers.Enqueue(AppResources.Yes);
+            fixture.Answers.Enqueue(AppResources.Yes);
+            var create = await OpenCreate(list, name);
+            // A second tap while the first save runs saves nothing more.
+            await Run(() =>
+            {
+                create.CreateCommand.Execute(null);
+                create.CreateCommand.Execute(null);
+            });
+            await fixture.WaitForViewModel<InventoryCountSheetViewModel>();
+            await fixture.WaitFor(() => list.InvMobileHeaderCollection?.Any(x => x.Name == name) == true);
+            await Task.Delay(500);
+            fixture.Answers.Clear();
+            Assert.Single(await Headers(), x => x.Name == name);
 
             var sheet = await fixture.OnMain(() => list.InvMobileHeaderCollection.Single(x => x.Name == name));
             Assert.Equal("New", sheet.Status);

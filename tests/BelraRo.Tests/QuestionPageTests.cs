@@ -295,6 +295,12 @@ namespace BelraRo.Tests
             Assert.Contains(shown["Incident"], v => (v as Button)?.Text == "Urgent (selected)");
             Assert.Contains(shown["Rating"], v => (v as Slider)?.Value == 4);
             Assert.Contains(shown["Report number"], v => (v as Entry)?.Text == number.AnswerValue);
+
+            // A recycled cell, its slider at 4, bound to an unanswered question leaves it unanswered.
+            var rating = await Cell("Rating");
+            var unanswered = new FormSubmissionQuestion { Question = "Rating", FormSubmissionAnswer = new FormSubmissionAnswer { AnswerValue = "" }, FormSubmissionQuestionFieldMask = Q(rating).FormSubmissionQuestionFieldMask };
+            await Do(() => rating.BindingContext = unanswered);
+            Assert.Equal("", unanswered.FormSubmissionAnswer.AnswerValue);
         }
 
         // Sets answers as the cells do, then asks for the next category.

@@ -201,6 +201,10 @@ namespace BelraRo.Tests
             await Send(form, AppResources.FormSubmissionSuccessMessage);
 
             form = await Open("Daily Log");
+            Answer(form, "Work done", "Draft");
+            await Do(() => form.SaveCommand.Execute(null));
+            await fixture.WaitFor(() => BelraRo.Base.BaseFormsSubmissionViewModel.CurrentFormSubmission.Id > 0);
+            var id = BelraRo.Base.BaseFormsSubmissionViewModel.CurrentFormSubmission.Id;
             Assert.True(form.IsCopyVisible);
             await Do(() => form.CopyCommand.Execute(null));
             var copy = await fixture.WaitForViewModel<CopyViewModel>();
@@ -212,6 +216,12 @@ namespace BelraRo.Tests
 
             Assert.Contains(fixture.Dialogs, d => d.Contains(AppResources.SubmittedFormCopiedSuccessMessage));
             Assert.Equal(new[] { work, "7" }, form.Categories.Single().FormSubmissionQuestions.Select(q => q.FormSubmissionAnswer.AnswerValue));
+
+            // Saved again, the copied answers are this form's own.
+            await Do(() => form.SaveCommand.Execute(null));
+            await Task.Delay(1000);
+            var saved = await fixture.Resolve<IFormSubmissionService>().GetFormSubmission(id);
+            Assert.Equal(new[] { work, "7" }, saved.FormSubmissionCategories.Single().FormSubmissionQuestions.Select(q => q.FormSubmissionAnswer.AnswerValue));
         }
 
         [Fact]
