@@ -35,8 +35,9 @@ namespace BelraRo.Core.Services
                 {
                     IList<UserFormCategory> ufcList = await _userFormCategoryApi.GetAllUserFormCategoriesByUserformServerId(item.ServerId);
                     // A failed fetch comes back empty, so a form's stored categories are cleared only when some came back.
-                    foreach (var storedCategory in ufcList.Count > 0 ? await _userFormCategoryRepository.FindAllAsync(a => a.UserFormId == item.ServerId) : new List<UserFormCategory>())
-                        await _userFormCategoryRepository.DeleteAsync(storedCategory);
+                    if (ufcList.Count > 0)
+                        foreach (var storedCategory in await _userFormCategoryRepository.FindAllAsync(a => a.UserFormId == item.ServerId))
+                            await _userFormCategoryRepository.DeleteAsync(storedCategory);
 
                     await _userFormCategoryRepository.InsertAllAsync(ufcList.Select(a => new UserFormCategory
                         { FormCategoryId = a.FormCategoryId, ServerId = a.Id, UserFormId = a.UserFormId }));
